@@ -1,0 +1,259 @@
+using System;
+using System.IO;
+using System.Xml;
+
+using Model.Data;
+
+namespace Export
+{
+    internal class ReportUtils
+    {
+        /// <summary>
+        /// Returns -1 for a null document, so callers can tell that apart from a document with zero
+        /// matches.
+        /// </summary>
+        public static int GetNodesCount(XmlDocument tempDoc, string nodeName)
+        {
+            if (null == tempDoc)
+            {
+                return -1;
+            }
+
+            int nodeCount = 0;
+            XmlNode root = tempDoc.DocumentElement;
+            RecurseXMLDocument(root, nodeName, ref nodeCount);
+
+            return nodeCount;
+        }
+
+        /// <summary>
+        /// Counts matching elements depth-first, following FirstChild and then NextSibling, with
+        /// the count carried through all calls by ref.
+        /// </summary>
+        private static void RecurseXMLDocument(XmlNode root, string nodeName, ref int nodeCount)
+        {
+
+            if (null == root)
+            {
+                return;
+            }
+
+            // A non-element node, such as text or a comment, ends the walk along that sibling
+            // chain, so elements after it at the same level are not counted.
+            if (root is XmlElement)
+            {
+                if (root.Name == nodeName)
+                {
+                    nodeCount += 1;
+                }
+
+                if (root.HasChildNodes)
+                {
+                    RecurseXMLDocument(root.FirstChild, nodeName, ref nodeCount);
+                }
+
+                if (null != root.NextSibling)
+                {
+                    RecurseXMLDocument(root.NextSibling, nodeName, ref nodeCount);
+                }
+            }
+
+        }
+
+        public static XmlNode GetNodeByNumber(XmlNode rootElement, string nodeName, int nodeNumber)
+        {
+            int nodeIndex = 0;
+            return RecurseXMLDocument(rootElement, nodeName, nodeNumber, ref nodeIndex);
+        }
+
+        /// <summary>
+        /// Depth-first pre-order walk; nodeIndex counts matching elements seen so far and is shared
+        /// through all recursive calls via ref.
+        /// </summary>
+        private static XmlNode RecurseXMLDocument(XmlNode rootElement, string nodeName, int nodeNumber, ref int nodeIndex)
+        {
+            XmlNode returnNode = null;
+
+            if (null == rootElement)
+            {
+                return null;
+            }
+
+            if (rootElement is XmlElement)
+            {
+                if (rootElement.Name == nodeName)
+                {
+                    // nodeNumber is zero-based: 0 returns the first matching element in document
+                    // order.
+                    if (nodeIndex == nodeNumber)
+                    {
+                        returnNode = rootElement;
+                    }
+                    else
+                    {
+                        ++nodeIndex;
+                    }
+                }
+
+                // Once a match is found the search stops descending and stops walking siblings, so
+                // later matches never advance nodeIndex.
+                if (rootElement.HasChildNodes && null == returnNode)
+                {
+                    returnNode = RecurseXMLDocument(rootElement.FirstChild, nodeName, nodeNumber, ref nodeIndex);
+                }
+
+                if (null != rootElement.NextSibling && null == returnNode)
+                {
+                    returnNode = RecurseXMLDocument(rootElement.NextSibling, nodeName, nodeNumber, ref nodeIndex);
+                }
+            }
+
+            // Returns null when fewer than nodeNumber + 1 matching elements exist or the start
+            // node is not an element.
+            return returnNode;
+        }
+
+
+        public static void DeleteNode(XmlDocument tempDoc, string nodeName)
+        {
+            if (null == tempDoc)
+            {
+                return;
+            }
+
+            XmlNode rootElement = tempDoc.DocumentElement;
+            // SelectSingleNode takes an XPath relative to the root, and only the first match is
+            // removed.
+            XmlNode node = rootElement.SelectSingleNode(nodeName);
+            if (null != node)
+            {
+                // RemoveChild only accepts a direct child of the root, so the path must select
+                // one.
+                rootElement.RemoveChild(node);
+            }
+        }
+
+        /// <summary>
+        /// Builds an HLinks element with back, first, two previous, current, two next, last and
+        /// forward page links and appends it to the root. Page 1 is the base file one level up;
+        /// page n &gt; 1 is "name(n).html".
+        /// </summary>
+        public static void InsertHyperLink(XmlDocument tempDoc, int currentPage, int maxPage, string htmlFile, string htmlDirName)
+        {
+            //get the base name of the html file if it is not specified by a path
+            //if it contains a path remove the path from 'htmlFile' before apply this method
+            // we need the name to assign it to the links properly.
+            if (null == tempDoc)
+            {
+                return;
+            }
+
+            string baseHTMLFile = Path.GetFileNameWithoutExtension(htmlFile);
+            string link = String.Empty;
+
+
+            // Only page 1 lives outside the page folder, so its links need the folder prefix;
+            // later pages link to their siblings by bare name.
+            if (1 == currentPage && String.Empty != htmlDirName)
+            {
+                link = htmlDirName + "/" + baseHTMLFile;
+            }
+            else
+            {
+                link = baseHTMLFile;
+            }
+
+            XmlNode root = tempDoc.DocumentElement;
+            XmlElement htmlLinks = tempDoc.CreateElement("HLinks");
+
+            //backward links
+            string pageHyp = String.Empty;
+            // Page 2 goes back to page 1, which is the base file in the parent folder rather than
+            // "name(1).html".
+            if (2 == currentPage)
+            {
+                pageHyp = "../" + baseHTMLFile + ".html";
+            }
+            else if (currentPage > 1)
+            {
+                pageHyp = link + "(" + (currentPage - 1).ToString() + ").html";
+            }
+            htmlLinks.AppendChild(createNode(tempDoc, "backHLink", pageHyp));
+
+            //firstPage links
+            htmlLinks.AppendChild(createNode(tempDoc,
+                "firstPageIndex", "1"));
+            htmlLinks.AppendChild(createNode(tempDoc, "firstPageHyp",
+                "../" + baseHTMLFile + ".html"));
+
+
+            //backPage1 links
+            htmlLinks.AppendChild(createNode(tempDoc, "backPage1Index",
+                (currentPage - 2 <= 1) ? "" : (currentPage - 2).ToString()));
+            htmlLinks.AppendChild(createNode(tempDoc, "backPage1Hyp",
+                (currentPage - 2 <= 1) ? "" : link + "(" + (currentPage - 2).ToString() + ").html"));
+
+
+            //backPage2 links
+            htmlLinks.AppendChild(createNode(tempDoc, "backPage2Index",
+                (currentPage - 1 <= 1) ? "" : (currentPage - 1).ToString()));
+            htmlLinks.AppendChild(createNode(tempDoc, "backPage2Hyp",
+                (currentPage - 1 <= 1) ? "" : link + "(" + (currentPage - 1).ToString() + ").html"));
+
+
+            //CurrentPage links: It is not directly a link, but a number witch represents the current page
+            htmlLinks.AppendChild(createNode(tempDoc, "currentPageIndex",
+                currentPage.ToString()));
+            htmlLinks.AppendChild(createNode(tempDoc, "currentPageHyp",
+                ((currentPage <= 1) ? "../" + baseHTMLFile + ".html" :
+                link + "(" + (currentPage).ToString() + ").html")));
+
+
+            //forwardPage1 links
+            htmlLinks.AppendChild(createNode(tempDoc, "forwPage1Index",
+                (currentPage + 1 >= maxPage) ? "" : (currentPage + 1).ToString()));
+            htmlLinks.AppendChild(createNode(tempDoc, "forwPage1Hyp",
+                (currentPage + 1 >= maxPage) ? "" : link + "(" + (currentPage + 1).ToString() + ").html"));
+
+
+            //forwardPage2 links
+            htmlLinks.AppendChild(createNode(tempDoc, "forwPage2Index",
+                (currentPage + 2 >= maxPage) ? "" : (currentPage + 2).ToString()));
+            htmlLinks.AppendChild(createNode(tempDoc, "forwPage2Hyp",
+                (currentPage + 2 >= maxPage) ? "" : link + "(" + (currentPage + 2).ToString() + ").html"));
+
+
+            //lastPage links
+            htmlLinks.AppendChild(createNode(tempDoc, "lastPageIndex", maxPage.ToString()));
+            // When maxPage is 1 this still points to "name(1).html" rather than the base file.
+            htmlLinks.AppendChild(createNode(tempDoc, "lastPageHyp", link +
+                "(" + maxPage.ToString() + ").html"));
+
+
+            //forward links
+            htmlLinks.AppendChild(createNode(tempDoc, "forwHLink",
+                (currentPage >= maxPage) ? "" : link + "(" +
+                (currentPage + 1).ToString() + ").html"));
+
+
+            //append HLinks Noe to Root
+            root.AppendChild(htmlLinks);
+        }
+
+        /// <summary>
+        /// Builds an element holding a single text child. An empty string still yields an empty
+        /// text node, so every link element is always present.
+        /// </summary>
+        private static XmlNode createNode(XmlDocument tempDoc, string tempNode, string tempText)
+        {
+            //creates and/or adds a text node
+            XmlElement htmlLink = tempDoc.CreateElement(tempNode);
+            XmlText htmlLinkText = tempDoc.CreateTextNode(tempText);
+            htmlLink.AppendChild(htmlLinkText);
+
+            return htmlLink;
+        }
+
+
+    }
+}
