@@ -25,8 +25,8 @@ namespace BackEnd.Tests.TarpanCommon
         [Fact]
         public void ConverToUAlphabeticTurnsSeparatorsIntoDots()
         {
-            Assert.Equal("a.b.c.", Utils.ConverToUAlphabetic("a_b c\0"));
-            Assert.Throws<NullReferenceException>(() => Utils.ConverToUAlphabetic(null));
+            Assert.Equal("a.b.c.", Tarpan.Common.Utils.ConverToUAlphabetic("a_b c\0"));
+            Assert.Throws<NullReferenceException>(() => Tarpan.Common.Utils.ConverToUAlphabetic(null));
         }
 
         [Fact]
