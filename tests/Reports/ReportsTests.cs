@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using org.apache.fop.apps;
+using Reports;
+using UglyToad.PdfPig;
+using Xunit;
+
+namespace BackEnd.Tests.Reports
+{
+    public class ReportsTests : IDisposable
+    {
+        // A small report data source in the shape ExportLibrary serialises: root node, a table node, rows of values.
+        private const string Xml = "<Node><Nodes><Node><Title>Call log</Title><Rows><Row><Values>"
+            + "<Value><Title>Alice</Title></Value><Value><Title>+4912345</Title></Value>"
+            + "</Values></Row></Rows></Node></Nodes><Title>Case 42</Title></Node>";
+
+        private const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:fo='http://www.w3.org/1999/XSL/Format'>";
+
+        private const string HtmlXsl = Xsl + "<xsl:output method='html'/><xsl:template match='/Node'><html><body>"
+            + "<h1><xsl:value-of select='Title'/></h1><xsl:for-each select='Nodes/Node'><h2><xsl:value-of select='Title'/></h2>"
+            + "<table><xsl:for-each select='Rows/Row'><tr><xsl:for-each select='Values/Value'><td><xsl:value-of select='Title'/></td>"
+            + "</xsl:for-each></tr></xsl:for-each></table></xsl:for-each></body></html></xsl:template></xsl:stylesheet>";
+
+        private const string FoXsl = Xsl + "<xsl:template match='/Node'><fo:root><fo:layout-master-set>"
+            + "<fo:simple-page-master master-name='A4' page-width='210mm' page-height='297mm' margin='20mm'><fo:region-body/></fo:simple-page-master>"
+            + "</fo:layout-master-set><fo:page-sequence master-reference='A4'><fo:flow flow-name='xsl-region-body'>"
+            + "<fo:block><xsl:value-of select='Title'/></fo:block><xsl:for-each select='Nodes/Node'><fo:block><xsl:value-of select='Title'/></fo:block>"
+            + "<xsl:for-each select='.//Value'><fo:block><xsl:value-of select='Title'/></fo:block></xsl:for-each></xsl:for-each>"
+            + "</fo:flow></fo:page-sequence></fo:root></xsl:template></xsl:stylesheet>";
+
+        private readonly string dir_ = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
+
+        public ReportsTests()
+        {
+            Directory.CreateDirectory(dir_);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir_, true);
+        }
+
+        private string Write(string name, string text)
+        {
+            string path = Path.Combine(dir_, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void HtmlReportHoldsTitlesAndCellValues()
+        {
+            string html = Path.Combine(dir_, "report.html");
+            IReport report = Creator.Create(ReportType.HTML);
+            report.SetConfiguration(Write("report.xsl", HtmlXsl), Write("report.xml", Xml), html, null);
+            report.Generate();
+
+            string text = File.ReadAllText(html);
+            Assert.Contains("<h1>Case 42</h1>", text);
+            Assert.Contains("<h2>Call log</h2>", text);
+            Assert.Contains("<td>Alice</td>", text);
+            Assert.Contains("<td>+4912345</td>", text);
+        }
+
+        [Fact]
+        public void CreatorGivesTextAndCsvTheHtmlReportAndNoneForUnmadeTypes()
+        {
+            Type html = Creator.Create(ReportType.HTML).GetType();
+            Assert.Equal(html, Creator.Create(ReportType.TXT).GetType());
+            Assert.Equal(html, Creator.Create(ReportType.CSV).GetType());
+            Assert.IsType<PDFReport>(Creator.Create(ReportType.PDF));
+            Assert.NotNull(Creator.Create(ReportType.XML));
+            Assert.Null(Creator.Create(ReportType.Undefined));
+            Assert.Null(Creator.Create(ReportType.RTF));
+            Assert.Null(Creator.Create(ReportType.EXCEL));
+        }
+
+        [Fact]
+        public void PdfReportHoldsTitlesAndCellValues()
+        {
+            string pdf = Path.Combine(dir_, "report.pdf");
+            IReport report = Creator.Create(ReportType.PDF);
+            report.SetConfiguration(Write("report.xsl", FoXsl), Write("report.xml", Xml), pdf, Write("fop.xconf", "<fop version='1.0'/>"));
+            report.Generate();
+
+            using (PdfDocument document = PdfDocument.Open(pdf))
+            {
+                string text = string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+                Assert.Equal("Case 42 Call log Alice +4912345", text);
+            }
+            Assert.False(File.Exists(pdf + ".fo"));
+        }
+
+        [Fact]
+        public void PdfReportThrowsOnMissingOrMalformedConfiguration()
+        {
+            IReport report = Creator.Create(ReportType.PDF);
+            Assert.Throws<FileNotFoundException>(() => report.SetConfiguration("a.xsl", "a.xml", "a.pdf", Path.Combine(dir_, "none.xconf")));
+            Assert.Throws<FOPException>(() => report.SetConfiguration("a.xsl", "a.xml", "a.pdf", Write("bad.xconf", "<fop>")));
+        }
+
+        [Fact]
+        public void PdfReportThrowsOnInvalidFoAndRemovesTheFoFile()
+        {
+            string pdf = Path.Combine(dir_, "report.pdf");
+            IReport report = Creator.Create(ReportType.PDF);
+            report.SetConfiguration(Write("report.xsl", Xsl + "<xsl:template match='/'><fo:root/></xsl:template></xsl:stylesheet>"),
+                Write("report.xml", Xml), pdf, Write("fop.xconf", "<fop version='1.0'/>"));
+
+            Assert.Throws<FOPException>(() => report.Generate());
+            Assert.False(File.Exists(pdf + ".fo"));
+        }
+    }
+}
