@@ -104,6 +104,7 @@ namespace Export
                 tempHtmlPath = htmlDirectory + System.IO.Path.DirectorySeparatorChar +
                                 htmlDirName_ + System.IO.Path.DirectorySeparatorChar +
                                 htmlTempFile;
+                System.IO.Directory.CreateDirectory(htmlDirectory + System.IO.Path.DirectorySeparatorChar + htmlDirName_);
             }
 
             // Rounds up, so 249 items give 3 files and 200 items give 2.
@@ -235,7 +236,7 @@ namespace Export
                     else if (1 == pageNumber)
                     {
                         //ссылка на другой документ, а на этом оставляем ""
-                        bookmarkItem.InnerText = "../" + htmlName + ".html#" + bookmarkItem.InnerText;
+                        bookmarkItem.InnerText = (htmlDirName_ == string.Empty ? "" : "../") + htmlName + ".html#" + bookmarkItem.InnerText;
                     }
                     else
                     {
@@ -272,8 +273,7 @@ namespace Export
             XmlNode hashCatalogLink = rootNode.SelectSingleNode(directoryLinkName);
             if (hashCatalogLink != null)
             {
-                // Assumes the Link element has a child; an empty Link element throws here.
-                return hashCatalogLink.FirstChild.Value;
+                return hashCatalogLink.InnerText;
             }
 
             return string.Empty;

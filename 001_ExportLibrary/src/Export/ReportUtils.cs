@@ -135,8 +135,8 @@ namespace Export
 
         /// <summary>
         /// Builds an HLinks element with back, first, two previous, current, two next, last and
-        /// forward page links and appends it to the root. Page 1 is the base file one level up;
-        /// page n &gt; 1 is "name(n).html".
+        /// forward page links and appends it to the root. Page 1 is the base file, one level up
+        /// from the pages' folder; page n &gt; 1 is "name(n).html".
         /// </summary>
         public static void InsertHyperLink(XmlDocument tempDoc, int currentPage, int maxPage, string htmlFile, string htmlDirName)
         {
@@ -163,6 +163,10 @@ namespace Export
                 link = baseHTMLFile;
             }
 
+            // Page 1 is reached from the other pages one level up, out of their folder.
+            string firstPageHyp = (1 == currentPage || String.Empty == htmlDirName) ?
+                baseHTMLFile + ".html" : "../" + baseHTMLFile + ".html";
+
             XmlNode root = tempDoc.DocumentElement;
             XmlElement htmlLinks = tempDoc.CreateElement("HLinks");
 
@@ -172,7 +176,7 @@ namespace Export
             // "name(1).html".
             if (2 == currentPage)
             {
-                pageHyp = "../" + baseHTMLFile + ".html";
+                pageHyp = firstPageHyp;
             }
             else if (currentPage > 1)
             {
@@ -184,7 +188,7 @@ namespace Export
             htmlLinks.AppendChild(createNode(tempDoc,
                 "firstPageIndex", "1"));
             htmlLinks.AppendChild(createNode(tempDoc, "firstPageHyp",
-                "../" + baseHTMLFile + ".html"));
+                firstPageHyp));
 
 
             //backPage1 links
@@ -205,7 +209,7 @@ namespace Export
             htmlLinks.AppendChild(createNode(tempDoc, "currentPageIndex",
                 currentPage.ToString()));
             htmlLinks.AppendChild(createNode(tempDoc, "currentPageHyp",
-                ((currentPage <= 1) ? "../" + baseHTMLFile + ".html" :
+                ((currentPage <= 1) ? firstPageHyp :
                 link + "(" + (currentPage).ToString() + ").html")));
 
 

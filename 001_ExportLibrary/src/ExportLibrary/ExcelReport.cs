@@ -309,7 +309,7 @@ namespace ExportLibrary
             catch (Exception exc)
             {
                 // writting into log file
-                Trace.WriteLine("FillInfoSheet ERROR.");
+                Trace.WriteLine("FillCaseStorageSheet ERROR.");
                 Trace.WriteLine(exc.Message);
                 Trace.WriteLine(exc.StackTrace);
                 throw;
@@ -492,10 +492,9 @@ namespace ExportLibrary
                 sheetNames_.Add(result.ToUpper(), count);
             }
             // A title that is empty or holds a character the spreadsheet rejects in sheet names
-            // falls back to a fixed localized name. That fallback is returned without being
-            // registered in sheetNames_.
+            // falls back to a fixed localized name, registered like any other.
             if (result.IndexOfAny(incorrectSymbols) != -1 || result.Length == 0)
-                return resourceManager_.GetString("ReportExcel.ErrorInTitle.UnknownFeature");
+                return ValidateSheetName(resourceManager_.GetString("ReportExcel.ErrorInTitle.UnknownFeature"));
             return result;
         }
 
@@ -571,7 +570,7 @@ namespace ExportLibrary
         {
             try
             {
-                caseInfoSheet.Name = "Case Information";
+                caseInfoSheet.Name = ValidateSheetName("Case Information");
                 caseInfoSheet.Application.ActiveWindow.DisplayGridlines = false;
 
                 // отступы ячеек в книге
@@ -611,7 +610,7 @@ namespace ExportLibrary
                     caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper + 1] = caseInfo.COMPANY;
                     ++cellPosition;
                     caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper] = resourceManager_.GetString("WizardCaseInfo.CaseInfo.Examiner");
-                    caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper + 1] = caseInfo.COMPANY;
+                    caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper + 1] = caseInfo.EXAMINER;
                     ++cellPosition;
                     caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper] = resourceManager_.GetString("WizardCaseInfo.CaseInfo.Address1");
                     caseInfoSheet.Cells[rowCountDropper + cellPosition, columnCountDropper + 1] = caseInfo.ADDRESS1;

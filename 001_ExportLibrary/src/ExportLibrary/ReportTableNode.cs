@@ -297,12 +297,10 @@ namespace ExportLibrary
                 {
                     // This cast throws if the table yields a model that is not a Row.
                     Row row = (Row)model;
-                    ReportRow aRow = new ReportRow();
+                    ReportRow aRow = new ReportRow(row.ID);
                     foreach (Cell cell in row)
                     {
-                        // Cell titles are empty here; the text comes from the wrapped Cell through
-                        // ToString.
-                        aRow.Values.Add(new ReportCell("", cell));
+                        aRow.Values.Add(new ReportCell(cell.ToString(), cell));
                     }
                     rows_.Add(aRow);
                 }
