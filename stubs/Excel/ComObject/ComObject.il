@@ -1,7 +1,8 @@
 // Stands in for Microsoft.Office.Interop.Excel: the COM base class of its objects. Being [ComImport], it
 // makes Mono create each object through ole32's CoCreateInstance, so Marshal.ReleaseComObject works on them.
 .assembly extern mscorlib { .publickeytoken = (B7 7A 5C 56 19 34 E0 89) .ver 4:0:0:0 }
-.module ComObject.netmodule
+.assembly Microsoft.Office.Interop.Excel.ComObject { }
+.module Microsoft.Office.Interop.Excel.ComObject.dll
 
 .class public auto ansi import beforefieldinit Microsoft.Office.Interop.Excel.ComObject extends [mscorlib]System.Object
 {
