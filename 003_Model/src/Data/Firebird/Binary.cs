@@ -353,7 +353,7 @@ namespace Model.Data.Firebird {
 
     public override bool IsEmpty() {
 
-      return FirebirdCaseWrapper.GetDataIds( model_, binaryID_ ).Count > 0;
+      return FirebirdCaseWrapper.GetDataIds( model_, binaryID_ ).Count == 0;
     }
 
     /// <summary>

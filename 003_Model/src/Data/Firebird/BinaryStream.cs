@@ -93,7 +93,7 @@ namespace Model.Data.Firebird
 			else // write or append
 			{
 				//clean binary firstly on write mode
-				if (mode_ == Binary.AccessMode.Write)
+				if (mode_ == Binary.AccessMode.Write && !(this is SorterItemtStream))
 					FirebirdCaseWrapper.CleanBinary(model_, idBinary_);
 				//allocate block
 				currentBuffer_ = new byte[blockSize_];

@@ -19,7 +19,7 @@ namespace Model.Services.Link2 {
             get {
                 // Lazily creates one Updater and returns that same instance on later reads.
                 if (updater_ == null) {
-                    updater_ = new Updater();
+                    updater_ = new Firebird.Updater();
                 }
                 return updater_;
             }

@@ -6,7 +6,7 @@ using System.Text;
 using System.Diagnostics;
 
 using FirebirdSql.Data.FirebirdClient;
-using Utils;
+using GALRALIX.DatabaseModel.Disk;
 
 using Model.Utils;
 using Model.Data;
@@ -877,7 +877,7 @@ namespace Model.Data.Storage.Firebird
             {
                 using(FbCommand command = model.Connection.CreateCommand())
                 {
-                    string commandText = "SELECT ID, ID_DSITEM, CATEGORY_ID, NAME, THUMBNAIL_NAME, OFFSET, \"LENGTH\", ID_PARENT FROM GET_SORTER_ITEMS";
+                    string commandText = "SELECT ID, ID_DSITEM, CATEGORY_ID, NAME, THUMBNAIL_NAME, \"OFFSET\", \"LENGTH\", ID_PARENT FROM GET_SORTER_ITEMS";
                     using(FbDataReader reader = ExecuteQuery(command, model.Connection, commandText, null))
                     {
                         while(reader.Read())
@@ -1990,7 +1990,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int rowsCount = (int)reader["COUNT"];
+                            int rowsCount = Convert.ToInt32(reader["COUNT"]);
                             return rowsCount;
                         }
                     }
@@ -2024,7 +2024,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int cellsCount = (int)reader["COUNT"];
+                            int cellsCount = Convert.ToInt32(reader["COUNT"]);
                             return cellsCount;
                         }
                     }
@@ -2065,7 +2065,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int nodesCount = (int)reader["COUNT"];
+                            int nodesCount = Convert.ToInt32(reader["COUNT"]);
                             return nodesCount;
                         }
                     }
@@ -2100,7 +2100,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            return (int)reader["COUNT"];
+                            return Convert.ToInt32(reader["COUNT"]);
                         }
                     }
                 }
@@ -2434,7 +2434,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int continueCount = (int)reader["COUNT"];
+                            int continueCount = Convert.ToInt32(reader["COUNT"]);
                             return continueCount;
                         }
                     }
@@ -3111,7 +3111,7 @@ namespace Model.Data.Storage.Firebird
                             // The service is set back to GPS right after, the same way the read
                             // path does it.
                             Cryptor.SetService(ServiceEnum.Firebird, "");
-                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                             Cryptor.SetService(ServiceEnum.GPS, "");
                         }
                         finally
@@ -3149,7 +3149,7 @@ namespace Model.Data.Storage.Firebird
                             IntPtr ptr1 = h1.AddrOfPinnedObject();
                             IntPtr ptr2 = h2.AddrOfPinnedObject();
 
-                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                         }
                         finally
                         {
@@ -3211,11 +3211,11 @@ namespace Model.Data.Storage.Firebird
                             if(creator == ServiceEnum.Firebird)
                             {
                                 Cryptor.SetService(ServiceEnum.Firebird, "");
-                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                                 Cryptor.SetService(ServiceEnum.GPS, "");
                             }
                             else
-                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
 
                         }
                         finally
@@ -3234,7 +3234,7 @@ namespace Model.Data.Storage.Firebird
                         {
                             IntPtr ptr1 = h1.AddrOfPinnedObject();
                             IntPtr ptr2 = h2.AddrOfPinnedObject();
-                            actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                         }
                         finally
                         {
@@ -3266,11 +3266,11 @@ namespace Model.Data.Storage.Firebird
                             if(encryptType == DataCryptType.Crypt_Block_4K_Old)
                             {                                
                                 Cryptor.SetService(ServiceEnum.Firebird, "");
-                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, null);
                                 Cryptor.SetService(ServiceEnum.GPS, "");
                             } 
                             else
-                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, null);
 
                             // A negative result from the native block decrypt is turned into an
                             // empty result here instead of raising the corruption error below.
@@ -3305,7 +3305,7 @@ namespace Model.Data.Storage.Firebird
             // A negative size from the native full-final decrypt means the stored bytes cannot be
             // decrypted. The case is reported as corrupted, not as a general SQL error.
             if(actual<0)
-                throw new Utils.CaseCorruptedException("Model.Error.ErrorDecryptData");
+                throw new Model.Utils.CaseCorruptedException("Model.Error.ErrorDecryptData");
             // The buffer is trimmed to the reported size, which drops any removed padding. For
             // example, 48 stored bytes that decrypt to 35 give a 35-byte array.
             byte[] result = new byte[actual];
@@ -3382,7 +3382,7 @@ namespace Model.Data.Storage.Firebird
         {
             using(FbCommand command = model.Connection.CreateCommand())
             {
-                using(FbDataReader reader = ExecuteQuery(command, model.Connection, 
+                using(FbDataReader reader = ExecuteProcedure(command, model.Connection, 
                     "SELECT * FROM GET_BINARIES_DATA", new Dictionary<string,object>()))
                 {
                     while(reader.Read())
