@@ -100,7 +100,7 @@ namespace Model.Data.Firebird {
         // stops early only when both entries are found.
         bool bSaveResult = false;
         Model.Data.Properties properties = Properties;
-        foreach(KeyValuePair<PropertyCell, PropertyCell> prop in properties) {
+        foreach(KeyValuePair<Data.PropertyCell, Data.PropertyCell> prop in properties) {
           if(prop.Key.ToString() == GALRALIX.ResourceManager.Instance.GetString("Application.MD5")) {
             hashes_.MD5 = prop.Value.ToString();
             if(bSaveResult) break;
@@ -287,7 +287,7 @@ namespace Model.Data.Firebird {
     public override System.IO.Stream ToStream() {
 
       // Every call returns a new read-only stream, and the caller owns and disposes it.
-      return new Model.Data.Firebird.BinaryStream(model_, binaryID_, AccessMode.ReadOnly);
+      return new Model.Data.Firebird.BinaryStream(model_, binaryID_, AccessMode.Read);
 
     }
 
@@ -321,7 +321,7 @@ namespace Model.Data.Firebird {
 
           try {
 
-            clone.Open(AccessMode.ReadOnly);
+            clone.Open(AccessMode.Read);
 
             Detectors.MagicDetector detector = new Detectors.MagicDetector();
 

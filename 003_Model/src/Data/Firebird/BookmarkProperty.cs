@@ -12,7 +12,7 @@ namespace Model.Data.Firebird
 
 		protected Storage.Firebird.StorageModel model_;
 		protected int id_ = -1;
-		protected List<KeyValuePair<PropertyCell, PropertyCell>> properties_ = new List<KeyValuePair<PropertyCell, PropertyCell>>();
+		protected List<KeyValuePair<Data.PropertyCell, Data.PropertyCell>> properties_ = new List<KeyValuePair<Data.PropertyCell, Data.PropertyCell>>();
 
 		#endregion // Fields
 
@@ -147,13 +147,13 @@ namespace Model.Data.Firebird
 		/// </summary>
 		void FillProperties()
 		{
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(shortDescriptionName_, shortDescription_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(detailDescriptionName_, detailDescription_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(fileNameName_, fileName_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(pathName_, path_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(textName_, text_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(addedTimestampName_, addedTimestamp_));
-			properties_.Add(new KeyValuePair<PropertyCell, PropertyCell>(editedTimestampName_, editedTimestamp_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(shortDescriptionName_, shortDescription_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(detailDescriptionName_, detailDescription_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(fileNameName_, fileName_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(pathName_, path_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(textName_, text_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(addedTimestampName_, addedTimestamp_));
+			properties_.Add(new KeyValuePair<Data.PropertyCell, Data.PropertyCell>(editedTimestampName_, editedTimestamp_));
 		}
 
 		#endregion // Instance
@@ -277,7 +277,7 @@ namespace Model.Data.Firebird
 
 		#region Properties Members
 
-		protected override IEnumerator<KeyValuePair<PropertyCell, PropertyCell>> GetCustomEnumerator()
+		protected override IEnumerator<KeyValuePair<Data.PropertyCell, Data.PropertyCell>> GetCustomEnumerator()
 		{
 			return new BookmarkPropertyEnumerator(this);
 		}
@@ -285,7 +285,7 @@ namespace Model.Data.Firebird
 		/// <summary>
 		/// Returns the live list, not a copy, and the enumerator reads straight from it.
 		/// </summary>
-		override public List<KeyValuePair<PropertyCell, PropertyCell>> Load()
+		override public List<KeyValuePair<Data.PropertyCell, Data.PropertyCell>> Load()
 		{
 			return properties_;
 		}

@@ -7,10 +7,10 @@ namespace Model.Data.Firebird
 	/// Enumerates the seven name/value pairs of a bookmark property, in the order FillProperties
 	/// adds them.
 	/// </summary>
-	public class BookmarkPropertyEnumerator : IEnumerator<KeyValuePair<PropertyCell, PropertyCell>>
+	public class BookmarkPropertyEnumerator : IEnumerator<KeyValuePair<Data.PropertyCell, Data.PropertyCell>>
 	{
 		#region Fields
-		List<KeyValuePair<PropertyCell, PropertyCell>> list_;
+		List<KeyValuePair<Data.PropertyCell, Data.PropertyCell>> list_;
 
 		int currentPosition_ = -1;
 		#endregion // Fields
@@ -27,7 +27,7 @@ namespace Model.Data.Firebird
 		#endregion // Instance
 
 		#region IEnumerator<KeyValuePair<Cell,Cell>> Members
-		public KeyValuePair<PropertyCell, PropertyCell> Current
+		public KeyValuePair<Data.PropertyCell, Data.PropertyCell> Current
 		{
 			get
 			{

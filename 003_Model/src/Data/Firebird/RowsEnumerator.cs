@@ -7,10 +7,10 @@ namespace Model.Data.Firebird
 	/// <summary>
 	/// Walks a row's cells and loads them from the database once the cached list runs out.
 	/// </summary>
-	public class RowsEnumerator : IEnumerator<Cell>
+	public class RowsEnumerator : IEnumerator<Data.Cell>
 	{
 		#region Fields
-		List<Cell> list_;
+		List<Data.Cell> list_;
 
 		StorageModel model_;
 		Row item_;
@@ -22,7 +22,7 @@ namespace Model.Data.Firebird
 		public RowsEnumerator(
 			StorageModel model,
 			Row item,
-			ref List<Cell> children)
+			ref List<Data.Cell> children)
 		{
 			model_ = model;
 			item_ = item;
@@ -33,7 +33,7 @@ namespace Model.Data.Firebird
 		#endregion // Instance
 
 		#region IEnumerator<Cell> Members
-		public Cell Current
+		public Data.Cell Current
 		{
 			get
 			{

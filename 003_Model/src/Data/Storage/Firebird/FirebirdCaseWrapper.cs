@@ -95,8 +95,8 @@ namespace Model.Data.Storage.Firebird
                     // A table node must have a GRIDS row, otherwise GetTableID throws and building
                     // the child list fails.
                     int tableID = GetTableID(model, id);
-                    Header header = new Header(model, tableID);
-                    item = Table.FromData(model, parent, header, name, id, tableID, icon, type, itemCounters, state);
+                    Data.Firebird.Header header = new Data.Firebird.Header(model, tableID);
+                    item = Data.Firebird.Table.FromData(model, parent, header, name, id, tableID, icon, type, itemCounters, state);
                     break;
 
                 case Meaning.MeaningBinary :
@@ -279,7 +279,7 @@ namespace Model.Data.Storage.Firebird
                             DataType dataType = (DataType)((int)reader["DATA_TYPE"]);
                             DataCryptType cryptType = (DataCryptType)((int)reader["DATA_CRYPT"]);
 
-                            PropertyCell propertyCell = Data.Firebird.PropertyCell.FromData(model, cellId, dataId, DecryptData(model, rawData, cryptType), dataType);
+                            Data.Firebird.PropertyCell propertyCell = Data.Firebird.PropertyCell.FromData(model, cellId, dataId, DecryptData(model, rawData, cryptType), dataType);
                             Column column = Data.Firebird.Column.FromData(model, gridId, columnId, propertyCell, type);
                             result.Add(column);
                         }
@@ -1748,23 +1748,23 @@ namespace Model.Data.Storage.Firebird
                             int cellEditedTimestampNameID = (int)reader["ID_CELL_EDITED_TIMESTAMP_NAME"];
                             int cellEditedTimestampID = (int)reader["ID_CELL_EDITED_TIMESTAMP"];
 
-                            PropertyCell cellShortDescription = GetPropertyCell(model, cellShortDescriptionID);
-                            PropertyCell cellShortDescriptionName = GetPropertyCell(model, cellShortDescriptionNameID);
-                            PropertyCell cellDetailedDescription = GetPropertyCell(model, cellDetailedDescriptionID);
-                            PropertyCell cellDetailedDescriptionName = GetPropertyCell(model, cellDetailedDescriptionNameID);
-                            PropertyCell cellFileName = GetPropertyCell(model, cellFileNameID);
-                            PropertyCell cellFileNameName = GetPropertyCell(model, cellFileNameNameID);
-                            PropertyCell cellPath = GetPropertyCell(model, cellPathID);
-                            PropertyCell cellPathName = GetPropertyCell(model, cellPathNameID);
-                            PropertyCell cellText = GetPropertyCell(model, cellTextID);
-                            PropertyCell cellTextName = GetPropertyCell(model, cellTextNameID);
-                            PropertyCell cellAddedTimestamp = GetPropertyCell(model, cellAddedTimestampID);
-                            PropertyCell cellAddedTimestampName = GetPropertyCell(model, cellAddedTimestampNameID);
-                            PropertyCell cellEditedTimestamp = GetPropertyCell(model, cellEditedTimestampID);
-                            PropertyCell cellEditedTimestampName = GetPropertyCell(model, cellEditedTimestampNameID);
+                            Data.Firebird.PropertyCell cellShortDescription = GetPropertyCell(model, cellShortDescriptionID);
+                            Data.Firebird.PropertyCell cellShortDescriptionName = GetPropertyCell(model, cellShortDescriptionNameID);
+                            Data.Firebird.PropertyCell cellDetailedDescription = GetPropertyCell(model, cellDetailedDescriptionID);
+                            Data.Firebird.PropertyCell cellDetailedDescriptionName = GetPropertyCell(model, cellDetailedDescriptionNameID);
+                            Data.Firebird.PropertyCell cellFileName = GetPropertyCell(model, cellFileNameID);
+                            Data.Firebird.PropertyCell cellFileNameName = GetPropertyCell(model, cellFileNameNameID);
+                            Data.Firebird.PropertyCell cellPath = GetPropertyCell(model, cellPathID);
+                            Data.Firebird.PropertyCell cellPathName = GetPropertyCell(model, cellPathNameID);
+                            Data.Firebird.PropertyCell cellText = GetPropertyCell(model, cellTextID);
+                            Data.Firebird.PropertyCell cellTextName = GetPropertyCell(model, cellTextNameID);
+                            Data.Firebird.PropertyCell cellAddedTimestamp = GetPropertyCell(model, cellAddedTimestampID);
+                            Data.Firebird.PropertyCell cellAddedTimestampName = GetPropertyCell(model, cellAddedTimestampNameID);
+                            Data.Firebird.PropertyCell cellEditedTimestamp = GetPropertyCell(model, cellEditedTimestampID);
+                            Data.Firebird.PropertyCell cellEditedTimestampName = GetPropertyCell(model, cellEditedTimestampNameID);
 
 
-                            BookmarkProperty property = BookmarkProperty.FromData(model, id, bookmarkID, 
+                            BookmarkProperty property = Data.Firebird.BookmarkProperty.FromData(model, id, bookmarkID, 
                                 cellShortDescriptionName, cellShortDescription, cellDetailedDescriptionName, cellDetailedDescription, 
                                 cellFileNameName, cellFileName, cellPathName, cellPath, cellTextName, cellText, cellAddedTimestampName, cellAddedTimestamp, 
                                 cellEditedTimestampName, cellEditedTimestamp);
@@ -2539,13 +2539,13 @@ namespace Model.Data.Storage.Firebird
                             int cellFileSizeNameID = (int)reader["FILESIZE_NAME"];
                             int cellFileSizeID = (int)reader["FILESIZE"];
 
-                            PropertyCell cellFullFileName = GetPropertyCell(model, cellFullFileNameID);
-                            PropertyCell cellFullFileNameName = GetPropertyCell(model, cellFullFileNameNameID);
+                            Data.Firebird.PropertyCell cellFullFileName = GetPropertyCell(model, cellFullFileNameID);
+                            Data.Firebird.PropertyCell cellFullFileNameName = GetPropertyCell(model, cellFullFileNameNameID);
 
-                            PropertyCell cellFileSize = GetPropertyCell(model, cellFileSizeID);
-                            PropertyCell cellFileSizeName = GetPropertyCell(model, cellFileSizeNameID);
+                            Data.Firebird.PropertyCell cellFileSize = GetPropertyCell(model, cellFileSizeID);
+                            Data.Firebird.PropertyCell cellFileSizeName = GetPropertyCell(model, cellFileSizeNameID);
 
-                            AttachmentProperty property = AttachmentProperty.FromData(model, propID, id, cellFullFileNameName, cellFullFileName,
+                            AttachmentProperty property = Data.Firebird.AttachmentProperty.FromData(model, propID, id, cellFullFileNameName, cellFullFileName,
                                 cellFileSizeName, cellFileSize);
                             
                             Attachment attachment = Data.Firebird.Attachment.FromData(model, id, fileName, description, property);
@@ -3475,7 +3475,7 @@ namespace Model.Data.Storage.Firebird
                             // tree item would give a NULL ID, and this cast would then fail.
                             int id = (int)reader["ID"];
                             int tableID = (int)reader["TABLE_ID"];
-                            Header header = new Header(model, tableID);
+                            Data.Firebird.Header header = new Data.Firebird.Header(model, tableID);
                             
                             // A bare table object is built only so its rows and cells can be
                             // listed. Its name, icon and counters do not affect the hash.
