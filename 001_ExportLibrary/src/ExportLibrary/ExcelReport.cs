@@ -18,7 +18,7 @@ namespace ExportLibrary
         /// their defaults.
         /// </summary>
         private object missing_ = Missing.Value;
-        private DS.ResourceManager resourceManager_ = DS.ResourceManager.Instance;
+        private GALRALIX.ResourceManager resourceManager_ = GALRALIX.ResourceManager.Instance;
         /// <summary>
         /// The keys are upper-cased sheet names, and each value counts how many times that name was
         /// requested during the current run.

@@ -502,7 +502,121 @@ namespace Model.Data
 	}
 	#endregion Table
 
+	#region Row
+	/// <summary>
+	/// A table row: its cells, loaded by the subclass, and a check state that raises
+	/// RowCheckChanged.
+	/// </summary>
+	public abstract class Row : AbstractItemModel, IEnumerable<Cell>, IComparable
+	{
+		#region Abstract methods
+		public abstract void AddCell(Cell cell);
+		public abstract Cell ItemAt(int index);
+		public abstract void Commit();
+		protected abstract IEnumerator<Cell> GetCustomEnumerator();
+		#endregion
+
+		#region Events
+		public delegate void RowCheckChangedDelegate(Row row);
+		public event RowCheckChangedDelegate RowCheckChanged;
+		#endregion
+
+		#region Fields
+		protected List<Cell> cells_ = new List<Cell>();
+		protected bool isDirty_ = false;
+		#endregion
+
+		#region Constructors
+		public Row(Table parent)
+			: base(parent, Meaning.Undefined, ModelType.Row, DataType.Undefined)
+		{
+		}
+		#endregion Constructors
+
+		public override IconType Icon
+		{
+			get { return icon_; }
+			set { icon_ = value; }
+		}
+
+		protected void OnRowCheckChanged(Row row)
+		{
+			if (RowCheckChanged != null)
+				RowCheckChanged(row);
+		}
+
+		#region IComparable Members
+		/// <summary>
+		/// Rows order by their ID, the order in which they were stored.
+		/// </summary>
+		public virtual int CompareTo(object obj)
+		{
+			return (ID.CompareTo((obj as Row).ID));
+		}
+		#endregion
+
+		#region IEnumerable<Cell> Members
+		IEnumerator<Cell> IEnumerable<Cell>.GetEnumerator()
+		{
+			return (GetCustomEnumerator());
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return (GetCustomEnumerator());
+		}
+		#endregion
+	}
+	#endregion Row
+
 	#region Column & Header
+
+	#region Column
+	/// <summary>
+	/// A table column: its header cell and column type. A column has no children.
+	/// </summary>
+	public abstract class Column : AbstractItemModel
+	{
+		#region Abstract methods
+		public abstract PropertyCell Cell
+		{
+			get;
+		}
+
+		public abstract ColumnType ColumnType
+		{
+			get;
+		}
+		#endregion
+
+		#region Fields
+		protected ColumnType columnType_;
+		#endregion
+
+		#region Constructors
+		public Column(DataType dataType, ColumnType columnType)
+			: base(null, Meaning.Undefined, ModelType.Cell, dataType)
+		{
+			columnType_ = columnType;
+		}
+		#endregion Constructors
+
+		public override int SubItemsCount
+		{
+			get { return 0; }
+		}
+
+		public override bool CanFetchMore()
+		{
+			return false;
+		}
+
+		public override void FetchMore(out AbstractItemModel model)
+		{
+			model = null;
+		}
+	}
+	#endregion Column
 
 	#region Header
 	public abstract class Header : AbstractItemModel, IEnumerable<Column>, IComparable

@@ -160,7 +160,12 @@ namespace Model.Data
 		{
 			Read,
 			Write,
-			Overwrite
+			Overwrite,
+			Append,
+			/// <summary>
+			/// Same as Read: a stream opened so can only be read.
+			/// </summary>
+			ReadOnly = Read
 		}
 		#endregion
 

@@ -26,6 +26,13 @@ namespace Model.Data.Sorter
         /// <summary>
         /// MaxCategory follows the last real category and equals their count.
         /// </summary>
-        MaxCategory
+        MaxCategory,
+        /// <summary>
+        /// Names the detector and the icons use for the same categories.
+        /// </summary>
+        Unset = NULL,
+        Undetected = Unknown,
+        Pictures = Graphics,
+        Sounds = Multimedia
     }
 }

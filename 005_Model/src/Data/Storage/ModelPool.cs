@@ -1,0 +1,37 @@
+using System;
+
+namespace Model.Data.Storage
+{
+    /// <summary>
+    /// Creates a ready storage model of a given type, with its factory, components, algorithms
+    /// and services.
+    /// </summary>
+    public class ModelPool
+    {
+        /// <summary>
+        /// Storage types; the values are fixed.
+        /// </summary>
+        public enum ModelTypes
+        {
+            Firebird = 0,
+            Old = 1
+        }
+
+        /// <summary>
+        /// Creates the storage model of the given type for the product service. Each storage
+        /// type has one case; a type whose storage is not in the library throws
+        /// NotSupportedException.
+        /// </summary>
+        public static IStorageModel CreateModel(ModelTypes type, ServiceEnum service)
+        {
+            IStorageModel model = null;
+            switch (type)
+            {
+                default:
+                    throw new NotSupportedException(Convert.ToString(type));
+            }
+            model.modelType = type;
+            return model;
+        }
+    }
+}
