@@ -16,27 +16,11 @@ namespace Model.Data.Firebird
         /// <summary>
         /// 
         /// </summary>
-        protected int id_ = -1;
-        /// <summary>
-        /// 
-        /// </summary>
         protected string fullFileName_;
         /// <summary>
         /// 
         /// </summary>
-        protected string description_;
-        /// <summary>
-        /// 
-        /// </summary>
         protected long size_;
-        /// <summary>
-        /// 
-        /// </summary>
-        protected Data.AttachmentProperty properties_;
-        /// <summary>
-        /// 
-        /// </summary>
-        protected bool isDirty_;
 
         /// <summary>
         /// A new attachment is written to the database at once: its row, the content of the
@@ -46,6 +30,7 @@ namespace Model.Data.Firebird
         {
             model_ = model;
             fullFileName_ = fileName;
+            fileName_ = Path.GetFileName(fileName);
             description_ = description;
             id_ = FirebirdCaseWrapper.AddAttachment(model_, this);
             if (sourceStream != null)
@@ -71,6 +56,7 @@ namespace Model.Data.Firebird
             model_ = model;
             id_ = id;
             fullFileName_ = fileName;
+            fileName_ = Path.GetFileName(fileName);
             description_ = description;
             properties_ = property;
         }
@@ -84,27 +70,11 @@ namespace Model.Data.Firebird
         }
 
         /// <summary>
-        /// 
-        /// </summary>
-        public override int ID
-        {
-            get { return id_; }
-        }
-
-        /// <summary>
         /// The full name of the file as it was attached.
         /// </summary>
         public string FullFileName
         {
             get { return fullFileName_; }
-        }
-
-        /// <summary>
-        /// 
-        /// </summary>
-        public override string FileName
-        {
-            get { return Path.GetFileName(fullFileName_); }
         }
 
         /// <summary>
@@ -116,47 +86,11 @@ namespace Model.Data.Firebird
         }
 
         /// <summary>
-        /// The change is written on Commit.
-        /// </summary>
-        public override string Description
-        {
-            get { return description_; }
-            set
-            {
-                if (description_ != value)
-                {
-                    isDirty_ = true;
-                }
-                description_ = value;
-            }
-        }
-
-        /// <summary>
-        /// 
-        /// </summary>
-        public override string CreationTime
-        {
-            get { return properties_.CreationTime; }
-        }
-
-        /// <summary>
-        /// 
-        /// </summary>
-        public override Data.Properties Properties
-        {
-            get { return properties_; }
-        }
-
-        /// <summary>
-        /// 
+        /// Stores the description.
         /// </summary>
         public override void Commit()
         {
-            if (isDirty_)
-            {
-                FirebirdCaseWrapper.UpdateAttachment(model_, this);
-                isDirty_ = false;
-            }
+            FirebirdCaseWrapper.UpdateAttachment(model_, this);
         }
     }
 }

@@ -287,7 +287,7 @@ namespace Model.Data.Firebird {
     public override System.IO.Stream ToStream() {
 
       // Every call returns a new read-only stream, and the caller owns and disposes it.
-      return new Model.Data.Firebird.BinaryStream(model_, binaryID_, AccessMode.Read);
+      return new Model.Data.Firebird.BinaryStream(model_, binaryID_, AccessMode.ReadOnly);
 
     }
 
@@ -321,7 +321,7 @@ namespace Model.Data.Firebird {
 
           try {
 
-            clone.Open(AccessMode.Read);
+            clone.Open(AccessMode.ReadOnly);
 
             Detectors.MagicDetector detector = new Detectors.MagicDetector();
 

@@ -32,7 +32,7 @@ namespace Model.Data.Firebird {
 
       model_ = model;
       id_ = 0;
-      icon_ = IconType.Unknown;
+      icon_ = IconType.Folder;
       checkState_ = CheckState.Unchecked;
 
       if(null != parent) id_ = FirebirdCaseWrapper.AddTreeItem(model_, parent.ID, title, icon_, meaning, type);

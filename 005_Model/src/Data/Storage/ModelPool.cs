@@ -27,6 +27,10 @@ namespace Model.Data.Storage
             IStorageModel model = null;
             switch (type)
             {
+                case ModelTypes.Firebird:
+                    model = new Firebird.StorageModel(new Firebird.Factory.ComponentFactory(), new Model.Data.Components.Firebird.Components(),
+                        new Model.Algorithms.Firebird.AlgorithmsCollection(), service, new Model.Services.Firebird.Services());
+                    break;
                 default:
                     throw new NotSupportedException(Convert.ToString(type));
             }

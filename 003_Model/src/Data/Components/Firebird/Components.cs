@@ -1,5 +1,4 @@
 using Model.Data.Storage.Firebird;
-using Model.Back;
 
 namespace Model.Data.Components.Firebird
 {
