@@ -130,6 +130,22 @@ namespace Tests.Firebird
         }
 
         [Fact]
+        public void ACaseOnANonAsciiPathIsCreatedAndOpenedThroughAFileLink()
+        {
+            string folder = PathOf("\u0434\u0435\u043b\u043e");
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "\u0441\u043b\u0443\u0447\u0430\u0439.fdb");
+            StorageModel model = NewModel();
+            Assert.True(model.New(path));
+            model.Factory.CreateTreeNode(model.Root, "Phone", Meaning.SeizedObject);
+            Assert.True(model.Save());
+            model.Close();
+            Assert.True(model.Open(path));
+            Assert.Equal(new[] { "Phone" }, model.Root.Select(Name));
+            Assert.Equal(new[] { path }, Directory.GetFiles(folder));
+        }
+
+        [Fact]
         public void TreeTablesBinariesAndPropertiesReadBackAfterReopen()
         {
             StorageModel model = NewCase("tree.fdb");
@@ -148,6 +164,7 @@ namespace Tests.Firebird
                 stream.Write(Png(), 0, Png().Length);
             phone.Properties.Insert("Owner", "John");
             calls.CheckState = CheckState.Checked;
+            calls.InternalInfo = new InternalInfo((PluginIdEnum)7) { FeatureName = "Calls", FullAcquired = false };
             phone.GetPath().FullBaseName = "Phone 1";
             Assert.True(model.Save());
             model.Close();
@@ -159,6 +176,8 @@ namespace Tests.Firebird
             Assert.Equal(2, model.Factory.Utils.GetSignificantSubItems(phone1));
             Table table = phone1.OfType<Table>().Single();
             Assert.Equal(CheckState.Checked, table.CheckState);
+            Assert.Equal("Calls", table.InternalInfo.FeatureName);
+            Assert.False(table.InternalInfo.FullAcquired);
             Assert.Equal(new[] { "Number", "Length", "When" }, table.Header.Select(column => column.Cell.ToString()));
             Assert.Equal(1, table.SubItemsCount);
             List<Cell> cells = table.ItemAt(0).ToList();
@@ -219,6 +238,7 @@ namespace Tests.Firebird
             Assert.Equal("photo.png", stored.Title);
             using (Stream stream = sorter.GetReadStream("photo-thumb"))
                 Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(stream));
+            Assert.Equal(photo.ID, sorter.GetAllBinaries().Single().dsItemId);
             Binary binary = (Binary)((TreeItem)model.Root.Single()).Single();
             using (Stream stream = binary.ToStream())
                 Assert.Equal(Png(), ReadAll(stream));
