@@ -55,19 +55,29 @@ namespace Tests.Firebird
         }
 
         /// <summary>
-        /// Runs SQL on a closed case behind the model's back.
+        /// Runs SQL on a closed case behind the model's back, through the file link a non-ASCII path needs.
         /// </summary>
-        static void Execute(string path, string sql)
+        static void Execute(string path, string sql, bool writable = true)
         {
-            Model.Data.Firebird.Utils.ModelUtils.SetAccessMode(Connection + path, false);
-            using (FbConnection connection = new FbConnection(Connection + path))
+            string link;
+            Model.FileLinker.FileLinker.GetFileLink(path, out link);
+            try
             {
-                connection.Open();
-                using (FbCommand command = connection.CreateCommand())
+                if (writable)
+                    Model.Data.Firebird.Utils.ModelUtils.SetAccessMode(Connection + link, false);
+                using (FbConnection connection = new FbConnection(Connection + link))
                 {
-                    command.CommandText = sql;
-                    command.ExecuteNonQuery();
+                    connection.Open();
+                    using (FbCommand command = connection.CreateCommand())
+                    {
+                        command.CommandText = sql;
+                        command.ExecuteNonQuery();
+                    }
                 }
+            }
+            finally
+            {
+                Model.FileLinker.FileLinker.DeleteFileLink();
             }
         }
 
@@ -294,10 +304,11 @@ namespace Tests.Firebird
         }
 
         [Fact]
-        public void UpdaterBringsAnOlderCaseToTheLatestVersion()
+        public void UpdaterBringsAnOlderCaseToTheLatestVersionAndLeavesItReadOnly()
         {
-            string path = PathOf("old.fdb");
-            StorageModel model = NewCase("old.fdb");
+            string path = PathOf("\u0441\u0442\u0430\u0440\u044b\u0439.fdb");
+            StorageModel model = NewModel();
+            Assert.True(model.New(path));
             Binary photo = model.Factory.CreateBinary(model.Factory.CreateTreeNode(model.Root, "Phone", Meaning.SeizedObject), "photo.png");
             Bookmark bookmark = model.Factory.CreateBookmark(photo, null, "Face");
             bookmark.Properties = model.Factory.CreateBookmarkProperty(bookmark);
@@ -312,6 +323,8 @@ namespace Tests.Firebird
             Assert.True(updater.CanUpdate(path));
             updater.Run(path);
             Assert.False(updater.NeedToUpdate(path));
+            Assert.True(NewCase("\u043d\u043e\u0432\u044b\u0439.fdb").Save());
+            Assert.Throws<FbException>(() => Execute(path, "UPDATE VERSION SET FILE_VERSION = FILE_VERSION", false));
             Assert.True(model.Open(path));
             Assert.Equal(latest, model.Version);
             Assert.True(model.Services.HashManager.ValidateDatabase());

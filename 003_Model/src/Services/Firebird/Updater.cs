@@ -98,6 +98,7 @@ namespace Model.Services.Firebird
 					connection.Dispose();
 					connection = null;
 				}
+				FileLinker.FileLinker.DeleteFileLink();
 			}
 
 			return canUpdate;
@@ -139,6 +140,7 @@ namespace Model.Services.Firebird
 					connection.Dispose();
 					connection = null;
 				}
+				FileLinker.FileLinker.DeleteFileLink();
 			}
 
 			return needToUpdate;
