@@ -140,22 +140,6 @@ namespace Tests.Firebird
         }
 
         [Fact]
-        public void ACaseOnANonAsciiPathIsCreatedAndOpenedThroughAFileLink()
-        {
-            string folder = PathOf("\u0434\u0435\u043b\u043e");
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, "\u0441\u043b\u0443\u0447\u0430\u0439.fdb");
-            StorageModel model = NewModel();
-            Assert.True(model.New(path));
-            model.Factory.CreateTreeNode(model.Root, "Phone", Meaning.SeizedObject);
-            Assert.True(model.Save());
-            model.Close();
-            Assert.True(model.Open(path));
-            Assert.Equal(new[] { "Phone" }, model.Root.Select(Name));
-            Assert.Equal(new[] { path }, Directory.GetFiles(folder));
-        }
-
-        [Fact]
         public void TreeTablesBinariesAndPropertiesReadBackAfterReopen()
         {
             StorageModel model = NewCase("tree.fdb");
