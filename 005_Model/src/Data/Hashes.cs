@@ -10,7 +10,7 @@ namespace Model.Data
 		/// <summary>
 		/// Name of the MD5 property.
 		/// </summary>
-		public static string nameMD5 = "MD5";
+		public const string nameMD5 = "MD5";
 
 		private string md5_ = string.Empty;
 		private string sha1_ = string.Empty;
