@@ -9,11 +9,14 @@ using Model.Data;
 
 using GALRALIX.DatabaseModel.Database;
 using GALRALIX.DatabaseModel.Storage;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 using GALRALIX.DatabaseModel.Collections;
 using GALRALIX.DatabaseModel.Disk;
 
 using Foundation.Diagnostics;
+
+using ExportLibrary;
+using NodeTypeEnum = Model.Data.IconType;
 
 namespace GALRALIX.DatabaseModel
 {

@@ -6,7 +6,7 @@ using Model.Data;
 using GALRALIX.DatabaseModel.Disk;
 using Foundation;
 using Foundation.Diagnostics;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 
 namespace GALRALIX.DatabaseModel.Database
 {

@@ -3,7 +3,6 @@ using GALRALIX.DatabaseModel.Xml;
 using GALRALIX.DatabaseModel.Collections;
 
 
-using Common = GALRALIX.DatabaseModel.Program;
 
 namespace GALRALIX.DatabaseModel.Database
 {

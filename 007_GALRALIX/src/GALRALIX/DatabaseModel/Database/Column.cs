@@ -1,7 +1,6 @@
 using System;
 
 using GALRALIX.DatabaseModel.Database;
-using GALRALIX.DatabaseModel.Tools.Exception;
 
 namespace GALRALIX.DatabaseModel.Database
 {

@@ -1,3 +1,5 @@
+using Model.Data.Sorter;
+
 namespace GALRALIX.DatabaseModel.Database
 {
 	using System;

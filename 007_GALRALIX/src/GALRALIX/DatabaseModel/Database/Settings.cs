@@ -2,6 +2,7 @@ using System;
 using GALRALIX.DatabaseModel.Collections;
 using System.Collections;
 using System.Xml.Serialization;
+using Model.Data;
 
 namespace GALRALIX.DatabaseModel.Database
 {
@@ -19,7 +20,6 @@ namespace GALRALIX.DatabaseModel.Database
         /// The array of column settings is left out of Clone; only the check state and a deep copy
         /// of the property node are carried over.
         /// </summary>
-        [XmlElement("GridColumnSettings", typeof(GridColumnSettings))]
         private ArrayList gridColumnsSettings_;
 
 		#endregion Fields
@@ -40,6 +40,7 @@ namespace GALRALIX.DatabaseModel.Database
 			set{ property = value;} 
 		}
 
+        [XmlElement("GridColumnSettings", typeof(GridColumnSettings))]
         public ArrayList GridColumnsSettings
         {
             get { return gridColumnsSettings_; }

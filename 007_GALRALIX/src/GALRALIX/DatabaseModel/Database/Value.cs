@@ -4,13 +4,13 @@ using System.Text;
 using System.Xml.Serialization;
 using System.IO;
 using GALRALIX.DatabaseModel.Storage;
-using GALRALIX.ClassLib;
 using GALRALIX.DatabaseModel.Disk;
 using System.Drawing;
 using Foundation;
 using Foundation.Diagnostics;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 using Model.Data;
+using Exception = System.Exception;
 
 namespace GALRALIX.DatabaseModel.Database
 {
@@ -340,7 +340,7 @@ namespace GALRALIX.DatabaseModel.Database
                 }
                 else
                 {
-                    LDOStorage.Stream ldoStream = node.ExtStorage.CreateStream();
+                    Disk.LDOStorage.Stream ldoStream = node.ExtStorage.CreateStream();
                     offset_ = ldoStream.StreamOffset;
                     extStream = ldoStream;
                     // Content is encrypted on write; OpenStream reads it back through

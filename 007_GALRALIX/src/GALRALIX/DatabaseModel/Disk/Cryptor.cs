@@ -3,7 +3,7 @@ namespace GALRALIX.DatabaseModel.Disk
 	using System;
 	using System.Runtime.InteropServices;
 
-	using Model.Data;
+	using global::Model.Data;
 
 	/// <summary>
 	/// Класс реализует шифрование.

@@ -13,7 +13,7 @@ using GALRALIX.DatabaseModel.Storage;
 using Model.Data;
 using Model.Utils;
 
-using Common = GALRALIX.DatabaseModel.Program;
+using Exception = System.Exception;
 
 using Foundation.Diagnostics;
 using Foundation;
@@ -256,6 +256,7 @@ namespace GALRALIX.DatabaseModel.Disk
 		{
 			string version = GetVersionHash(_versionEx);
 			StreamWriter sw = new StreamWriter(fileName);
+			sw.NewLine = "\r\n"; // the two characters GetFileVersionHash drops, on every platform
 			sw.WriteLine(version);
 			sw.Close();
 		}

@@ -7,6 +7,8 @@ using GALRALIX.DatabaseModel.Collections;
 using GALRALIX.DatabaseModel.Disk;
 using ServiceEnum = Model.Data.ServiceEnum;
 using Hashes = Model.Data.Hashes;
+using NodeTypeEnum = Model.Data.IconType;
+using Exception = System.Exception;
 
 namespace GALRALIX.DatabaseModel.OldConvertors
 {

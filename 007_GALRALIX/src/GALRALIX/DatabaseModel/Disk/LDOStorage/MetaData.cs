@@ -19,10 +19,10 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
         }
 
 
-        protected abstract void SaveData(Stream file);
-        protected abstract void LoadData(Stream file);
+        protected abstract void SaveData(System.IO.Stream file);
+        protected abstract void LoadData(System.IO.Stream file);
 
-        public void Save(Stream file)
+        public void Save(System.IO.Stream file)
         {
             BinaryWriter writer = new BinaryWriter(file);
 
@@ -33,7 +33,7 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
             SaveData(file);
         }
 
-        public void Load(Stream file)
+        public void Load(System.IO.Stream file)
         {
             BinaryReader reader = new BinaryReader(file);
 

@@ -14,7 +14,7 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
             Length = 4;
         }
 
-        protected override void LoadData(Stream file)
+        protected override void LoadData(System.IO.Stream file)
         {
             BinaryReader reader = new BinaryReader(file);
 
@@ -23,7 +23,7 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
             this.version_ = reader.ReadInt32();
         }
 
-        protected override void SaveData(Stream file)
+        protected override void SaveData(System.IO.Stream file)
         {
             BinaryWriter writer = new BinaryWriter(file);
 

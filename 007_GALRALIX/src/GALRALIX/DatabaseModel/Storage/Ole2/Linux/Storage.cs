@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace GALRALIX.DatabaseModel.Storage.Ole2.Linux
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using IStream = System.Runtime.InteropServices.ComTypes.IStream;
 
 namespace GALRALIX.DatabaseModel.Storage.Ole2.Windows
 {
