@@ -20,7 +20,7 @@ namespace GALRALIX.DatabaseModel.Database
         /// The array of column settings is left out of Clone; only the check state and a deep copy
         /// of the property node are carried over.
         /// </summary>
-        private ArrayList gridColumnsSettings_;
+        private ArrayList gridColumnsSettings_ = new ArrayList();
 
 		#endregion Fields
 		#region Methods

@@ -740,10 +740,10 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
             string name = MyConvert.CleanString(nameTemp);
             string path = "";
 
-            // The separator of the local platform splits the name into a path that keeps its
-            // trailing separator and a bare name. For example, "a\b\c.txt" gives path "a\b\" and
-            // name "c.txt".
-            int index = name.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            // The device's separator, a backslash on every platform, splits the name into a path
+            // that keeps its trailing separator and a bare name. For example, "a\b\c.txt" gives
+            // path "a\b\" and name "c.txt".
+            int index = name.LastIndexOf('\\');
             if( index != -1) 
             {
                 path = name.Substring(0, index + 1);

@@ -302,7 +302,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
         {
             Node node = root;
             Node newNode = null;
-            string[] nodeNames = path.Split(Path.DirectorySeparatorChar);
+            string[] nodeNames = path.Split('\\'); // device paths, as LoadedEntity split them
 
             foreach (string nodeName in nodeNames)
             {

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using GALRALIX.DatabaseModel;
+using GALRALIX.DatabaseModel.Database;
+using GALRALIX.DatabaseModel.Disk;
+using GALRALIX.DatabaseModel.OldConvertors;
+using GALRALIX.DatabaseModel.Storage;
+using Model.Data;
+using Xunit;
+
+namespace BackEnd.Tests.Old
+{
+    [Collection("Old case")]
+    public class PdaConvertorTests : OldCase
+    {
+        static void Field(BinaryWriter writer, string text, int size)
+        {
+            byte[] bytes = new byte[size];
+            Encoding.ASCII.GetBytes(text, 0, text.Length, bytes, 0);
+            writer.Write(bytes);
+        }
+
+        /// <summary>A descriptor as LoadedEntity.GetInstance reads it for a Windows CE backup.</summary>
+        static void Entity(BinaryWriter writer, string name, uint more, int size, string stream)
+        {
+            Field(writer, "", 5);
+            writer.Write(more);
+            writer.Write(new byte[2 + 2 + 4 + 4 + 2 + 4 + 4 + 4]);
+            writer.Write(MyConvert.NO_BACKUP);
+            writer.Write((ushort)0);
+            Field(writer, name, 260);
+            writer.Write(new byte[2 + 4]);
+            Field(writer, "", 40);
+            Field(writer, "", 12);
+            writer.Write(size);
+            Field(writer, stream, 10);
+            writer.Write(0u);
+        }
+
+        static byte[] Encrypt(byte[] data)
+        {
+            byte[] buffer = new byte[data.Length + Cryptor.BlockSize];
+            GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            int size = Cryptor.EncryptData(data, pin.AddrOfPinnedObject());
+            pin.Free();
+            Array.Resize(ref buffer, size);
+            return buffer;
+        }
+
+        void MakeBackup(string file, bool encrypted)
+        {
+            MemoryStream main = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(main);
+            Field(writer, "PDAW", 5);
+            writer.Write(5u);
+            writer.Write(new byte[16]);
+            writer.Write(2u);
+            Entity(writer, "Documents\\a.txt", 0, 5, "D1");
+            Entity(writer, "Contacts", 2, 3, "Small");
+
+            Cryptor.SetService(ServiceEnum.None, "");
+            IWrapper backup = Factory.Instance.CreateWrapper();
+            backup.CreateStorage(file);
+            foreach (var stream in new[] { Tuple.Create("MainData", main.ToArray()), Tuple.Create("D1", Encoding.ASCII.GetBytes("hello")), Tuple.Create("Small", Encoding.ASCII.GetBytes("0123456789abc")) })
+                backup.SaveToStream(stream.Item1, encrypted ? Encrypt(stream.Item2) : stream.Item2);
+            backup.CloseStorage();
+        }
+
+        static string Text(Node node)
+        {
+            Value value = (Value)node.DataEntity;
+            value.OpenStream();
+            try
+            {
+                return new StreamReader(value.Stream).ReadToEnd();
+            }
+            finally
+            {
+                value.CloseStream();
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ConvertFileBuildsTheDeviceTreeInANewCase(bool encrypted)
+        {
+            string data = PathOf("phone.pds");
+            MakeBackup(PathOf("phone.backup"), encrypted);
+
+            new PDAConvertor().ConvertFile(data, PathOf("phone.backup"));
+            Common.Model.Database = data;
+            Reopen();
+
+            Node device = Common.Data.Root.Nodes[0];
+            Assert.Equal("WindowsCE/PocketPC", device.Title);
+            Assert.Equal("PocketPC Vendor", ((GridValue)device.Property.DataEntity).Rows[0].Values[1].Link);
+            Node file = device.Nodes[0].Nodes[0].Nodes[0];
+            Assert.Equal(new[] { "Files", "Documents", "a.txt" }, new[] { device.Nodes[0].Title, device.Nodes[0].Nodes[0].Title, file.Title });
+            Assert.Equal("hello", Text(file));
+            Assert.Equal("Databases", device.Nodes[1].Title);
+            Assert.Equal("Contacts", device.Nodes[1].Nodes[0].Title);
+            Assert.Equal("abc", Text(device.Nodes[1].Nodes[0]));
+        }
+    }
+}
