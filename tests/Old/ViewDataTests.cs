@@ -32,6 +32,7 @@ namespace BackEnd.Tests.Old
             Common.Model.New(PathOf("B.pds"));
             Node node = Common.Data.AddNode("Device", true);
             Common.Data.SetTypes(node);
+            node.Settings.GridColumnsSettings.Add(new GridColumnSettings { IsSortedColumn = true });
             View view = Common.View;
 
             view.AddBookmark(NewBookmark("zeta", node));
@@ -66,6 +67,7 @@ namespace BackEnd.Tests.Old
 
             Assert.Equal(new[] { "alpha", "zeta" }, new[] { view.GetBookmarks()[0].Title, view.GetBookmarks()[1].Title });
             Assert.Same(Common.Data.Root.Nodes[0], view.GetBookmarks()[0].Node);
+            Assert.False(((GridColumnSettings)Assert.Single(Common.Data.Root.Nodes[0].Settings.GridColumnsSettings)).IsSortedColumn);
             Assert.Equal(9, view.GetBookmarks()[1].Selection.End);
             Assert.Single(view.Attachments);
             Assert.Equal("a note", view.Attachments[0].Description);
