@@ -5,7 +5,7 @@ using Model.Data;
 using Xunit;
 using Bookmark = GALRALIX.DatabaseModel.Database.Bookmark;
 using DataType = GALRALIX.DatabaseModel.DataType;
-using FindResult = Model.Data.FindResult;
+using FindResult = GALRALIX.DatabaseModel.Database.FindResult;
 
 namespace BackEnd.Tests.Old
 {
@@ -51,7 +51,9 @@ namespace BackEnd.Tests.Old
             view.AddAttachment(new Attachment(attached, "dropped"));
             view.DeleteAttachment(view.Attachments[1]);
 
-            view.AddFindResult(new FindResult());
+            FindResult found = new FindResult();
+            found.AddNode(node);
+            view.AddFindResult(found);
             GridValue caseGrid = new GridValue();
             caseGrid.AddColumn("Name");
             caseGrid.AddRow();
@@ -73,7 +75,7 @@ namespace BackEnd.Tests.Old
             Assert.Equal("a note", view.Attachments[0].Description);
             using (StreamReader reader = new StreamReader(view.Attachments[0].GetStream()))
                 Assert.Equal("attached text", reader.ReadToEnd());
-            Assert.Single(view.FindResults);
+            Assert.Equal("Device", Assert.Single(Assert.Single(view.FindResults).Nodes).Title);
             Assert.Equal("Case 12", view.CaseInfo.GridValue.Rows[0].Values[0].Link);
             Assert.Equal("*.txt", view.SearchSettings.FileMask);
             Assert.Equal(13, Common.SortedData.Categories.Count);
