@@ -3,6 +3,8 @@ using GALRALIX.DatabaseModel;
 using GALRALIX.DatabaseModel.Database;
 using Model.Data;
 using Xunit;
+using Row = GALRALIX.DatabaseModel.Database.Row;
+using Column = GALRALIX.DatabaseModel.Database.Column;
 using DataType = GALRALIX.DatabaseModel.DataType;
 
 namespace BackEnd.Tests.Old

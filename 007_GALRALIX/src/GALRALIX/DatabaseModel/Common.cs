@@ -1,4 +1,5 @@
 using Model.Data;
+using Model.Services;
 
 using GALRALIX.DatabaseModel.Database;
 using GALRALIX.DatabaseModel.Disk;

@@ -17,6 +17,8 @@ using Foundation.Diagnostics;
 
 using ExportLibrary;
 using NodeTypeEnum = Model.Data.IconType;
+using Column = GALRALIX.DatabaseModel.Database.Column;
+using Row = GALRALIX.DatabaseModel.Database.Row;
 
 namespace GALRALIX.DatabaseModel
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Model.Data;
 
 namespace GALRALIX.DatabaseModel.Database
 {
