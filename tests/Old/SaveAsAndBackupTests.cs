@@ -1,6 +1,7 @@
 using System.IO;
 using GALRALIX.DatabaseModel;
 using GALRALIX.DatabaseModel.Disk;
+using Model.Utils;
 using Xunit;
 
 namespace BackEnd.Tests.Old
@@ -39,6 +40,18 @@ namespace BackEnd.Tests.Old
             Common.Model.Rollback();
             Assert.Equal("Kept", Assert.Single(Common.Data.Root.Nodes).Title);
             Assert.DoesNotContain("B.pds.backup", Names());
+        }
+
+        [Fact]
+        public void OpenRefusesAFileSetWithoutItsVersionMarker()
+        {
+            Common.Model.New(PathOf("B.pds"));
+            Common.Model.Close();
+            File.Delete(PathOf("B.vrs"));
+
+            ModelException error = Assert.Throws<ModelException>(() => Common.Model.Open(PathOf("B.pds")));
+            Assert.Equal("Application.CaseOpeningError", error.Message);
+            Assert.Equal(string.Empty, Common.Model.Database);
         }
 
         string[] Names()
