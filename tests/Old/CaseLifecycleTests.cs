@@ -3,6 +3,7 @@ using GALRALIX.DatabaseModel;
 using GALRALIX.DatabaseModel.Database;
 using Model.Data;
 using Xunit;
+using Bookmark = GALRALIX.DatabaseModel.Database.Bookmark;
 using Row = GALRALIX.DatabaseModel.Database.Row;
 using Column = GALRALIX.DatabaseModel.Database.Column;
 using DataType = GALRALIX.DatabaseModel.DataType;
@@ -79,6 +80,26 @@ namespace BackEnd.Tests.Old
             GridValue readGrid = (GridValue)read.Nodes[3].DataEntity;
             Assert.Equal("a.txt", readGrid.GetValue(readGrid.Columns["Name"], readGrid.Rows[0]).Link);
             Assert.Equal(42, readGrid.GetValue(readGrid.Columns["Size"], readGrid.Rows[0]).Number);
+        }
+
+        [Fact]
+        public void SaveDropsDeletedNodesAndKeepsTheViewOfTheOthers()
+        {
+            Common.Model.New(PathOf("B.pds"));
+            Node gone = Common.Data.AddNode("Gone", true);
+            Node kept = Common.Data.AddNode("Kept", true);
+            Common.Data.SetTypes(gone);
+            Common.Data.SetTypes(kept);
+            kept.Settings.CheckState = CheckState.Checked;
+            Common.View.AddBookmark(new Bookmark { Title = "mark", Node = kept });
+
+            gone.Deleted = true;
+            Common.Model.Save();
+            Reopen();
+
+            Node read = Assert.Single(Common.Data.Root.Nodes);
+            Assert.Equal(CheckState.Checked, read.Settings.CheckState);
+            Assert.Same(read, Assert.Single(Common.View.GetBookmarks()).Node);
         }
     }
 }

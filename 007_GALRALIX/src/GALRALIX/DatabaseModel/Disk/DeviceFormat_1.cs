@@ -694,10 +694,12 @@ namespace GALRALIX.DatabaseModel.Disk
 
 				string dbPathName = filePath + fileName + DOCUMENT;
 
-				// When ClearDatabase changed the database, it is closed and reopened instead of
-				// saving the view directly.
+				// When ClearDatabase changed the database, the view is saved with the settings of
+				// the cleared tree, and the database is closed and reopened.
 				if (dbChanged)
 				{
+					Common.View.UpdateSettings();
+					SaveView(Common.View);
 					Close();
 					Open(name);
 				}
