@@ -2539,11 +2539,11 @@ namespace Model.Data.Storage.Firebird
                             int cellFileSizeNameID = (int)reader["FILESIZE_NAME"];
                             int cellFileSizeID = (int)reader["FILESIZE"];
 
-                            Data.Firebird.PropertyCell cellFullFileName = GetPropertyCell(model, cellFullFileNameID);
-                            Data.Firebird.PropertyCell cellFullFileNameName = GetPropertyCell(model, cellFullFileNameNameID);
+                            PropertyCell cellFullFileName = GetPropertyCell(model, cellFullFileNameID);
+                            PropertyCell cellFullFileNameName = GetPropertyCell(model, cellFullFileNameNameID);
 
-                            Data.Firebird.PropertyCell cellFileSize = GetPropertyCell(model, cellFileSizeID);
-                            Data.Firebird.PropertyCell cellFileSizeName = GetPropertyCell(model, cellFileSizeNameID);
+                            PropertyCell cellFileSize = GetPropertyCell(model, cellFileSizeID);
+                            PropertyCell cellFileSizeName = GetPropertyCell(model, cellFileSizeNameID);
 
                             AttachmentProperty property = Data.Firebird.AttachmentProperty.FromData(model, propID, id, cellFullFileNameName, cellFullFileName,
                                 cellFileSizeName, cellFileSize);
