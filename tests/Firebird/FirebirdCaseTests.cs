@@ -176,7 +176,7 @@ namespace Tests.Firebird
             Assert.Equal(1, table.SubItemsCount);
             List<Cell> cells = table.ItemAt(0).ToList();
             Assert.Equal("+123", cells[0].ToString());
-            Assert.Equal(42, BitConverter.ToInt32(cells[1].ToArray(), 0));
+            Assert.Equal(42, cells[1].ToInt32());
             Assert.Equal(2020, cells[2].ToDateTime().InternalDateTime.Year);
             Binary binary = phone1.OfType<Binary>().Single();
             Assert.Equal(IconType.LongImage, binary.Icon);
@@ -187,7 +187,7 @@ namespace Tests.Firebird
             Assert.Equal("John", phone1.Properties.Single(pair => pair.Key.ToString() == "Owner").Value.ToString());
             Assert.Same(binary, model.Root.ExpandPath(binary.GetPath()));
         }
-    
+
         [Fact]
         public void BookmarksAttachmentsCaseInfoAndSorterReadBack()
         {
