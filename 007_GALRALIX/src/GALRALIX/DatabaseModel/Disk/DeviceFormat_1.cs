@@ -13,7 +13,7 @@ using GALRALIX.DatabaseModel.Storage;
 using Model.Data;
 using Model.Utils;
 
-using Common = GALRALIX.DatabaseModel.Program;
+using Exception = System.Exception;
 
 using Foundation.Diagnostics;
 using Foundation;
@@ -256,6 +256,7 @@ namespace GALRALIX.DatabaseModel.Disk
 		{
 			string version = GetVersionHash(_versionEx);
 			StreamWriter sw = new StreamWriter(fileName);
+			sw.NewLine = "\r\n"; // the two characters GetFileVersionHash drops, on every platform
 			sw.WriteLine(version);
 			sw.Close();
 		}
@@ -693,10 +694,12 @@ namespace GALRALIX.DatabaseModel.Disk
 
 				string dbPathName = filePath + fileName + DOCUMENT;
 
-				// When ClearDatabase changed the database, it is closed and reopened instead of
-				// saving the view directly.
+				// When ClearDatabase changed the database, the view is saved with the settings of
+				// the cleared tree, and the database is closed and reopened.
 				if (dbChanged)
 				{
+					Common.View.UpdateSettings();
+					SaveView(Common.View);
 					Close();
 					Open(name);
 				}
