@@ -27,6 +27,10 @@ namespace Model.Data.Storage
             IStorageModel model = null;
             switch (type)
             {
+                case ModelTypes.Old:
+                    model = new Old.StorageModel(new Old.Factory.ComponentFactory(), new Model.Data.Components.Old.Components(),
+                        new Model.Algorithms.Old.AlgorithmsCollection(), service, new Model.Services.Old.Services());
+                    break;
                 default:
                     throw new NotSupportedException(Convert.ToString(type));
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Model.Data;
 using Model.Data.Old;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 using GALRALIX.DatabaseModel.Database;
 using Model.Data.Storage.Old;
 

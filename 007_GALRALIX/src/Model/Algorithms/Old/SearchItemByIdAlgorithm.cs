@@ -1,7 +1,7 @@
 using System;
 using Model.Data;
 using GALRALIX.DatabaseModel.Database;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 using Model.Data.Old;
 using Model.Data.Storage.Old;
 
@@ -58,8 +58,9 @@ namespace Model.Algorithms.Old
         #endregion
 
         /// <summary>
-        /// Depth-first search by node reference. Only bookmark, place and property items have
-        /// children to visit; binaries and tables are leaves. Any other meaning throws.
+        /// Depth-first search by node reference. Bookmark, place, property, root, data-list and
+        /// folder items have children to visit; binaries and tables are leaves. Any other meaning
+        /// throws.
         /// </summary>
         private Model.Data.TreeItem FindNode(Model.Data.TreeItem root, Node oldNode)
         {
@@ -69,6 +70,8 @@ namespace Model.Algorithms.Old
                 case Meaning.Bookmark:
                 case Meaning.ItemPlace:
                 case Meaning.Property:
+                case Meaning.INDIVIDUALLY:
+                case Meaning.DataList:
                     if ((root as Model.Data.Old.TreeItem).Node == oldNode)
                     {
                         result = root;
@@ -91,6 +94,9 @@ namespace Model.Algorithms.Old
                     }
                     break;
                 case Meaning.Table:
+                    // Folders are shown with the table meaning too.
+                    if (root is Model.Data.Old.TreeItem)
+                        goto case Meaning.Property;
                     if ((root as Model.Data.Old.Table).Node == oldNode)
                     {
                         result = root;

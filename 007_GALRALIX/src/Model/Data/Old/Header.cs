@@ -28,8 +28,7 @@ namespace Model.Data.Old
 
         public override Model.Data.Column ItemAt( int index )
         {
-            // Any valid index triggers a full refetch, so each call rebuilds the whole column
-            // list.
+            // Any valid index triggers a fetch, which builds the column list once.
             if( index >= 0 && index < SubItemsCount )
             {
                 AbstractItemModel model = null;
@@ -95,8 +94,8 @@ namespace Model.Data.Old
                     model = columns_[ columns_.Count - 1 ];
                 else
                     model = null;
+                return;
             }
-            // Always rebuilds from scratch, which overwrites the model chosen above.
             columns_.Clear();
             ColumnsCollection cc = ( node_.DataEntity as GridValue ).Columns;
             RowsCollection rowsColl = ( node_.DataEntity as GridValue ).Rows; ;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GALRALIX.DatabaseModel.Database;
-using GALRALIX.DatabaseModel.Common;
+using static GALRALIX.DatabaseModel.Common;
 using System.Text;
 using System.Drawing;
 using System.IO;
@@ -150,7 +150,7 @@ namespace Model.Data.Old
                         array = new Byte[stream.Length];
                         using (MemoryStream arrayStream = new MemoryStream(array))
                         {
-                            Utils.Utils.Copy(stream, arrayStream);
+                            GALRALIX.DatabaseModel.Disk.Utils.Copy(stream, arrayStream);
                         }
                     }
 

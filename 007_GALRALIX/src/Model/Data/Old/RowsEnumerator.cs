@@ -9,7 +9,7 @@ namespace Model.Data.Old
 	/// Steps through a row's cells and fetches more once the position reaches the end of the loaded
 	/// list.
 	/// </summary>
-	public class RowsEnumerator : IEnumerator< Cell >
+	public class RowsEnumerator : IEnumerator< Model.Data.Cell >
 	{
 		private List< Model.Data.Cell > list_ = null;
 		private Row item_;
@@ -27,7 +27,7 @@ namespace Model.Data.Old
 
 		#region IEnumerator<Cell> Members
 
-		public Cell Current
+		public Model.Data.Cell Current
 		{
 			get
 			{

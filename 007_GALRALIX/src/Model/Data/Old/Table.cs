@@ -7,18 +7,15 @@ using Model.Data.Storage.Old;
 using Model.Data.Storage.Factory;
 using Model.Data;
 using Model.Utils;
-using Model.Exceptions;
 using Model.Algorithms;
 
 
 using GALRALIX.DatabaseModel.Database;
-using GALRALIX.DatabaseModel.Tools;
 using GALRALIX.DatabaseModel.Storage;
 using GALRALIX.DatabaseModel.Collections;
 
 using S = System;
 using NodeModel = GALRALIX.DatabaseModel.Database.Node;
-using MArray = GALRALIX.DatabaseModel.Database.Array;
 
 namespace Model.Data.Old
 {
@@ -39,14 +36,14 @@ namespace Model.Data.Old
 
 			icon_ = node.NodeType;
 
-			treePath_ = new TreePath(id_, title);
-			treePath_.SetName += new TreePath.SetNameEventHandler(TreePath_SetName);
-			treePath_.AddParent(parent.GetPath());
-
 			// The id comes from a fresh Random, so the same table gets a different id on each
 			// load.
 			S.Random rand = new S.Random();
-			id_ = rand.Next() + this.ToString().Length;
+			id_ = rand.Next() + title.Length;
+
+			treePath_ = new TreePath(id_, title);
+			treePath_.SetName += new TreePath.SetNameEventHandler(TreePath_SetName);
+			treePath_.AddParent(parent.GetPath());
 		}
 
 		protected Table(StorageModel model,
@@ -66,13 +63,12 @@ namespace Model.Data.Old
 			header_ = header;
 			checkState_ = state;
 
+			S.Random rand = new S.Random();
+			id_ = rand.Next() + title.Length;
+
 			treePath_ = new TreePath(id_, title);
 			treePath_.SetName +=new Model.Data.TreePath.SetNameEventHandler(TreePath_SetName);
 			treePath_.AddParent(parent.GetPath());
-
-
-			S.Random rand = new S.Random();
-			id_ = rand.Next() + this.ToString().Length;
 		}
 
 		public static Table FromData(StorageModel model,
@@ -99,6 +95,10 @@ namespace Model.Data.Old
 				}
 				
 				return header_;
+			}
+			set
+			{
+				header_ = value;
 			}
 		}
 
@@ -182,9 +182,24 @@ namespace Model.Data.Old
 			rows_.Add(child as Model.Data.Row);			
 		}
 
+		public override bool HasChildren()
+		{
+			return SubItemsCount > 0;
+		}
+
+		public override void RemoveChild(AbstractItemModel child)
+		{
+			throw new NotSupportedException();
+		}
+
 		public override TreePath GetPath()
 		{
 			return treePath_;
+		}
+
+		public override AbstractItemModel ExpandPath(TreePath path)
+		{
+			throw new NotSupportedException();
 		}
 
 		public override IconType Icon
@@ -209,6 +224,10 @@ namespace Model.Data.Old
 				}
 				
 				return properties_;
+			}
+			set
+			{
+				properties_ = value;
 			}
 		}
 

@@ -9,7 +9,6 @@ using GALRALIX.DatabaseModel.Storage;
 
 using Model.Utils;
 using Model.Algorithms;
-using Model.Algorithms.Advanced;
 using Model.Algorithms.Old;
 
 namespace Model.Services.Old

@@ -6,7 +6,7 @@ using Model.Data.Storage.Old;
 namespace Model.Data.Components.Old
 {
     /// <summary>
-    /// Steps over the given list by index; the model is stored but never read here.
+    /// Steps over the given list by index, filling it from the case's view while it is empty.
     /// </summary>
     public class AttachmentsEnumerator : IEnumerator<Attachment>
     {
@@ -60,6 +60,10 @@ namespace Model.Data.Components.Old
             // moves it further out of range.
             currentPosition_++;
 
+            if (list_.Count == 0)
+            {
+                OldModelWrapper.GetAttachments(ref list_);
+            }
             if (list_.Count == 0)
             {
                 return false;

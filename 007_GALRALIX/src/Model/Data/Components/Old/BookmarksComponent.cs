@@ -122,6 +122,8 @@ namespace Model.Data.Components.Old
             currentPosition_++;
 
             if (list_.Count == 0)
+                Model.Data.Storage.Old.OldModelWrapper.GetBookmarks(model_, ref list_);
+            if (list_.Count == 0)
                 return false;
 
             if (currentPosition_ < list_.Count)

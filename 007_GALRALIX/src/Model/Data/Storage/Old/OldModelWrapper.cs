@@ -1,12 +1,8 @@
 namespace Model.Data.Storage.Old
 {
     using System.Collections.Generic;
-    using GALRALIX.DatabaseModel.Exceptions;
 
-    using Storage = Foundation.Common;
     using Old = GALRALIX.DatabaseModel.Database;
-    using Session = SessionsWrapper.Common;
-    using Model.Exceptions;
 
     class OldModelWrapper
     {
@@ -14,15 +10,13 @@ namespace Model.Data.Storage.Old
         /// Appends one item per child node to result, in child order; children that have a data
         /// entity of neither kind add nothing.
         /// </summary>
-        public static void GetChildren(StorageModel model, GALRALIX.DatabaseModel.Database.Node node, TreeItem parent, ref List<AbstractItemModel> result)
+        public static void GetChildren(StorageModel model, GALRALIX.DatabaseModel.Database.Node node, Data.Old.TreeItem parent, ref List<AbstractItemModel> result)
         {
 
             foreach (Old.Node child in node.Nodes)
             {
                 IconType icon = child.NodeType;
-                // The state is read from the parent node, so every child gets the same check
-                // state.
-                CheckState state = GALRALIX.DatabaseModel.Common.Data.GetNodeState(node);
+                CheckState state = GALRALIX.DatabaseModel.Common.Data.GetNodeState(child);
                 if (child.DataEntity != null)
                 {
                     if (child.DataEntity is Old.Value)
@@ -69,6 +63,22 @@ namespace Model.Data.Storage.Old
             }
         }
 
-        
+        /// <summary>
+        /// Appends one bookmark per bookmark of the case's view.
+        /// </summary>
+        public static void GetBookmarks(StorageModel model, ref List<Bookmark> result)
+        {
+            foreach (Old.Bookmark bookmark in GALRALIX.DatabaseModel.Common.View.GetBookmarks())
+                result.Add(Data.Old.Bookmark.FromData(model, bookmark));
+        }
+
+        /// <summary>
+        /// Appends one attachment per attachment of the case's view.
+        /// </summary>
+        public static void GetAttachments(ref List<Attachment> result)
+        {
+            foreach (Old.Attachment attachment in GALRALIX.DatabaseModel.Common.View.Attachments)
+                result.Add(Data.Old.Attachment.FromData(attachment));
+        }
     }
 }

@@ -87,6 +87,7 @@ namespace Model.Data.Storage.Old
 				Trace.WriteLine("Start Open the OldStoredModel");
 
                  Common.Model.Open(name);
+				model_ = new Model.Data.Old.TreeItem(this, Common.Data.Root, null, "", Meaning.INDIVIDUALLY, DataType.INTEGER);
 
 				// The path is recorded only after the underlying open succeeds. On failure the
 				// error is traced and rethrown, and OnDatabaseOpened is not raised.
