@@ -31,6 +31,10 @@ namespace Model.Data.Storage
                     model = new Firebird.StorageModel(new Firebird.Factory.ComponentFactory(), new Model.Data.Components.Firebird.Components(),
                         new Model.Algorithms.Firebird.AlgorithmsCollection(), service, new Model.Services.Firebird.Services());
                     break;
+                case ModelTypes.Old:
+                    model = new Old.StorageModel(new Old.Factory.ComponentFactory(), new Model.Data.Components.Old.Components(),
+                        new Model.Algorithms.Old.AlgorithmsCollection(), service, new Model.Services.Old.Services());
+                    break;
                 default:
                     throw new NotSupportedException(Convert.ToString(type));
             }
