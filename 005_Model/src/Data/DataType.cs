@@ -34,9 +34,9 @@ namespace Model.Data
 		/// <summary>
 		/// The marshalled DateTimeContainer.
 		/// </summary>
-		DateTime = 7,
+		DateTime = 8,
 		Date = DateTime,
-		Time = 8,
+		Time = 7,
 		Image = 9,
 		Binary = 10,
 		Sound = 11,
