@@ -100,7 +100,7 @@ namespace Model.Data.Firebird {
         // stops early only when both entries are found.
         bool bSaveResult = false;
         Model.Data.Properties properties = Properties;
-        foreach(KeyValuePair<PropertyCell, PropertyCell> prop in properties) {
+        foreach(KeyValuePair<Data.PropertyCell, Data.PropertyCell> prop in properties) {
           if(prop.Key.ToString() == GALRALIX.ResourceManager.Instance.GetString("Application.MD5")) {
             hashes_.MD5 = prop.Value.ToString();
             if(bSaveResult) break;
@@ -353,7 +353,7 @@ namespace Model.Data.Firebird {
 
     public override bool IsEmpty() {
 
-      return FirebirdCaseWrapper.GetDataIds( model_, binaryID_ ).Count > 0;
+      return FirebirdCaseWrapper.GetDataIds( model_, binaryID_ ).Count == 0;
     }
 
     /// <summary>
