@@ -19,6 +19,7 @@ using ExportLibrary;
 using NodeTypeEnum = Model.Data.IconType;
 using Column = GALRALIX.DatabaseModel.Database.Column;
 using Row = GALRALIX.DatabaseModel.Database.Row;
+using Settings = GALRALIX.DatabaseModel.Database.Settings;
 
 namespace GALRALIX.DatabaseModel
 {
