@@ -39,6 +39,8 @@ namespace GALRALIX.PluginManager
 			currentModel_ = model;
 			treeNode_ = treeNode;
 			parent_ = parent;
+			if (parent_ != null)
+				parent_.children_.Add(this);
 			delegatesPool_ = new DelegatesPool();
 		}
 
@@ -176,7 +178,7 @@ namespace GALRALIX.PluginManager
 						// Property, element 2 starts at ptrToProperties plus 32.
 						props.Add(
 							(Property)Marshal.PtrToStructure(
-														(IntPtr)((int)ptrToProperties +
+														(IntPtr)((long)ptrToProperties +
 														(i * Marshal.SizeOf(typeof(Property)))),
 														typeof(Property)
 														));
