@@ -6,7 +6,7 @@ using System.Text;
 using System.Diagnostics;
 
 using FirebirdSql.Data.FirebirdClient;
-using Utils;
+using GALRALIX.DatabaseModel.Disk;
 
 using Model.Utils;
 using Model.Data;
@@ -95,8 +95,8 @@ namespace Model.Data.Storage.Firebird
                     // A table node must have a GRIDS row, otherwise GetTableID throws and building
                     // the child list fails.
                     int tableID = GetTableID(model, id);
-                    Header header = new Header(model, tableID);
-                    item = Table.FromData(model, parent, header, name, id, tableID, icon, type, itemCounters, state);
+                    Data.Firebird.Header header = new Data.Firebird.Header(model, tableID);
+                    item = Data.Firebird.Table.FromData(model, parent, header, name, id, tableID, icon, type, itemCounters, state);
                     break;
 
                 case Meaning.MeaningBinary :
@@ -279,7 +279,7 @@ namespace Model.Data.Storage.Firebird
                             DataType dataType = (DataType)((int)reader["DATA_TYPE"]);
                             DataCryptType cryptType = (DataCryptType)((int)reader["DATA_CRYPT"]);
 
-                            PropertyCell propertyCell = Data.Firebird.PropertyCell.FromData(model, cellId, dataId, DecryptData(model, rawData, cryptType), dataType);
+                            Data.Firebird.PropertyCell propertyCell = Data.Firebird.PropertyCell.FromData(model, cellId, dataId, DecryptData(model, rawData, cryptType), dataType);
                             Column column = Data.Firebird.Column.FromData(model, gridId, columnId, propertyCell, type);
                             result.Add(column);
                         }
@@ -877,7 +877,7 @@ namespace Model.Data.Storage.Firebird
             {
                 using(FbCommand command = model.Connection.CreateCommand())
                 {
-                    string commandText = "SELECT ID, ID_DSITEM, CATEGORY_ID, NAME, THUMBNAIL_NAME, OFFSET, \"LENGTH\", ID_PARENT FROM GET_SORTER_ITEMS";
+                    string commandText = "SELECT ID, ID_DSITEM, CATEGORY_ID, NAME, THUMBNAIL_NAME, \"OFFSET\", \"LENGTH\", ID_PARENT FROM GET_SORTER_ITEMS";
                     using(FbDataReader reader = ExecuteQuery(command, model.Connection, commandText, null))
                     {
                         while(reader.Read())
@@ -1748,23 +1748,23 @@ namespace Model.Data.Storage.Firebird
                             int cellEditedTimestampNameID = (int)reader["ID_CELL_EDITED_TIMESTAMP_NAME"];
                             int cellEditedTimestampID = (int)reader["ID_CELL_EDITED_TIMESTAMP"];
 
-                            PropertyCell cellShortDescription = GetPropertyCell(model, cellShortDescriptionID);
-                            PropertyCell cellShortDescriptionName = GetPropertyCell(model, cellShortDescriptionNameID);
-                            PropertyCell cellDetailedDescription = GetPropertyCell(model, cellDetailedDescriptionID);
-                            PropertyCell cellDetailedDescriptionName = GetPropertyCell(model, cellDetailedDescriptionNameID);
-                            PropertyCell cellFileName = GetPropertyCell(model, cellFileNameID);
-                            PropertyCell cellFileNameName = GetPropertyCell(model, cellFileNameNameID);
-                            PropertyCell cellPath = GetPropertyCell(model, cellPathID);
-                            PropertyCell cellPathName = GetPropertyCell(model, cellPathNameID);
-                            PropertyCell cellText = GetPropertyCell(model, cellTextID);
-                            PropertyCell cellTextName = GetPropertyCell(model, cellTextNameID);
-                            PropertyCell cellAddedTimestamp = GetPropertyCell(model, cellAddedTimestampID);
-                            PropertyCell cellAddedTimestampName = GetPropertyCell(model, cellAddedTimestampNameID);
-                            PropertyCell cellEditedTimestamp = GetPropertyCell(model, cellEditedTimestampID);
-                            PropertyCell cellEditedTimestampName = GetPropertyCell(model, cellEditedTimestampNameID);
+                            Data.Firebird.PropertyCell cellShortDescription = GetPropertyCell(model, cellShortDescriptionID);
+                            Data.Firebird.PropertyCell cellShortDescriptionName = GetPropertyCell(model, cellShortDescriptionNameID);
+                            Data.Firebird.PropertyCell cellDetailedDescription = GetPropertyCell(model, cellDetailedDescriptionID);
+                            Data.Firebird.PropertyCell cellDetailedDescriptionName = GetPropertyCell(model, cellDetailedDescriptionNameID);
+                            Data.Firebird.PropertyCell cellFileName = GetPropertyCell(model, cellFileNameID);
+                            Data.Firebird.PropertyCell cellFileNameName = GetPropertyCell(model, cellFileNameNameID);
+                            Data.Firebird.PropertyCell cellPath = GetPropertyCell(model, cellPathID);
+                            Data.Firebird.PropertyCell cellPathName = GetPropertyCell(model, cellPathNameID);
+                            Data.Firebird.PropertyCell cellText = GetPropertyCell(model, cellTextID);
+                            Data.Firebird.PropertyCell cellTextName = GetPropertyCell(model, cellTextNameID);
+                            Data.Firebird.PropertyCell cellAddedTimestamp = GetPropertyCell(model, cellAddedTimestampID);
+                            Data.Firebird.PropertyCell cellAddedTimestampName = GetPropertyCell(model, cellAddedTimestampNameID);
+                            Data.Firebird.PropertyCell cellEditedTimestamp = GetPropertyCell(model, cellEditedTimestampID);
+                            Data.Firebird.PropertyCell cellEditedTimestampName = GetPropertyCell(model, cellEditedTimestampNameID);
 
 
-                            BookmarkProperty property = BookmarkProperty.FromData(model, id, bookmarkID, 
+                            BookmarkProperty property = Data.Firebird.BookmarkProperty.FromData(model, id, bookmarkID, 
                                 cellShortDescriptionName, cellShortDescription, cellDetailedDescriptionName, cellDetailedDescription, 
                                 cellFileNameName, cellFileName, cellPathName, cellPath, cellTextName, cellText, cellAddedTimestampName, cellAddedTimestamp, 
                                 cellEditedTimestampName, cellEditedTimestamp);
@@ -1990,7 +1990,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int rowsCount = (int)reader["COUNT"];
+                            int rowsCount = Convert.ToInt32(reader["COUNT"]);
                             return rowsCount;
                         }
                     }
@@ -2024,7 +2024,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int cellsCount = (int)reader["COUNT"];
+                            int cellsCount = Convert.ToInt32(reader["COUNT"]);
                             return cellsCount;
                         }
                     }
@@ -2065,7 +2065,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int nodesCount = (int)reader["COUNT"];
+                            int nodesCount = Convert.ToInt32(reader["COUNT"]);
                             return nodesCount;
                         }
                     }
@@ -2100,7 +2100,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            return (int)reader["COUNT"];
+                            return Convert.ToInt32(reader["COUNT"]);
                         }
                     }
                 }
@@ -2434,7 +2434,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            int continueCount = (int)reader["COUNT"];
+                            int continueCount = Convert.ToInt32(reader["COUNT"]);
                             return continueCount;
                         }
                     }
@@ -2545,7 +2545,7 @@ namespace Model.Data.Storage.Firebird
                             PropertyCell cellFileSize = GetPropertyCell(model, cellFileSizeID);
                             PropertyCell cellFileSizeName = GetPropertyCell(model, cellFileSizeNameID);
 
-                            AttachmentProperty property = AttachmentProperty.FromData(model, propID, id, cellFullFileNameName, cellFullFileName,
+                            AttachmentProperty property = Data.Firebird.AttachmentProperty.FromData(model, propID, id, cellFullFileNameName, cellFullFileName,
                                 cellFileSizeName, cellFileSize);
                             
                             Attachment attachment = Data.Firebird.Attachment.FromData(model, id, fileName, description, property);
@@ -3111,7 +3111,7 @@ namespace Model.Data.Storage.Firebird
                             // The service is set back to GPS right after, the same way the read
                             // path does it.
                             Cryptor.SetService(ServiceEnum.Firebird, "");
-                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                             Cryptor.SetService(ServiceEnum.GPS, "");
                         }
                         finally
@@ -3149,7 +3149,7 @@ namespace Model.Data.Storage.Firebird
                             IntPtr ptr1 = h1.AddrOfPinnedObject();
                             IntPtr ptr2 = h2.AddrOfPinnedObject();
 
-                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.EncryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                         }
                         finally
                         {
@@ -3211,11 +3211,11 @@ namespace Model.Data.Storage.Firebird
                             if(creator == ServiceEnum.Firebird)
                             {
                                 Cryptor.SetService(ServiceEnum.Firebird, "");
-                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                                 Cryptor.SetService(ServiceEnum.GPS, "");
                             }
                             else
-                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
 
                         }
                         finally
@@ -3234,7 +3234,7 @@ namespace Model.Data.Storage.Firebird
                         {
                             IntPtr ptr1 = h1.AddrOfPinnedObject();
                             IntPtr ptr2 = h2.AddrOfPinnedObject();
-                            actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, IntPtr.Zero);
+                            actual = Cryptor.DecryptFinalBlock(ptr2, 0, data.GetLength(0), ptr1, 0, null);
                         }
                         finally
                         {
@@ -3266,11 +3266,11 @@ namespace Model.Data.Storage.Firebird
                             if(encryptType == DataCryptType.Crypt_Block_4K_Old)
                             {                                
                                 Cryptor.SetService(ServiceEnum.Firebird, "");
-                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, null);
                                 Cryptor.SetService(ServiceEnum.GPS, "");
                             } 
                             else
-                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, IntPtr.Zero);
+                                actual = Cryptor.DecryptBlock(ptr2, 0, blockSize, ptr1, 0, null);
 
                             // A negative result from the native block decrypt is turned into an
                             // empty result here instead of raising the corruption error below.
@@ -3305,7 +3305,7 @@ namespace Model.Data.Storage.Firebird
             // A negative size from the native full-final decrypt means the stored bytes cannot be
             // decrypted. The case is reported as corrupted, not as a general SQL error.
             if(actual<0)
-                throw new Utils.CaseCorruptedException("Model.Error.ErrorDecryptData");
+                throw new Model.Utils.CaseCorruptedException("Model.Error.ErrorDecryptData");
             // The buffer is trimmed to the reported size, which drops any removed padding. For
             // example, 48 stored bytes that decrypt to 35 give a 35-byte array.
             byte[] result = new byte[actual];
@@ -3382,7 +3382,7 @@ namespace Model.Data.Storage.Firebird
         {
             using(FbCommand command = model.Connection.CreateCommand())
             {
-                using(FbDataReader reader = ExecuteQuery(command, model.Connection, 
+                using(FbDataReader reader = ExecuteProcedure(command, model.Connection, 
                     "SELECT * FROM GET_BINARIES_DATA", new Dictionary<string,object>()))
                 {
                     while(reader.Read())
@@ -3475,7 +3475,7 @@ namespace Model.Data.Storage.Firebird
                             // tree item would give a NULL ID, and this cast would then fail.
                             int id = (int)reader["ID"];
                             int tableID = (int)reader["TABLE_ID"];
-                            Header header = new Header(model, tableID);
+                            Data.Firebird.Header header = new Data.Firebird.Header(model, tableID);
                             
                             // A bare table object is built only so its rows and cells can be
                             // listed. Its name, icon and counters do not affect the hash.

@@ -7,6 +7,8 @@ using GALRALIX.DatabaseModel.Collections;
 using GALRALIX.DatabaseModel.Disk;
 using ServiceEnum = Model.Data.ServiceEnum;
 using Hashes = Model.Data.Hashes;
+using NodeTypeEnum = Model.Data.IconType;
+using Exception = System.Exception;
 
 namespace GALRALIX.DatabaseModel.OldConvertors
 {
@@ -300,7 +302,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
         {
             Node node = root;
             Node newNode = null;
-            string[] nodeNames = path.Split(Path.DirectorySeparatorChar);
+            string[] nodeNames = path.Split('\\'); // device paths, as LoadedEntity split them
 
             foreach (string nodeName in nodeNames)
             {
