@@ -11,11 +11,9 @@ namespace Tests.Export
 {
     /// <summary>
     /// A small Firebird case (case info, a phone with a property, a call log table, a photo with hashes, two bookmarks,
-    /// an attachment) and the report data source a caller builds from it. GALRALIX.ResourceManager is one shared
-    /// instance, so every test that sets or reads it runs in this collection.
+    /// an attachment) and the report data source a caller builds from it.
     /// </summary>
-    [Xunit.CollectionDefinition("ResourceManager")]
-    public class ExportCase
+    static class ExportCase
     {
         public static StorageModel Make(string path)
         {

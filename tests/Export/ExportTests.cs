@@ -17,7 +17,6 @@ namespace Tests.Export
     /// <summary>
     /// The export jobs (001) and the resource strings (010) over a Firebird case.
     /// </summary>
-    [Collection("ResourceManager")]
     public class ExportTests : IDisposable
     {
         const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='xml'/>"

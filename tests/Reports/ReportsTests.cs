@@ -10,7 +10,6 @@ using Xunit;
 
 namespace BackEnd.Tests.Reports
 {
-    [Collection("ResourceManager")]
     public class ReportsTests : IDisposable
     {
         // A small report data source in the shape ExportLibrary serialises: root node, a table node, rows of values.
