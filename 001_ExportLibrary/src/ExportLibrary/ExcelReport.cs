@@ -762,7 +762,8 @@ namespace ExportLibrary
             catch (Exception exc)
             {
                 Trace.WriteLine("Row counting Error.");
-                Trace.WriteLine(exc.Message, exc.StackTrace);
+                Trace.WriteLine(exc.Message);
+                Trace.WriteLine(exc.StackTrace);
                 throw;
             }
 
