@@ -540,13 +540,12 @@ namespace GALRALIX.PluginManager
 			// Call delegate
 			if (event_PluginFound != null)
 			{
-				// A plugin is recorded only when a PluginFound handler is subscribed and Loaded is
-				// nonzero. With no subscriber the plugin lists stay empty. The handler runs before
-				// the plugin is added.
+				// The handler runs before the plugin is added.
 				event_PluginFound(info);
-				if (info.Loaded != 0)
-					pluginsInfos_.Add(info);
 			}
+			// A plugin is recorded when Loaded is nonzero, whether or not a handler is subscribed.
+			if (info.Loaded != 0)
+				pluginsInfos_.Add(info);
 		}
 	
 		/// <summary>

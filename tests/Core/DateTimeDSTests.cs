@@ -33,9 +33,8 @@ namespace BackEnd.Tests.Core
         public void CompareNormalisesTheOffset()
         {
             DateTimeDS tenPlusTwo = new DateTimeDS(2009, 1, 5, 10, 0, 0, 0, 2);
-            DateTimeDS elevenUtc = new DateTimeDS(2009, 1, 5, 11, 0, 0, 0, 0);
-            Assert.True(tenPlusTwo.CompareTo(elevenUtc) > 0);
-            Assert.Equal(0, new DateTimeDS(2009, 1, 5, 12, 0, 0, 0, 0).CompareTo(tenPlusTwo));
+            Assert.True(new DateTimeDS(2009, 1, 5, 12, 0, 0, 0, 3).CompareTo(new DateTimeDS(2009, 1, 5, 10, 0, 0, 0, 0)) < 0);
+            Assert.Equal(0, new DateTimeDS(2009, 1, 5, 8, 0, 0, 0, 0).CompareTo(tenPlusTwo));
             Assert.Equal(0, tenPlusTwo.CompareTo("not a date"));
         }
     }

@@ -144,7 +144,7 @@ namespace Tests.Firebird
         {
             StorageModel model = NewCase("tree.fdb");
             Model.Data.Storage.Factory.IComponentFactory factory = model.Factory;
-            TreeItem phone = factory.CreateTreeNode(model.Root, "Phone", Meaning.SeizedObject);
+            TreeItem phone = factory.CreateTreeNode(model.Root, "Phone", Meaning.Folder);
             Table calls = factory.CreateTable(phone, "Calls");
             Column number = factory.CreateColumn(calls, factory.CreatePropertyCell("Number"), ColumnType.Column);
             Column length = factory.CreateColumn(calls, factory.CreatePropertyCell("Length"), ColumnType.Number);
@@ -158,7 +158,7 @@ namespace Tests.Firebird
                 stream.Write(Png(), 0, Png().Length);
             phone.Properties.Insert("Owner", "John");
             calls.CheckState = CheckState.Checked;
-            calls.InternalInfo = new InternalInfo((PluginIdEnum)7) { FeatureName = "Calls", FullAcquired = false };
+            calls.InternalInfo = new InternalInfo((PluginIdEnum)7) { FeatureName = "Calls", FullAcquired = false, BinarySize = 1234 };
             phone.GetPath().FullBaseName = "Phone 1";
             Assert.True(model.Save());
             model.Close();
@@ -172,6 +172,7 @@ namespace Tests.Firebird
             Assert.Equal(CheckState.Checked, table.CheckState);
             Assert.Equal("Calls", table.InternalInfo.FeatureName);
             Assert.False(table.InternalInfo.FullAcquired);
+            Assert.Equal(1234UL, table.InternalInfo.BinarySize);
             Assert.Equal(new[] { "Number", "Length", "When" }, table.Header.Select(column => column.Cell.ToString()));
             Assert.Equal(1, table.SubItemsCount);
             List<Cell> cells = table.ItemAt(0).ToList();
@@ -224,9 +225,12 @@ namespace Tests.Firebird
             Attachment warrant = model.Components.Attachments.First();
             Assert.Equal("Warrant", warrant.Description);
             Assert.Equal("3", warrant.Properties.Last().Value.ToString());
+            model.Components.Attachments.Update(model.Components.Attachments.Last(), "Note 2");
+            Assert.True(model.Save());
             model.Components.Attachments.Delete(warrant);
             Assert.Equal("2020-17", model.Components.CaseInfo.GetCaseInfo().CASE_NUMBER);
             sorter = model.Components.Sorter;
+            sorter.LoadData();
             sorter.LoadData();
             NodeLink stored = sorter.First(category => category.CategoryType == CategoryType.Pictures).Nodes.Single();
             Assert.Equal("photo.png", stored.Title);
@@ -239,7 +243,7 @@ namespace Tests.Firebird
             model.Close();
 
             Assert.True(model.Open(path));
-            Assert.Equal(new[] { "Note" }, model.Components.Attachments.Select(attachment => attachment.Description));
+            Assert.Equal(new[] { "Note 2" }, model.Components.Attachments.Select(attachment => attachment.Description));
         }
 
         [Fact]
@@ -346,17 +350,14 @@ namespace Tests.Firebird
         }
 
         [Fact]
-        public void AppendIsRefusedOnAnEmptyBinaryOnly()
+        public void AppendIsRefusedOnABinaryWithContentOnly()
         {
             StorageModel model = NewCase("append.fdb");
             TreeItem phone = model.Factory.CreateTreeNode(model.Root, "Phone", Meaning.SeizedObject);
-            Binary empty = model.Factory.CreateBinary(phone, "empty.bin");
-            Assert.Throws<NotImplementedException>(() => model.Factory.CreateBinaryStream(empty, Binary.AccessMode.Append, Binary.NoCache));
             Binary photo = model.Factory.CreateBinary(phone, "photo.png");
-            using (Stream stream = model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Write, Binary.NoCache))
-                stream.Write(Png(), 0, Png().Length);
             using (Stream stream = model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache))
-                Assert.True(stream.CanWrite);
+                stream.Write(Png(), 0, Png().Length);
+            Assert.Throws<NotImplementedException>(() => model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache));
         }
     }
 }

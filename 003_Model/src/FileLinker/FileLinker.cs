@@ -78,6 +78,8 @@ namespace Model.FileLinker
        /// Путь полученного последним линка.
        /// </summary>
         private static String linkPath_ = string.Empty;
+
+        private static String sourcePath_ = string.Empty;
         
         /// <summary>
         /// Получение линка.
@@ -87,12 +89,16 @@ namespace Model.FileLinker
         /// <returns></returns>
         public static bool GetFileLink(String path, out String link)
         {
-          // Only one link is remembered: while one exists, it is returned for any path, including
-          // a different one, until DeleteFileLink clears it.
+          // Only one link is remembered: it is returned for the path it was made for; a link to
+          // another path is deleted first.
           if (linkPath_ != string.Empty)
            {
-              link = linkPath_;
-              return true;
+              if (path == sourcePath_)
+              {
+                  link = linkPath_;
+                  return true;
+              }
+              DeleteFileLink();
            }
 
           StringBuilder linkFileName = new StringBuilder(MAX_PATH);            
@@ -109,6 +115,7 @@ namespace Model.FileLinker
                   {
                       link = linkFileName.ToString();
                       linkPath_ = link;
+                      sourcePath_ = path;
                       isUnicodePath_ = true;
                       return true;
                   }

@@ -198,15 +198,15 @@ namespace Model.Data
 		}
 
 		/// <summary>
-		/// Both sides are shifted by their own offset before comparing, e.g. 10:00 at +2 sorts
-		/// after 11:00 at 0. A non-DateTimeDS argument compares as equal.
+		/// Both sides are compared in UTC (the time less its GMT offset), e.g. 12:00 at +3 sorts
+		/// before 10:00 at 0. A non-DateTimeDS argument compares as equal.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
 			DateTimeDS tmp = obj as DateTimeDS;
 			if (tmp != null)
 			{
-				return this.dateTime_.AddHours(this.timezone_).CompareTo(tmp.dateTime_.AddHours(tmp.timezone_));
+				return this.dateTime_.AddHours(-this.timezone_).CompareTo(tmp.dateTime_.AddHours(-tmp.timezone_));
 			}
 			else
 			{

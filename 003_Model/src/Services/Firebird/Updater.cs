@@ -98,7 +98,6 @@ namespace Model.Services.Firebird
 					connection.Dispose();
 					connection = null;
 				}
-				FileLinker.FileLinker.DeleteFileLink();
 			}
 
 			return canUpdate;
@@ -140,7 +139,6 @@ namespace Model.Services.Firebird
 					connection.Dispose();
 					connection = null;
 				}
-				FileLinker.FileLinker.DeleteFileLink();
 			}
 
 			return needToUpdate;

@@ -36,8 +36,8 @@ namespace Model.Data.Utils
 	public class BookmarkNodeNameComparer : IComparer<Bookmark>
 	{
 		/// <summary>
-		/// If x has no Properties, the loops never run and the result is 0, so the two bookmarks
-		/// count as equal.
+		/// Compares the values of x's and y's first property. If either has no Properties, the
+		/// result is 0, so the two bookmarks count as equal.
 		/// </summary>
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
@@ -50,7 +50,7 @@ namespace Model.Data.Utils
 				foreach (KeyValuePair<PropertyCell, PropertyCell> pc in x.Properties)
 				{
 					int k = 0;
-					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in x.Properties)
+					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
 						if (k == i)
 						{
@@ -82,20 +82,20 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// If x has no Properties, the result is 0. Errors are logged to Trace and rethrown, as
-			// in the name comparer.
+			// Compares the values of x's and y's second property; 0 if either has fewer. Errors
+			// are logged to Trace and rethrown, as in the name comparer.
 			try
 			{
 				int i = 0;
 				foreach (KeyValuePair<PropertyCell, PropertyCell> pc in x.Properties)
 				{
 					int j = 0;
-					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in x.Properties)
+					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (j == 1)
+						if (i == 1 && j == 1)
 						{
 
-							return (pc.Key.ToString().CompareTo(pc1.Key.ToString()));
+							return (pc.Value.ToString().CompareTo(pc1.Value.ToString()));
 
 
 						}
@@ -123,20 +123,21 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// If x has no Properties, the result is 0. Errors are logged to Trace and rethrown.
+			// Compares the values of x's and y's third property; 0 if either has fewer. Errors
+			// are logged to Trace and rethrown.
 			try
 			{
 				int i = 0;
 				foreach (KeyValuePair<PropertyCell, PropertyCell> pc in x.Properties)
 				{
 					int j = 0;
-					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in x.Properties)
+					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (j == 2)
+						if (i == 2 && j == 2)
 						{
 
 	
-							return (pc.Key.ToString().CompareTo(pc1.Key.ToString()));
+							return (pc.Value.ToString().CompareTo(pc1.Value.ToString()));
 						}
 						j++;
 					}
@@ -162,20 +163,21 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// If x has no Properties, the result is 0. Errors are logged to Trace and rethrown.
+			// Compares the values of x's and y's fourth property; 0 if either has fewer. Errors
+			// are logged to Trace and rethrown.
 			try
 			{
 				int i = 0;
 				foreach (KeyValuePair<PropertyCell, PropertyCell> pc in x.Properties)
 				{
 					int j = 0;
-					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in x.Properties)
+					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (j == 3)
+						if (i == 3 && j == 3)
 						{
 
 
-							return (pc.Key.ToString().CompareTo(pc1.Key.ToString()));
+							return (pc.Value.ToString().CompareTo(pc1.Value.ToString()));
 
 						}
 						j++;
@@ -202,20 +204,21 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// If x has no Properties, the result is 0. Errors are logged to Trace and rethrown.
+			// Compares the values of x's and y's fifth property; 0 if either has fewer. Errors
+			// are logged to Trace and rethrown.
 			try
 			{
 				int i = 0;
 				foreach (KeyValuePair<PropertyCell, PropertyCell> pc in x.Properties)
 				{
 					int j = 0;
-					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in x.Properties)
+					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (j == 4)
+						if (i == 4 && j == 4)
 						{
 
 
-							return (pc.Key.ToString().CompareTo(pc1.Key.ToString()));
+							return (pc.Value.ToString().CompareTo(pc1.Value.ToString()));
 
 						}
 						j++;

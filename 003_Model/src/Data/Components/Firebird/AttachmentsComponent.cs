@@ -40,11 +40,12 @@ namespace Model.Data.Components.Firebird
 		}
 
 		/// <summary>
-		/// The description change is not written to the database here.
+		/// The description change is written to the database by the next Save.
 		/// </summary>
 		public override Attachment Update(Attachment attachment, string description)
 		{
 			attachment.Description = description;
+			model_.IsDirty = true;
 			OnAttachmentEdited(attachment);
 			return attachment;
 		}

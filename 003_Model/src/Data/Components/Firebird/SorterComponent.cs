@@ -65,23 +65,14 @@ namespace Model.Data.Components.Firebird
         public override System.IO.Stream GetReadStream(string thumbnailName)
         {
             int selIndex = -1;
-            // Searches top-level nodes and one level of sub-nodes only; the inner break leaves
-            // just the sub-node loop, so the outer loop keeps going and a later match can
-            // overwrite selIndex.
+            // The first match is taken, at any depth, as GetWriteStream finds it.
             foreach (NodeLink node in nodeLinks_)
             {
-                if (node.ThumbnailName == thumbnailName)
+                NodeLink found = (node.ThumbnailName == thumbnailName) ? node : FindNode(node.SubNodes, thumbnailName);
+                if (found != null)
                 {
-                    selIndex = node.ID;
+                    selIndex = found.ID;
                     break;
-                }
-                foreach (NodeLink subNode in node.SubNodes)
-                {
-                    if (subNode.ThumbnailName == thumbnailName)
-                    {
-                        selIndex = subNode.ID;
-                        break;
-                    }
                 }
             }
             // An unknown thumbnail name yields an empty stream rather than null, so callers can
@@ -111,7 +102,7 @@ namespace Model.Data.Components.Firebird
                 {
                     return new SorterItemtStream(model_, node.ID, Binary.AccessMode.Write);
                 }
-                // Unlike GetReadStream, this looks through sub-nodes at any depth.
+                // Sub-nodes are looked through at any depth.
                 NodeLink sub = FindNode(node.SubNodes, thumbnailName);
                 if (sub != null && thumbnailName == sub.ThumbnailName)
                 {
@@ -137,11 +128,11 @@ namespace Model.Data.Components.Firebird
                     LoadDefaultCategories();
                 }
             }
-            // Runs on every call, so calling LoadData twice adds the same links to their
-            // categories a second time.
+            // A category gets each link once, however often LoadData runs.
             foreach (NodeLink nodeLink in nodeLinks_)
             {
-                GetCategory(nodeLink.CategoryID).Nodes.Add(nodeLink);
+                if (!GetCategory(nodeLink.CategoryID).Nodes.Contains(nodeLink))
+                    GetCategory(nodeLink.CategoryID).Nodes.Add(nodeLink);
             }
         }
         /// <summary>

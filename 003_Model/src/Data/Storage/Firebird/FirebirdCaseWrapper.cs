@@ -1187,7 +1187,7 @@ namespace Model.Data.Storage.Firebird
 
         /// <summary>
         /// Returns null when the node has no INTERNALINFO row. A NULL CONT_ACQ_INFO becomes a null
-        /// array. BinarySize is read but not set on the result.
+        /// array, a NULL BINARYSIZE leaves the default size.
         /// </summary>
         public static InternalInfo GetInternalInfo(StorageModel model, TreeItem node)
         {
@@ -1213,6 +1213,8 @@ namespace Model.Data.Storage.Firebird
                             result.FeatureName = (string)reader["FEATURE_NAME"];
                             Object val = reader["CONT_ACQ_INFO"];
                             result.ContAcqInfo = (val is System.DBNull) ? null : (byte[])val;
+                            Object size = reader["BINARYSIZE"];
+                            if(!(size is System.DBNull)) result.BinarySize = Convert.ToUInt64(size);
                         }
                     }
                 }

@@ -441,11 +441,11 @@ namespace Model.Data.Storage.Firebird {
 
     private void CommitRecursive(Model.Data.TreeItem root) {
 
-      // Unknown-meaning nodes such as the root are always visited. Only containers of the three
-      // listed meanings are descended into, and other items commit themselves.
+      // Unknown-meaning nodes such as the root are always visited. Containers of the listed
+      // meanings are descended into, and other items commit themselves.
       if(root.IsDirty || Meaning.Unknown == root.Meaning) {
 
-        if(Meaning.Unknown == root.Meaning ||
+        if(Meaning.Unknown == root.Meaning || Meaning.Folder == root.Meaning ||
           Meaning.ProcessedInformation == root.Meaning ||
           Meaning.SeizedObject == root.Meaning)
           foreach(Model.Data.TreeItem item in root) CommitRecursive(item);

@@ -110,9 +110,8 @@ namespace Model.Data.Storage.Firebird.Factory
 		
 		public override Stream CreateBinaryStream(Binary binary, Binary.AccessMode mode, uint cashSize)
 		{
-			// Append is rejected when the binary is empty. Only a binary that already has content
-			// can be appended to.
-			if ((mode == Binary.AccessMode.Append) && (binary as Model.Data.Firebird.Binary).IsEmpty())
+			// Append is rejected when the binary already has content.
+			if ((mode == Binary.AccessMode.Append) && !(binary as Model.Data.Firebird.Binary).IsEmpty())
 				throw new NotImplementedException("Error! Can't append data to existed binary!");
 			
 			if (mode == Binary.AccessMode.Read)
