@@ -203,9 +203,8 @@ namespace GALRALIX
 			ArrayList list = new ArrayList();
 			while((str = sr.ReadLine()) != null)
 			{
-				// A line starting with '#' is a comment and is left out. An empty line has no
-				// index 0, so str[0] throws.
-				if (str[0] != '#') 
+				// A line starting with '#' is a comment and is left out, and so is an empty line.
+				if (str.Length > 0 && str[0] != '#') 
 					list.Add(str);
 			}
 			// The items come back sorted, not in the order they appear in the file.

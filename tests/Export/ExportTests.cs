@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using ExportLibrary;
@@ -258,8 +260,20 @@ namespace Tests.Export
         {
             InstallExcel(PathOf("windows"), true);
             ExcelReport report = new ExcelReport();
-            report.Initialize(PathOf("case.xls"));
-            report.Generate(new CaseCallback(model_));
+            CultureInfo caller = Thread.CurrentThread.CurrentCulture;
+            CultureInfo german = new CultureInfo("de-DE");
+            Thread.CurrentThread.CurrentCulture = german;
+            try
+            {
+                report.Initialize(PathOf("case.xls"));
+                report.Generate(new CaseCallback(model_));
+                // The Excel calls run in en-US, but the thread keeps the culture it had before.
+                Assert.Same(german, Thread.CurrentThread.CurrentCulture);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = caller;
+            }
 
             HSSFWorkbook book;
             using (FileStream stream = File.OpenRead(PathOf("case.xls")))

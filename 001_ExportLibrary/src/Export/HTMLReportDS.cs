@@ -200,7 +200,8 @@ namespace Export
 
         /// <summary>
         /// Rewrites each link target for the page being built: the last page uses a local anchor,
-        /// the first page a path one level up, and middle pages a numbered file name.
+        /// the first page the base file name (with "../" only when the pages go into a Link
+        /// folder), and middle pages a numbered file name.
         /// </summary>
         private void FixBookmarkLinks(XmlDocument doc, ref XmlNodeList bookmarkLinks,
                                       int pageNumber, int filesCount)

@@ -172,8 +172,8 @@ namespace Export
 
             //backward links
             string pageHyp = String.Empty;
-            // Page 2 goes back to page 1, which is the base file in the parent folder rather than
-            // "name(1).html".
+            // Page 2 goes back to page 1, which is the base file (firstPageHyp, "../" only when
+            // the pages go into a folder) rather than "name(1).html".
             if (2 == currentPage)
             {
                 pageHyp = firstPageHyp;

@@ -61,14 +61,14 @@ namespace ExportLibrary
         {
             Microsoft.Office.Interop.Excel.Application app = null;
             Microsoft.Office.Interop.Excel.Workbook objBook = null;
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             // The registry of used sheet names is reset on every run. Otherwise names from an
             // earlier Generate call would force needless numeric suffixes in the new workbook.
             sheetNames_ = new Dictionary<string, int>();
             try
             {
                 app = new Microsoft.Office.Interop.Excel.Application();
-                // The culture is set to en-US for the calling thread and is not restored
-                // afterwards. Values converted to text later on this thread use en-US formatting.
+                // The Excel calls run in en-US; the finally puts the caller's culture back.
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
                 // This switches the application's reference style to R1C1. Cell access through
                 // Cells[row, column] uses numeric indices either way.
@@ -114,6 +114,7 @@ namespace ExportLibrary
                     Marshal.ReleaseComObject(app);
                     app = null;
                 }
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

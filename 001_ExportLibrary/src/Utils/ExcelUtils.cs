@@ -67,17 +67,23 @@ namespace Utils
             // Create an Excel application instance
             Microsoft.Office.Interop.Excel.Application excel = new ApplicationClass();
 
-            // Sets en-US for the rest of this thread, which affects all later formatting on it,
-            // not only this call.
+            // The check runs in en-US; Excel is quit and released and the caller's culture put
+            // back whether it passes or throws.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-            // Excel stays unreleased if the version check throws, because the Quit call comes
-            // after it.
-            CheckExcelVersion(excel.Version);
-            if (excel != null)
+            try
             {
-                // Shutdown Excel Instance
-                excel.Quit();
-                Marshal.ReleaseComObject(excel);
+                CheckExcelVersion(excel.Version);
+            }
+            finally
+            {
+                if (excel != null)
+                {
+                    // Shutdown Excel Instance
+                    excel.Quit();
+                    Marshal.ReleaseComObject(excel);
+                }
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 
