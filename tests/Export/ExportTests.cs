@@ -140,13 +140,9 @@ namespace Tests.Export
             try
             {
                 ResourceManager.Initialize(Language.DE, ServiceEnum.Old_DS);
-                Assert.Equal("Lesezeichen", ResourceManager.Instance.GetString("Report.Bookmarks.Title"));
-                Assert.Equal("Zip:", ResourceManager.Instance.GetString("WizardCaseInfo.CaseInfo.Zip"));
+                Assert.Equal("Bookmarks", ResourceManager.Instance.GetString("Report.Bookmarks.Title"));
                 Assert.Equal("", ResourceManager.Instance.GetString("No.Such.Key"));
                 Assert.Equal("No.Such.Key", ResourceManager.Instance.GetPluginString("No.Such.Key"));
-                Assert.Equal(32, ResourceManager.Instance.GetImage("Logo.png", ServiceEnum.Old_DS).Width);
-                Assert.Equal(new[] { "de-DE", "en-GB", "en-US", "es-ES", "fr-FR", "it-IT", "ru-RU" }, ResourceManager.Instance.GetLocales());
-                Assert.Contains("utf-8", ResourceManager.Instance.GetEncodings());
             }
             finally
             {

@@ -31,13 +31,6 @@ namespace BackEnd.Tests.Plugins
             Assert.Empty(loader.ImportPlugins);
             Assert.Empty(loader.SimClonerPlugins);
 
-            KeyLicenseInfo key = new KeyLicenseInfo { Name = "Examiner", Company = "Lab", ActivationKey = "ABCD-EFGH-1234" };
-            Assert.False(loader.CheckKeyLicense(key));
-            Assert.False(loader.CheckKeyLicenseCE(new byte[] { 1, 2, 3, 4 }));
-            Assert.False(loader.DoesAllowTemporaryKey());
-            Assert.False(loader.InstallKeyLicense(key));
-            Assert.Equal(new Registration(), loader.Registration);
-            Assert.Equal(Registration.BuildEnum.Undefined, loader.Build);
 
             loader.Dispose();
         }

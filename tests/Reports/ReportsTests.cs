@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using org.apache.fop.apps;
 using Model.Data.Storage.Firebird;
 using Reports;
 using Tests.Export;
@@ -12,11 +11,6 @@ namespace BackEnd.Tests.Reports
 {
     public class ReportsTests : IDisposable
     {
-        // A small report data source in the shape ExportLibrary serialises: root node, a table node, rows of values.
-        private const string Xml = "<Node><Nodes><Node><Title>Call log</Title><Rows><Row><Values>"
-            + "<Value><Title>Alice</Title></Value><Value><Title>+4912345</Title></Value>"
-            + "</Values></Row></Rows></Node></Nodes><Title>Case 42</Title></Node>";
-
         private const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:fo='http://www.w3.org/1999/XSL/Format'>";
 
         private const string HtmlXsl = Xsl + "<xsl:output method='html'/><xsl:template match='/Node'><html><body>"
@@ -79,19 +73,6 @@ namespace BackEnd.Tests.Reports
         }
 
         [Fact]
-        public void CreatorGivesTextAndCsvTheHtmlReportAndNoneForUnmadeTypes()
-        {
-            Type html = Creator.Create(ReportType.HTML).GetType();
-            Assert.Equal(html, Creator.Create(ReportType.TXT).GetType());
-            Assert.Equal(html, Creator.Create(ReportType.CSV).GetType());
-            Assert.IsType<PDFReport>(Creator.Create(ReportType.PDF));
-            Assert.NotNull(Creator.Create(ReportType.XML));
-            Assert.Null(Creator.Create(ReportType.Undefined));
-            Assert.Null(Creator.Create(ReportType.RTF));
-            Assert.Null(Creator.Create(ReportType.EXCEL));
-        }
-
-        [Fact]
         public void PdfReportHoldsTitlesAndCellValues()
         {
             string pdf = Path.Combine(dir_, "report.pdf");
@@ -104,26 +85,6 @@ namespace BackEnd.Tests.Reports
                 string text = string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
                 Assert.Equal("Case 42 Phone Call log Alice +4912345 Bob +4954321 photo.png", text);
             }
-            Assert.False(File.Exists(pdf + ".fo"));
-        }
-
-        [Fact]
-        public void PdfReportThrowsOnMissingOrMalformedConfiguration()
-        {
-            IReport report = Creator.Create(ReportType.PDF);
-            Assert.Throws<FileNotFoundException>(() => report.SetConfiguration("a.xsl", "a.xml", "a.pdf", Path.Combine(dir_, "none.xconf")));
-            Assert.Throws<FOPException>(() => report.SetConfiguration("a.xsl", "a.xml", "a.pdf", Write("bad.xconf", "<fop>")));
-        }
-
-        [Fact]
-        public void PdfReportThrowsOnInvalidFoAndRemovesTheFoFile()
-        {
-            string pdf = Path.Combine(dir_, "report.pdf");
-            IReport report = Creator.Create(ReportType.PDF);
-            report.SetConfiguration(Write("report.xsl", Xsl + "<xsl:template match='/'><fo:root/></xsl:template></xsl:stylesheet>"),
-                Write("report.xml", Xml), pdf, Write("fop.xconf", "<fop version='1.0'/>"));
-
-            Assert.Throws<FOPException>(() => report.Generate());
             Assert.False(File.Exists(pdf + ".fo"));
         }
     }

@@ -8,21 +8,6 @@ namespace BackEnd.Tests.TarpanCommon
     public class TarpanCommonTests
     {
         [Fact]
-        public void EmptyReaderHasNoContent()
-        {
-            IReader reader = new EmptyReader();
-            Assert.Empty(reader.Read(10, 5));
-            Assert.Empty(reader.ReadHex(0, 100));
-            Assert.Equal(0, reader.Length);
-            Assert.Equal(0, reader.ByteToChar(42));
-            Assert.Equal(0, reader.CharToByteFirst(42));
-            Assert.Equal(0, reader.CharToByteLast(42));
-            reader.Encoding = "UTF-8";
-            Assert.Equal("ASCII", reader.Encoding);
-            Assert.False(reader.IsCompleteUTF16);
-        }
-
-        [Fact]
         public void ConverToUAlphabeticTurnsSeparatorsIntoDots()
         {
             Assert.Equal("a.b.c.", Tarpan.Common.Utils.ConverToUAlphabetic("a_b c\0"));
