@@ -55,7 +55,8 @@ namespace BackEnd.Tests.Old
             BinaryWriter writer = new BinaryWriter(main);
             Field(writer, "PDAW", 5);
             writer.Write(5u);
-            writer.Write(new byte[16]);
+            foreach (ushort part in new ushort[] { 2023, 1, 0, 1, 10, 30, 0, 0 }) // a Sunday
+                writer.Write(part);
             writer.Write(2u);
             Entity(writer, "Documents\\a.txt", 0, 5, "D1");
             Entity(writer, "Contacts", 2, 3, "Small");
@@ -90,7 +91,8 @@ namespace BackEnd.Tests.Old
             string data = PathOf("phone.pds");
             MakeBackup(PathOf("phone.backup"), encrypted);
 
-            new PDAConvertor().ConvertFile(data, PathOf("phone.backup"));
+            PDAConvertor convertor = new PDAConvertor();
+            convertor.ConvertFile(data, PathOf("phone.backup"));
             Common.Model.Database = data;
             Reopen();
 
@@ -103,6 +105,16 @@ namespace BackEnd.Tests.Old
             Assert.Equal("Databases", device.Nodes[1].Title);
             Assert.Equal("Contacts", device.Nodes[1].Nodes[0].Title);
             Assert.Equal("abc", Text(device.Nodes[1].Nodes[0]));
+            GridValue properties = (GridValue)device.Property.DataEntity;
+            Assert.Equal("Acquisition Time", properties.Rows[3].Values[0].Link);
+            Assert.StartsWith("01/01/2023 10:30:00", properties.Rows[3].Values[1].Link);
+
+            Common.Model.Close();
+            MakeBackup(PathOf("tablet.backup"), false);
+            convertor.ConvertFile(PathOf("tablet.pds"), PathOf("tablet.backup"));
+            Common.Model.Database = PathOf("tablet.pds");
+            Reopen();
+            Assert.Equal("WindowsCE/PocketPC", Assert.Single(Common.Data.Root.Nodes).Title);
         }
     }
 }

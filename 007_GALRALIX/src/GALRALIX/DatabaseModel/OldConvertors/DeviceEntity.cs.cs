@@ -154,12 +154,12 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
             if (dosTime.Length == 16)
             {
                 int i;
-                // Checks only the first four 16-bit fields (year, month, day of week, day). Any
-                // zero among them means no date was stored, so MinValue is returned instead of
-                // letting the DateTime constructor throw.
+                // Checks the year, month and day fields; the day of week (0 on a Sunday) is
+                // skipped. Any zero among them means no date was stored, so MinValue is returned
+                // instead of letting the DateTime constructor throw.
                 for (i = 0; i < 4; ++i)
                 {
-                    if ((dosTime[i * 2] == 0)
+                    if ((i != 2) && (dosTime[i * 2] == 0)
                             && (dosTime[i * 2 + 1] == 0))
                     {
                         return System.DateTime.MinValue;
@@ -177,7 +177,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
                 int ms = Convert2bToInt16(dosTime[14], dosTime[15]);
 
                 // An out-of-range hour, minute, second or millisecond still throws
-                // ArgumentOutOfRangeException, because only the first four fields are checked
+                // ArgumentOutOfRangeException, because only year, month and day are checked
                 // above.
                 System.DateTime dateTime = new System.DateTime(year, month, day, hour, min, sec, ms);
                 return dateTime;

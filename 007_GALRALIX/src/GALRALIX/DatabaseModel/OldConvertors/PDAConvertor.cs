@@ -164,10 +164,9 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             // Create IStorage object for reading backup
             //
             iStorageWrapper = (Storage.Ole2.Windows.IStorageWrapper)Storage.Factory.Instance.CreateWrapper();
+            currentFileName = backupFile;
             iStorageWrapper.OpenStorage(backupFile);
             storage = iStorageWrapper.Storage;
-
-            currentFileName = backupFile;
 
             LoadAndConvert(fileName);
 
@@ -513,12 +512,13 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                     Common.Data.SaveProperty(node);
                     Common.Data.SetTypes(node);
                     break;
-                // The generic branch never calls SetTypes on filesNode, unlike the Windows CE
-                // branch.
                 default:							// PDA formats
                     entity.Size = bData.Length;
                     if (filesNode == null)
+                    {
                         filesNode = Common.Data.AddNode("Files", device, NodeTypeEnum.Folder, true);
+                        Common.Data.SetTypes(filesNode);
+                    }
                     node = CreateFolder(entity.Path, filesNode);
                     node = Common.Data.AddNode(entity.Name, node, NodeTypeEnum.Locked, false);
                     v = new Value(bData, DataType.Binary, node);
@@ -574,6 +574,8 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             card0Node = null;
             RAMLocationNode = null;
             ROMLocationNode = null;
+            device = null;
+            crypted = false;
 
             Tracer.Indent();
             Tracer.WriteLine("LoadAndConvert " + deviceName, this.ToString());
