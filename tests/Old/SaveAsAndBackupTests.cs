@@ -28,18 +28,19 @@ namespace BackEnd.Tests.Old
         [Fact]
         public void RollbackPutsBackTheObsoleteFormatBackup()
         {
-            string file = PathOf("B.pds");
+            string file = PathOf("book.pds");
             Common.Model.New(file);
             Common.Data.SetTypes(Common.Data.AddNode("Kept", true));
             Reopen();
 
             string backup = ((DeviceFormat_1)Common.Model.Format).SaveAsObsolete(file);
             Assert.Equal(file + ".backup", backup);
+            Assert.Equal(backup, ((DeviceFormat_1)Common.Model.Format).SaveAsObsolete(PathOf("book.backup.pds")));
             Common.Data.SetTypes(Common.Data.AddNode("Converted", true));
 
             Common.Model.Rollback();
             Assert.Equal("Kept", Assert.Single(Common.Data.Root.Nodes).Title);
-            Assert.DoesNotContain("B.pds.backup", Names());
+            Assert.DoesNotContain("book.pds.backup", Names());
         }
 
         [Fact]

@@ -619,9 +619,6 @@ namespace GALRALIX.DatabaseModel
                 if( File.Exists( Database ) == false )
                 {
                     Tracer.WriteLine( "File " + Database + " not exists" );
-                    // This unindent, together with the one in finally, lowers the trace indent
-                    // twice on this path.
-                    Tracer.Unindent();
 
                     throw new FileNotFoundException( "File " + Database + " not exists" );
                 }

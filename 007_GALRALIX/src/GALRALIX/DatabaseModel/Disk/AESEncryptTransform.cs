@@ -57,17 +57,13 @@ namespace GALRALIX.DatabaseModel.Disk
             byte[] buffer = new byte[inputBuffer.Length];
             Array.Copy(inputBuffer, inputOffset, buffer, 0, inputCount);
 
-            GCHandle inPtrHdl = GCHandle.Alloc(inputBuffer, GCHandleType.Pinned);
+            GCHandle inPtrHdl = GCHandle.Alloc(buffer, GCHandleType.Pinned);
             GCHandle outPtrHdl = GCHandle.Alloc(outputBuffer, GCHandleType.Pinned);
 
             try
             {
                 IntPtr inPtr = inPtrHdl.AddrOfPinnedObject();
                 IntPtr outPtr = outPtrHdl.AddrOfPinnedObject();
-
-                // The input is moved to index 0 in place because the native call is given offset
-                // 0. This overwrites the start of the caller's inputBuffer.
-                Array.Copy(inputBuffer, inputOffset, inputBuffer, 0, inputCount);
 
                 outputCount = Cryptor.EncryptBlock(inPtr, 0, inputCount, outPtr, outputOffset, lastInitVector_);
             }
@@ -110,7 +106,7 @@ namespace GALRALIX.DatabaseModel.Disk
             int outputCount = -1;
 
             GCHandle outPtrHdl = GCHandle.Alloc(outTemp_, GCHandleType.Pinned);
-            GCHandle inPtrHdl = GCHandle.Alloc(inputBuffer, GCHandleType.Pinned);            
+            GCHandle inPtrHdl = GCHandle.Alloc(inTemp_, GCHandleType.Pinned);            
 
             IntPtr outPtr, inPtr;
             try
@@ -118,7 +114,7 @@ namespace GALRALIX.DatabaseModel.Disk
                 outPtr = outPtrHdl.AddrOfPinnedObject();
                 inPtr = inPtrHdl.AddrOfPinnedObject();
 
-                Array.Copy(inputBuffer, inputOffset, inputBuffer, 0, inputCount);
+                Array.Copy(inputBuffer, inputOffset, inTemp_, 0, inputCount);
 
                 outputCount = Cryptor.EncryptFinalBlock(inPtr, 0, inputCount, outPtr, 0, lastInitVector_);
             }

@@ -611,10 +611,10 @@ namespace GALRALIX.DatabaseModel.Disk
 			filePath = filePath == null || filePath == string.Empty ? "" : filePath + Path.DirectorySeparatorChar;
 
 			string dbPathName = filePath + fileName + DOCUMENT;
-			// The early return here leaves the tracer indented.
 			if (!File.Exists(dbPathName))
 			{
 				Tracer.WriteLine("File " + dbPathName + " not exists");
+				Tracer.Unindent();
 				return;
 			}
 
@@ -737,10 +737,8 @@ namespace GALRALIX.DatabaseModel.Disk
 				ext = DOCUMENT;
 
 			string dbFile = Path.GetFileNameWithoutExtension(name);
-			// TrimEnd removes any trailing characters in the set of ".backup", not the suffix as a
-			// whole, so names ending in such letters lose more than the suffix.
 			while (dbFile.EndsWith(OBSOLETE))
-				dbFile = dbFile.TrimEnd(OBSOLETE.ToCharArray());
+				dbFile = dbFile.Substring(0, dbFile.Length - OBSOLETE.Length);
 
 			string dbPath = Path.GetDirectoryName(name);
 			dbPath = dbPath == null || dbPath == string.Empty ? "" : dbPath + Path.DirectorySeparatorChar;
