@@ -413,8 +413,8 @@ namespace GALRALIX.DatabaseModel
 		}
 
 		/// <summary>
-		/// Looks for a stored bookmark equal by value and raises BookmarkUpdated with the node that
-		/// was passed in.
+		/// Replaces the stored bookmark equal by value with the node that was passed in and raises
+		/// BookmarkUpdated with it.
 		/// </summary>
 		public void UpdateBookmark( Bookmark node )
 		{
@@ -423,7 +423,8 @@ namespace GALRALIX.DatabaseModel
 				Bookmark n = Bookmarks.Nodes[ i ];
 				if( n.EqualsValue( node ) )
 				{
-					n = node;
+					Bookmarks.Nodes.Remove( n );
+					Bookmarks.Nodes.Add( node );
 
 					Common.Model.IsDirty = true;
 

@@ -62,10 +62,10 @@ namespace Model.Data.Components.Old
 
 		public void SetModel( StorageModel model )
 		{
+			// The handler is added only when the model changes, so it is subscribed once per model.
+			if( model_ != model )
+				model.DatabaseCleared += new Model.Data.Storage.IStorageModel.DatabaseCleareEventHandler( Model_DatabaseCleared );
 			model_ = model;
-			// A handler is added on each call, so repeated SetModel calls subscribe more than
-			// once.
-			model_.DatabaseCleared += new Model.Data.Storage.IStorageModel.DatabaseCleareEventHandler( Model_DatabaseCleared );
 
             (Attachments as AttachmentsComponent).SetModel( model_ );
             (Bookmarks as BookmarksComponent).SetModel( model_ );
