@@ -74,13 +74,13 @@ namespace Reports
 			catch(FOPException fopExc)
 			{
 				Trace.WriteLine(String.Format("<EXCEPTION>: LoadConfiguration. FOPException: {0}", fopExc.Message));
-				Trace.WriteLine("LoadConfiguration: configPath = " + configPath);
+				Trace.WriteLine("LoadConfiguration: configPath = ", configPath);
 				throw;
 			}
 			catch(Exception exc)
 			{
 				Trace.WriteLine(String.Format("<EXCEPTION>: LoadConfiguration. System.Exception: {0}, Stack Trace = {1}", exc.Message, exc.StackTrace));
-				Trace.WriteLine("LoadConfiguration: configPath = " + configPath);
+				Trace.WriteLine("LoadConfiguration: configPath = ", configPath);
 				throw;
 			}
 			finally
@@ -119,15 +119,15 @@ namespace Reports
 			catch(FOPException fopExc)
 			{
 				Trace.WriteLine(String.Format("<EXCEPTION>: GeneratePDFFile. FOPException: {0}", fopExc.Message));
-				Trace.WriteLine("GeneratePDFFile: foFile_ = " + foFile_);
-				Trace.WriteLine("GeneratePDFFile: pdfFile_ = " + pdfFile_);
+				Trace.WriteLine("GeneratePDFFile: foFile_ = ", foFile_);
+				Trace.WriteLine("GeneratePDFFile: pdfFile_ = ", pdfFile_);
 				throw;
 			}
 			catch(Exception exc)
 			{
 				Trace.WriteLine(String.Format("<EXCEPTION>: GeneratePDFFile. System.Exception: {0}, Stack Trace = {1}", exc.Message, exc.StackTrace));
-				Trace.WriteLine("GeneratePDFFile: foFile_ = " + foFile_);
-				Trace.WriteLine("GeneratePDFFile: pdfFile_ = " + pdfFile_);
+				Trace.WriteLine("GeneratePDFFile: foFile_ = ", foFile_);
+				Trace.WriteLine("GeneratePDFFile: pdfFile_ = ", pdfFile_);
 				throw;
 			}
 			finally

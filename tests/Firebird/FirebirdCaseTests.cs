@@ -57,7 +57,7 @@ namespace Tests.Firebird
         /// <summary>
         /// Runs SQL on a closed case behind the model's back, through the file link a non-ASCII path needs.
         /// </summary>
-        static void Execute(string path, string sql, bool writable = true)
+        static void Execute(string path, string sql, bool writable = true, object id = null)
         {
             string link;
             Model.FileLinker.FileLinker.GetFileLink(path, out link);
@@ -71,6 +71,8 @@ namespace Tests.Firebird
                     using (FbCommand command = connection.CreateCommand())
                     {
                         command.CommandText = sql;
+                        if (id != null)
+                            command.Parameters.Add("@ID", id);
                         command.ExecuteNonQuery();
                     }
                 }
@@ -286,7 +288,7 @@ namespace Tests.Firebird
             Assert.True(model.Services.HashManager.ValidateDatabase());
             model.Close();
 
-            Execute(path, "UPDATE DSITEMS SET NAME = 'Card' WHERE ID = " + phone.ID);
+            Execute(path, "UPDATE DSITEMS SET NAME = 'Card' WHERE ID = @ID", id: phone.ID);
             Assert.True(model.Open(path));
             Assert.False(model.Services.HashManager.ValidateDatabase());
         }

@@ -55,7 +55,7 @@ namespace BackEnd.Tests.Old
             view.DeleteAttachment(view.Attachments[1]);
 
             FindResult found = new FindResult();
-            found.AddNode(node);
+            found.Nodes.Add(node);
             view.AddFindResult(found);
             GridValue caseGrid = new GridValue();
             caseGrid.AddColumn("Name");

@@ -310,7 +310,7 @@ namespace ExportLibrary
             catch (Exception exc)
             {
                 // writting into log file
-                Trace.WriteLine("FillCaseStorageSheet ERROR.");
+                Trace.WriteLine("FillInfoSheet ERROR.");
                 Trace.WriteLine(exc.Message);
                 Trace.WriteLine(exc.StackTrace);
                 throw;
@@ -763,8 +763,7 @@ namespace ExportLibrary
             catch (Exception exc)
             {
                 Trace.WriteLine("Row counting Error.");
-                Trace.WriteLine(exc.Message);
-                Trace.WriteLine(exc.StackTrace);
+                Trace.WriteLine(exc.Message, exc.StackTrace);
                 throw;
             }
 

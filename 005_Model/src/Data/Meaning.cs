@@ -18,7 +18,7 @@ namespace Model.Data
 		MeaningBinary = Binary,
 		AcquiredObject = Binary,
 		Economic = Binary,
-		BinaryData = 5,
+		BinaryData = Binary,
 		ProcessedInformation = 6,
 		SeizedObject = 7,
 		ObjectLink = 8,

@@ -30,7 +30,6 @@ namespace GALRALIX.DatabaseModel
 					model_ = new Model(new DeviceFormat_1());
 				return model_;
 			}
-			set { model_ = value; }
 		}
 
 		/// <summary>

@@ -150,7 +150,7 @@ namespace Model.Data.Components.Firebird
         public override List<BinaryObject> GetAllBinaries()
         {
             List<BinaryObject> objects = new List<BinaryObject>();
-            FirebirdCaseWrapper.GetBinariesIdByType(model_, Meaning.MeaningBinary, ref objects);
+            FirebirdCaseWrapper.GetBinariesIdByType(model_, Meaning.BinaryData, ref objects);
             return objects;
         }
         /// <summary>
