@@ -136,7 +136,7 @@ namespace Export
         /// <summary>
         /// Builds an HLinks element with back, first, two previous, current, two next, last and
         /// forward page links and appends it to the root. Page 1 is the base file, one level up
-        /// from the pages' folder; page n &gt; 1 is "name(n).html".
+        /// from the pages' folder when there is one; page n &gt; 1 is "name(n).html".
         /// </summary>
         public static void InsertHyperLink(XmlDocument tempDoc, int currentPage, int maxPage, string htmlFile, string htmlDirName)
         {
@@ -163,7 +163,7 @@ namespace Export
                 link = baseHTMLFile;
             }
 
-            // Page 1 is reached from the other pages one level up, out of their folder.
+            // Page 1 is reached from the other pages one level up, out of their folder, if any.
             string firstPageHyp = (1 == currentPage || String.Empty == htmlDirName) ?
                 baseHTMLFile + ".html" : "../" + baseHTMLFile + ".html";
 
