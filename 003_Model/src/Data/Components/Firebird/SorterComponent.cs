@@ -66,14 +66,10 @@ namespace Model.Data.Components.Firebird
         {
             int selIndex = -1;
             // The first match is taken, at any depth, as GetWriteStream finds it.
-            foreach (NodeLink node in nodeLinks_)
+            NodeLink found = FindNode(nodeLinks_, thumbnailName);
+            if (found != null)
             {
-                NodeLink found = (node.ThumbnailName == thumbnailName) ? node : FindNode(node.SubNodes, thumbnailName);
-                if (found != null)
-                {
-                    selIndex = found.ID;
-                    break;
-                }
+                selIndex = found.ID;
             }
             // An unknown thumbnail name yields an empty stream rather than null, so callers can
             // read without a null check.
@@ -131,8 +127,9 @@ namespace Model.Data.Components.Firebird
             // A category gets each link once, however often LoadData runs.
             foreach (NodeLink nodeLink in nodeLinks_)
             {
-                if (!GetCategory(nodeLink.CategoryID).Nodes.Contains(nodeLink))
-                    GetCategory(nodeLink.CategoryID).Nodes.Add(nodeLink);
+                Category category = GetCategory(nodeLink.CategoryID);
+                if (!category.Nodes.Contains(nodeLink))
+                    category.Nodes.Add(nodeLink);
             }
         }
         /// <summary>
