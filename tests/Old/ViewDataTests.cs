@@ -76,12 +76,15 @@ namespace BackEnd.Tests.Old
             Assert.Equal(9, view.GetBookmarks()[1].Selection.End);
             Assert.Single(view.Attachments);
             Assert.Equal("a note", view.Attachments[0].Description);
+            Attachment note = view.Attachments[0];
+            Assert.Contains(new Attachment { FileName = note.FileName, Description = "a note", CreationTime = note.CreationTime, FileSize = note.FileSize }, view.Attachments);
             using (StreamReader reader = new StreamReader(view.Attachments[0].GetStream()))
                 Assert.Equal("attached text", reader.ReadToEnd());
             Assert.Equal("Device", Assert.Single(Assert.Single(view.FindResults).Nodes).Title);
             Assert.Equal("Case 12", view.CaseInfo.GridValue.Rows[0].Values[0].Link);
             Assert.Equal("*.txt", view.SearchSettings.FileMask);
             Assert.Equal(13, Common.SortedData.Categories.Count);
+            Assert.Equal(13, Common.SortedData.CountCategories);
         }
     }
 }

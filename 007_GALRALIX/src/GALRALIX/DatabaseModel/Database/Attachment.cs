@@ -199,7 +199,7 @@ namespace GALRALIX.DatabaseModel.Database
         /// Compares file name, description, creation time and size only. The argument has to be an
         /// Attachment with these fields non-null, otherwise it throws.
         /// </summary>
-        public virtual bool Equals(object obj)
+        public override bool Equals(object obj)
         {
             if (false == FileName.Equals((obj as Attachment).FileName)) return false;
             if (false == Description.Equals((obj as Attachment).Description)) return false;

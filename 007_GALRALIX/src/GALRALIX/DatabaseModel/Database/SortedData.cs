@@ -15,7 +15,7 @@ namespace GALRALIX.DatabaseModel.Database
 		/// <summary>
 		/// count categories
 		/// </summary>
-		private const int categoryCount_ = 12;
+		private const int categoryCount_ = 13;
 
 		/// <summary>
 		/// Stores all categories
