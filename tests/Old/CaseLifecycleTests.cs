@@ -80,6 +80,7 @@ namespace BackEnd.Tests.Old
             GridValue readGrid = (GridValue)read.Nodes[3].DataEntity;
             Assert.Equal("a.txt", readGrid.GetValue(readGrid.Columns["Name"], readGrid.Rows[0]).Link);
             Assert.Equal(42, readGrid.GetValue(readGrid.Columns["Size"], readGrid.Rows[0]).Number);
+            Assert.Throws<EndOfStreamException>(() => GALRALIX.DatabaseModel.Disk.Utils.Copy(new MemoryStream(new byte[3]), 1, new MemoryStream(), 5));
         }
 
         [Fact]

@@ -45,8 +45,10 @@ namespace GALRALIX.DatabaseModel.Disk
 					count = buffer.Length;
 
 				int readed = src.Read( buffer, 0, (int)count );
+				if( readed == 0 )
+					throw new EndOfStreamException();
 				dest.Write( buffer, 0, readed );
-				bytesToCopy -= count;
+				bytesToCopy -= readed;
 			}
 		}
 	}// end of class
