@@ -49,11 +49,11 @@ namespace BackEnd.Tests.Old
             return buffer;
         }
 
-        void MakeBackup(string file, bool encrypted)
+        void MakeBackup(string file, bool encrypted, string tag = "PDAW")
         {
             MemoryStream main = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(main);
-            Field(writer, "PDAW", 5);
+            Field(writer, tag, 5);
             writer.Write(5u);
             foreach (ushort part in new ushort[] { 2023, 1, 0, 1, 10, 30, 0, 0 }) // a Sunday
                 writer.Write(part);
@@ -110,11 +110,21 @@ namespace BackEnd.Tests.Old
             Assert.StartsWith("01/01/2023 10:30:00", properties.Rows[3].Values[1].Link);
 
             Common.Model.Close();
-            MakeBackup(PathOf("tablet.backup"), false);
+            MakeBackup(PathOf("tablet.backup"), false, "PDAX"); // a tag of no known device
             convertor.ConvertFile(PathOf("tablet.pds"), PathOf("tablet.backup"));
             Common.Model.Database = PathOf("tablet.pds");
             Reopen();
-            Assert.Equal("WindowsCE/PocketPC", Assert.Single(Common.Data.Root.Nodes).Title);
+            device = Assert.Single(Common.Data.Root.Nodes);
+            Assert.Equal("PDAX", device.Title);
+            Assert.Equal("hello", Text(device.Nodes[0].Nodes[0].Nodes[0]));
+        }
+
+        [Fact]
+        public void DatesAndPointersConvert()
+        {
+            Assert.Equal(new DateTime(2001, 1, 2).ToString(), MyConvert.convertDateIntToString(MyConvert.TIME_DIST + 86400));
+            IntPtr high = new IntPtr(0x7f0000000000L);
+            Assert.Equal(new IntPtr(0x7f0000000010L), DeviceEntity.ShiftIntPtr(high, 16));
         }
     }
 }

@@ -70,9 +70,10 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
         {
             // The subtraction is done in uint before widening, so a value below TIME_DIST wraps to
             // a large positive number instead of going negative. The difference is in seconds and
-            // is scaled to 100 ns ticks counted from 1 January of year 1.
+            // is scaled to 100 ns ticks counted from 1 January 2001, the moment TIME_DIST stands
+            // for (its seconds from 1970 at UTC+3).
             long l = (((long) (iD - TIME_DIST)) * 10000000);
-            System.DateTime dt = new System.DateTime(l);
+            System.DateTime dt = new System.DateTime(2001, 1, 1).AddTicks(l);
             return dt.ToString();
         }
 
@@ -394,9 +395,9 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
 
         public static IntPtr		ShiftIntPtr( IntPtr ptr, int size )
         {
-            // The address is narrowed to int before the offset is added, so this only holds for
-            // pointers that fit in 32 bits. On a 64-bit process a high address overflows.
-            return (IntPtr) ((int)ptr + size) ;
+            // The address is widened to long before the offset is added, so it holds for 32-bit
+            // and 64-bit processes alike.
+            return (IntPtr) ((long)ptr + size) ;
         }
 
         public static IntPtr		ShiftIntPtr( IntPtr ptr, Type type )

@@ -682,6 +682,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                     device = Common.Data.AddNode("Palm Demo", true);
                     break;
                 default:							// PDA formats
+                    device = Common.Data.AddNode(oldFileHeader.head, true);
                     break;
             }
 
