@@ -163,6 +163,7 @@ namespace BackEnd.Tests.OldModel
             Assert.Same(calls, model_.Algorithms.SearchItemByIdAlgorithm.Search(model_.Root, calls.ID));
             Assert.Null(model_.Algorithms.SearchItemByIdAlgorithm.Search(model_.Root, -5));
             Assert.Equal(4, model_.Algorithms.SubNodesCountAlgorithm.Execute(model_.Root));
+            Assert.Equal(1, model_.Algorithms.SubNodesCountAlgorithm.Execute(model_.Root, new[] { Meaning.Binary }));
             Assert.Equal(0, model_.Algorithms.SearchContinueAcqNodesAlgorithm.Count(model_.Root));
         }
 

@@ -58,6 +58,14 @@ namespace Model.Algorithms.Old
 				// The count comes from a collection created for this call alone, so sibling
 				// results never overlap.
 				n = nc.Count;
+
+				// Given meanings drop the sub-nodes whose item, as OldModelWrapper makes it, has
+				// none of them.
+				if(meaning != null)
+					foreach(GALRALIX.DatabaseModel.Database.Node sub in nc)
+						if(System.Array.IndexOf(meaning, sub.DataEntity is GALRALIX.DatabaseModel.Database.Value ? Meaning.Binary
+							: sub.DataEntity == null && sub.NodeType == IconType.SingleValue ? Meaning.DataList : Meaning.Table) < 0)
+							n--;
 			}
 
 			return n;
