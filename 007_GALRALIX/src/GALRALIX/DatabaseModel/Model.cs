@@ -227,7 +227,7 @@ namespace GALRALIX.DatabaseModel
                             for( int i = 0 ; i < row.Values.Count ; i++ )
                             {
                                 // Only RTF cells are cloned. A cell whose clone throws is logged
-                                // and skipped, which leaves that row one value short.
+                                // and shared like the others, so the row keeps one value per column.
                                 if( row[ i ].Type == DataType.RtfText )
                                 {
                                     try
@@ -237,6 +237,7 @@ namespace GALRALIX.DatabaseModel
                                     catch( System.Exception )
                                     {
                                         Tracer.WriteLine( "[EXEPTION]: Can't convert Text to RTF" );
+                                        newRow.AddValue( row[ i ] );
                                     }
                                 }
                                 else

@@ -54,6 +54,9 @@ namespace GALRALIX.DatabaseModel.Storage.Ole2.Linux
 			// STGM_CREATE | STGM_READWRITE | STGM_SHARE_EXCLUSIVE
 			pointer = Import.Wrapper.CreateStorageFile(workPath, (0x00001000|0x00000002|0x00000010));
 
+			if ( IntPtr.Zero == pointer )
+				throw new Exception("DatabaseModel.Storage.NoAccess");
+
 			storage = new Storage(pointer);
 		}
 	}
