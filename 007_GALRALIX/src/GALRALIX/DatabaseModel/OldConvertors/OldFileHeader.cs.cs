@@ -82,8 +82,10 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             }
 
             // The entry count comes last, so it is correct only if every optional block above was
-            // read in full.
-            stream.Read(countData, 0, 4);
+            // read in full. The blocks are read in order from one in-memory stream, so a header
+            // cut short anywhere leaves fewer than 4 bytes here.
+            if (stream.Read(countData, 0, 4) != 4)
+                throw new EndOfStreamException("Backup file header is truncated");
             this.count = MyConvert.convertBytesToInt32(countData);
         }
 
