@@ -376,7 +376,7 @@ namespace GALRALIX.DatabaseModel
 		{
 			int index = images.Nodes.IndexOf( deviceNode );
 
-			for( int j = 0; j < images.Nodes[ index ].Nodes.Count; j++ )
+			for( int j = images.Nodes[ index ].Nodes.Count - 1; j >= 0; j-- )
 			{
 				RemoveFileNode( deviceNode, images.Nodes[ index ].Nodes[ j ] );
 			}
