@@ -42,11 +42,13 @@ namespace GALRALIX.DatabaseModel.Database
 		}
 
 		/// <summary>
-		/// The sender must be a Column, otherwise the cast throws.
+		/// The sender must be a Column, otherwise the cast throws. A sender with this column's id
+		/// passes its title on to this column.
 		/// </summary>
 		public void ColumnChanged(object sender, EventArgs e)
 		{
-			((Column)sender).EqualsValue(this);
+			if (((Column)sender).EqualsValue(this))
+				title = ((Column)sender).title;
 		}
 
 		public override string ToString()
