@@ -681,6 +681,7 @@ namespace GALRALIX.DatabaseModel
             {
                 format_.SaveAs( Database, fileName );
                 name_ = fileName;
+                IsDirty = false;
             }
             catch( System.IO.IOException e )
             {
