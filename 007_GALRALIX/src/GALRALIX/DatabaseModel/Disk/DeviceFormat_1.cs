@@ -635,7 +635,10 @@ namespace GALRALIX.DatabaseModel.Disk
 				Tracer.WriteLine(exception.Message);
 				Tracer.WriteLine(exception.StackTrace);
 			}
-			fsHash.Close();
+			finally
+			{
+				fsHash.Close();
+			}
 
 			Common.View.Close();
 
@@ -666,15 +669,23 @@ namespace GALRALIX.DatabaseModel.Disk
 
 		/// <summary>
 		/// The view must open first because it opens the storages the data and sorter are read
-		/// from.
+		/// from; they are closed again when the data or the sorter fails to load.
 		/// </summary>
 		public override void Open(string name)
 		{
 			Common.OperationsManager.OnSetMessage("Application.Database.Opening");
 			Common.View = this.OpenView(name);
 			Common.OperationsManager.OnSetMessage("Application.Database.Opening.Data");
-			Common.Data.Root = this.OpenData(name);
-			Common.SortedData = LoadSorter();
+			try
+			{
+				Common.Data.Root = this.OpenData(name);
+				Common.SortedData = LoadSorter();
+			}
+			catch
+			{
+				CloseStorages();
+				throw;
+			}
 			Common.View.UpdateData();
 		}
 
