@@ -130,6 +130,10 @@ namespace GALRALIX.DatabaseModel.Disk
             byte[] output = new byte[outputCount];
             Array.Copy(outTemp_, 0, output, 0, outputCount);
 
+            // The next message starts again from a zero chaining vector.
+            Array.Clear(lastInitVector_, 0, lastInitVector_.Length);
+            firstTransform_ = true;
+
             return output;
         }
         #endregion
