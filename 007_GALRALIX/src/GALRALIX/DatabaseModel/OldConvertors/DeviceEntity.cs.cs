@@ -248,17 +248,9 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
         public static int readByteStream( GALRALIX.DatabaseModel.Storage.FileObject md, uint size, out byte[] b )
         {
             b = new byte[ size ];
-            try
-            {
-                // Returns the count that was actually read, which can be less than size. Any
-                // exception is swallowed and reported as 0 bytes, but b still holds the zeroed
-                // buffer.
-                return md.FileStream.Read( b, 0, (int) size );
-            }
-            catch
-            {
-                return 0;
-            }
+            // Returns the count that was actually read, which can be less than size. A read error
+            // reaches the caller.
+            return md.FileStream.Read( b, 0, (int) size );
         }
 
         public static int readByteStream( System.IO.Stream stream, uint size, out byte[] buffer )
@@ -676,7 +668,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
                     uint bufferSize = isFull ? (uint)istorageWrapper.FileObjectsCollection.Item(i).FileStream.Length : size;
 
                     // size_ becomes the count that was actually read, replacing the size taken
-                    // from the entry record. A failed read sets it to 0.
+                    // from the entry record.
                     this.size_ = MyConvert.readByteStream(
                         istorageWrapper.FileObjectsCollection.Item(i), 
                         bufferSize, 
