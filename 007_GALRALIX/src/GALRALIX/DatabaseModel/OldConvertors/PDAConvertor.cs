@@ -183,7 +183,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             string fileName = Path.GetFileNameWithoutExtension(dataFile);
             string path = Path.GetDirectoryName(dataFile);
             string ext = Path.GetExtension(dataFile);
-            string viewFile = path + Path.DirectorySeparatorChar + fileName + ".viw";
+            string viewFile = Path.Combine(path, fileName + ".viw");
 
             if (Common.Model.ViewStorage != null)
                 Common.Model.ViewStorage.CloseStorage();
@@ -594,6 +594,8 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                 if ((mainData != null) && (smallData != null))
                     break;
             }
+            if (mainData == null)
+                throw new InvalidDataException("No MainData stream in backup file");
 
             Stream stream = null;
 
