@@ -248,9 +248,17 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
         public static int readByteStream( GALRALIX.DatabaseModel.Storage.FileObject md, uint size, out byte[] b )
         {
             b = new byte[ size ];
-            // Returns the count that was actually read, which can be less than size. A read error
-            // reaches the caller.
-            return md.FileStream.Read( b, 0, (int) size );
+            try
+            {
+                // Returns the count that was actually read, which can be less than size. Any
+                // exception is swallowed and reported as 0 bytes, but b still holds the zeroed
+                // buffer.
+                return md.FileStream.Read( b, 0, (int) size );
+            }
+            catch
+            {
+                return 0;
+            }
         }
 
         public static int readByteStream( System.IO.Stream stream, uint size, out byte[] buffer )
@@ -668,7 +676,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
                     uint bufferSize = isFull ? (uint)istorageWrapper.FileObjectsCollection.Item(i).FileStream.Length : size;
 
                     // size_ becomes the count that was actually read, replacing the size taken
-                    // from the entry record.
+                    // from the entry record. A failed read sets it to 0.
                     this.size_ = MyConvert.readByteStream(
                         istorageWrapper.FileObjectsCollection.Item(i), 
                         bufferSize, 
