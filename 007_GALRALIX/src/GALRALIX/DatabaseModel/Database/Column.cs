@@ -42,13 +42,11 @@ namespace GALRALIX.DatabaseModel.Database
 		}
 
 		/// <summary>
-		/// The sender must be a Column, otherwise the cast throws. A sender with this column's id
-		/// passes its title on to this column.
+		/// The sender must be a Column, otherwise the cast throws.
 		/// </summary>
 		public void ColumnChanged(object sender, EventArgs e)
 		{
-			if (((Column)sender).EqualsValue(this))
-				title = ((Column)sender).title;
+			((Column)sender).EqualsValue(this);
 		}
 
 		public override string ToString()
