@@ -27,6 +27,9 @@ namespace BackEnd.Tests.Core
             DateTimeContainer empty = new DateTimeContainer(2001, 1, 1, 0, 0, 0, 0, 2);
             empty.isNull = 1;
             Assert.Equal(string.Empty, new DateTimeDS(empty).ToString("G"));
+            Assert.Equal(string.Empty, new DateTimeDS(new DateTimeDS(empty).DateTimeContainer).ToString());
+            // A null value (1/1/0001) with a positive offset sorts before any date.
+            Assert.True(new DateTimeDS(empty).CompareTo(new DateTimeDS(2001, 1, 1, 0, 0, 0, 0, 2)) < 0);
         }
 
         [Fact]

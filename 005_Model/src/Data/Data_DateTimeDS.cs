@@ -59,8 +59,9 @@ namespace Model.Data
 			string dateTimePart = stringRepresent;
 			if (stringRepresent.IndexOf(GMT_) != -1)
 			{
-				// The -1 drops the single space that TimezoneString puts before "GMT".
-				dateTimePart = stringRepresent.Substring(0, stringRepresent.IndexOf(GMT_) - 1);
+				// The -1 drops the single space that TimezoneString puts before "GMT"; text that
+				// starts with "GMT" leaves an empty date part.
+				dateTimePart = stringRepresent.Substring(0, Math.Max(0, stringRepresent.IndexOf(GMT_) - 1));
 				string timePart = stringRepresent.Substring(stringRepresent.IndexOf(GMT_) + GMT_.Length);
 				this.timezone_ = Convert.ToInt32(timePart);
 			}
@@ -96,6 +97,8 @@ namespace Model.Data
 					this.dateTime_.Second,
 					this.dateTime_.Millisecond,
 					this.timezone_);
+				// The null flag goes with it, so a DateTimeDS built from the container is null too.
+				temp.isNull = isNull_ ? 1 : 0;
 				return temp;
 			}
 		}
@@ -199,14 +202,15 @@ namespace Model.Data
 
 		/// <summary>
 		/// Both sides are compared in UTC (the time less its GMT offset), e.g. 12:00 at +3 sorts
-		/// before 10:00 at 0. A non-DateTimeDS argument compares as equal.
+		/// before 10:00 at 0. The ticks are compared, so a null value (1/1/0001) with an offset
+		/// compares too. A non-DateTimeDS argument compares as equal.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
 			DateTimeDS tmp = obj as DateTimeDS;
 			if (tmp != null)
 			{
-				return this.dateTime_.AddHours(-this.timezone_).CompareTo(tmp.dateTime_.AddHours(-tmp.timezone_));
+				return (this.dateTime_.Ticks - this.timezone_ * TimeSpan.TicksPerHour).CompareTo(tmp.dateTime_.Ticks - tmp.timezone_ * TimeSpan.TicksPerHour);
 			}
 			else
 			{
