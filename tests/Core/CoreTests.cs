@@ -21,7 +21,9 @@ namespace BackEnd.Tests.Core
                 {
                     Bookmark bookmark = firebird.Factory.CreateBookmark(firebird.Node, null, titles[i]);
                     bookmark.Description = descriptions[i];
-                    bookmark.Properties = firebird.Factory.CreateBookmarkProperty(bookmark);
+                    BookmarkProperty properties = firebird.Factory.CreateBookmarkProperty(bookmark);
+                    properties.FileName = properties.Path = properties.Text = descriptions[i];
+                    bookmark.Properties = properties;
                     bookmarks.Add(bookmark);
                 }
                 bookmarks.Sort(new BookmarkNameComparer());
@@ -30,6 +32,16 @@ namespace BackEnd.Tests.Core
                 Assert.Equal("a", bookmarks[0].ToString());
                 bookmarks.Sort(new BookmarkDescriptionComparer());
                 Assert.Equal(new[] { "c", "b", "a" }, bookmarks.ConvertAll(b => b.Title));
+                // The node name comparer reads the first property (the title); the others the second to
+                // fifth (description, file name, path, text), set alike. Sorted twice, a list stays sorted.
+                foreach (IComparer<Bookmark> comparer in new IComparer<Bookmark>[] { new BookmarkDescriptionComparer(), new BookmarkSelectionComparer(), new BookmarkCreationTimeComparer(), new BookmarkLastEditedTimeComparer() })
+                {
+                    bookmarks.Sort(new BookmarkNodeNameComparer());
+                    Assert.Equal(new[] { "a", "b", "c" }, bookmarks.ConvertAll(b => b.Title));
+                    bookmarks.Sort(comparer);
+                    bookmarks.Sort(comparer);
+                    Assert.Equal(new[] { "c", "b", "a" }, bookmarks.ConvertAll(b => b.Title));
+                }
             }
         }
 
