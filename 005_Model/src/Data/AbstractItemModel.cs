@@ -238,9 +238,11 @@ namespace Model.Data
 			if (data_ != null)
 				if (DataType == DataType.Image)
 				{
+					// The image is copied into a bitmap of its own, since an image read straight
+					// from the stream needs the stream for as long as it is used.
 					using (System.IO.MemoryStream ms = new System.IO.MemoryStream(data_))
 					{
-						return (System.Drawing.Image.FromStream(ms));
+						return (Foundation.Drawing.ImageFromStream(ms));
 					}
 				}
 			throw new InvalidCastException();
@@ -330,7 +332,7 @@ namespace Model.Data
 						return (ToDateTime().CompareTo(c.ToDateTime()));
 
 					case DataType.Integer:
-						return (ToInt32() - c.ToInt32());
+						return (ToInt32().CompareTo(c.ToInt32()));
 
 					case DataType.Integer64:
 						return (ToInt64().CompareTo(c.ToInt64()));
