@@ -246,9 +246,10 @@ namespace GALRALIX.PluginManager
 
 		#region Plugins informations lists
 		/// <summary>
-		/// Plugin info list private variable
+		/// Plugin info list private variable, synchronized: the worker thread adds to it while
+		/// the host may read it
 		/// </summary>
-		System.Collections.ArrayList pluginsInfos_ = new System.Collections.ArrayList();
+		System.Collections.ArrayList pluginsInfos_ = System.Collections.ArrayList.Synchronized(new System.Collections.ArrayList());
 
 		/// <summary>
 		/// Stick base info list private variable
@@ -293,8 +294,15 @@ namespace GALRALIX.PluginManager
 		~Loader()
 		{
 			// Runs Dispose, and so native deinitialization, only when Dispose was not already
-			// called, because Dispose suppresses finalization.
-			Dispose();
+			// called, because Dispose suppresses finalization. A failed deinitialization is
+			// dropped here, since an exception on the finalizer thread would end the process.
+			try
+			{
+				Dispose();
+			}
+			catch(Exception)
+			{
+			}
 		}
 
 		/// <summary>
@@ -454,7 +462,7 @@ namespace GALRALIX.PluginManager
 				LoaderInitializationCode lInitCode;
 				// Any failure in pinning or in the native call, including a missing ldr.dll, is
 				// reported as RegistartionFatalError. The struct is unpinned as soon as
-				// InitializeLoader returns, so its address is fixed only during that call.
+				// InitializeLoader returns or throws, so its address is fixed only during that call.
 				try
 				{
 					// Pin interop struct
@@ -463,10 +471,16 @@ namespace GALRALIX.PluginManager
 					GCHandle pinnedStruct = GCHandle.Alloc(interopStruct, GCHandleType.Pinned);
 					// Отримання вказівника на поле interopStruct_
 					IntPtr ptrToStruct = pinnedStruct.AddrOfPinnedObject();
-					// Initialize loader
-					lInitCode = (LoaderInitializationCode)InitializeLoader(new Version(guiVersion_), pluginPath_, service_, new PluginFoundEventHandler(OnPluginFound), ptrToStruct);
-					// Free pinned struct
-					pinnedStruct.Free();
+					try
+					{
+						// Initialize loader
+						lInitCode = (LoaderInitializationCode)InitializeLoader(new Version(guiVersion_), pluginPath_, service_, new PluginFoundEventHandler(OnPluginFound), ptrToStruct);
+					}
+					finally
+					{
+						// Free pinned struct
+						pinnedStruct.Free();
+					}
 				}
 				catch(Exception)
 				{
@@ -520,9 +534,10 @@ namespace GALRALIX.PluginManager
 		/// <returns>Plugin info</returns>
 		private PluginInfo[] GetPluginInfo(PluginType type)
 		{
-			// Keeps the order in which the loader reported the plugins.
+			// Keeps the order in which the loader reported the plugins. A copy is read, so a plugin
+			// reported meanwhile does not break the loop.
 			System.Collections.ArrayList result = new System.Collections.ArrayList();
-			foreach (PluginInfo info in pluginsInfos_)
+			foreach (PluginInfo info in pluginsInfos_.ToArray())
 			{
 				if (type == info.Type)
 					result.Add(info);
