@@ -360,6 +360,12 @@ namespace Tests.Firebird
             using (Stream stream = model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache))
                 stream.Write(Png(), 0, Png().Length);
             Assert.Throws<NotImplementedException>(() => model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache));
+            Model.Data.Firebird.BinaryStream reopened = (Model.Data.Firebird.BinaryStream)model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Read, Binary.NoCache);
+            reopened.Close();
+            reopened.Open(Binary.AccessMode.Write);
+            reopened.Write(new byte[] { 1, 2 }, 0, 2);
+            reopened.Close();
+            Assert.Equal(new byte[] { 1, 2 }, ReadAll(photo.ToStream()));
         }
     }
 }

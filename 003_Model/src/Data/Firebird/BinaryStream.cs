@@ -129,18 +129,24 @@ namespace Model.Data.Firebird
 			// The buffer is pinned so the hash manager can read it through a raw pointer. The
 			// handle is freed before the database insert.
 			GCHandle gcHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
-			IntPtr pointer = gcHandle.AddrOfPinnedObject();
-			
-			if (lastRecord)
+			try
 			{
-				model_.Services.HashManager.Finalize(pointer, data.GetLength(0), out hash);
-				FirebirdCaseWrapper.SetBinaryHash(model_, idBinary_, hash);
+				IntPtr pointer = gcHandle.AddrOfPinnedObject();
+				
+				if (lastRecord)
+				{
+					model_.Services.HashManager.Finalize(pointer, data.GetLength(0), out hash);
+					FirebirdCaseWrapper.SetBinaryHash(model_, idBinary_, hash);
+				}
+				else
+				{
+					model_.Services.HashManager.Update(pointer, data.GetLength(0));
+				}
 			}
-			else
+			finally
 			{
-				model_.Services.HashManager.Update(pointer, data.GetLength(0));
+				gcHandle.Free();
 			}
-			gcHandle.Free();
 			
 			return FirebirdCaseWrapper.AddData(model_, idBinary_, DataType.BinaryData, data, DataCryptType.Crypt_Full_Final);
 		}
@@ -229,8 +235,9 @@ namespace Model.Data.Firebird
 		/// <param name="mode">New opened stream access mode</param>
 		public void Open(Binary.AccessMode mode)
 		{
-			// Reopening with the same mode does nothing. Any other mode needs a closed stream and
-			// rewinds to the start.
+			// Reopening with the same mode does nothing. Any other mode needs a closed stream: reading
+			// rewinds to the start, writing starts a fresh chunk after the stored ones (Write first
+			// cleans them, as a new write stream does).
 			if (mode_ != mode)
 			{
 				if (state_ != State.Closed)
@@ -238,7 +245,21 @@ namespace Model.Data.Firebird
 
 				mode_ = mode;
 				state_ = State.Opened;
-				Seek(0, SeekOrigin.Begin);
+				if (CanSeek)
+					Seek(0, SeekOrigin.Begin);
+				else
+				{
+					if (mode_ == Binary.AccessMode.Write && !(this is SorterItemtStream))
+					{
+						FirebirdCaseWrapper.CleanBinary(model_, idBinary_);
+						blockIds_.Clear();
+					}
+					currentBuffer_ = new byte[blockSize_];
+					activeBlockIndex_ = blockIds_.Count;
+					activeBlockPosition_ = 0;
+					cachedLength_ = 0;
+					model_.DatabaseSaving += Model_DatabaseSaving;
+				}
 			}
 		}
 			
