@@ -177,6 +177,7 @@ namespace Tests.Firebird
             Assert.Equal(1234UL, table.InternalInfo.BinarySize);
             Assert.Equal(new[] { "Number", "Length", "When" }, table.Header.Select(column => column.Cell.ToString()));
             Assert.Equal(1, table.SubItemsCount);
+            Assert.Null(table.ItemAt(1));
             List<Cell> cells = table.ItemAt(0).ToList();
             Assert.Equal("+123", cells[0].ToString());
             Assert.Equal(42, cells[1].ToInt32());

@@ -206,7 +206,7 @@ namespace Model.Data.Firebird {
         // FetchMore loads every row at once, not just the requested one.
         FetchMore(out model);
       }
-      return rows_[index];
+      return (index >= 0 && index < rows_.Count) ? rows_[index] : null;
     }
 
     /// <summary>
