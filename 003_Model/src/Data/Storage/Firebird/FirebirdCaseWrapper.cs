@@ -461,7 +461,7 @@ namespace Model.Data.Storage.Firebird
                             case DataType.kNumberDouble:
                                 using(BinaryReader br = new BinaryReader(new MemoryStream(data)))
                                 {
-                                    result = br.ReadInt32();
+                                    result = br.ReadDouble();
                                 }
                                 break;
                             default:
