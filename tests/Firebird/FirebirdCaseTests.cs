@@ -133,6 +133,8 @@ namespace Tests.Firebird
             Assert.True(model.SaveAs(copy));
             Assert.Equal(copy, model.GetPath());
             Assert.Equal(new[] { "Phone" }, model.Root.Select(Name));
+            Assert.False(model.SaveAs(path));
+            Assert.Equal(copy, model.GetPath());
             model.Close();
 
             new FileInfo(copy).IsReadOnly = true;

@@ -65,7 +65,8 @@ namespace Model.Data.Storage.Firebird {
 
         readOnlyMode_ = value;
 
-        SetAccessMode(readOnlyMode_);
+        // A failed switch to writable leaves no connection, so New and Open fail on it.
+        if(!SetAccessMode(readOnlyMode_) && !readOnlyMode_) throw new IOException("The case file cannot be made writable.");
 
       }
     }
@@ -355,18 +356,19 @@ namespace Model.Data.Storage.Firebird {
 
         File.Copy(oldPath, newName);
 
-        Open(newName);
-
-        return true;
+        if(Open(newName)) return true;
 
       } catch(Exception ex) {
         Trace.WriteLine(ex.Message, "Message");
         Trace.WriteLine(ex.StackTrace, "StackTrace");
-        return false;
       } finally {
         // Runs even when copying or opening fails.
         OnDatabaseSaved(newName);
       }
+
+      // When the copy fails or cannot be opened, the closed original is opened again.
+      if(!IsActive) Open(oldPath);
+      return false;
     }
 
     /// <summary>
