@@ -321,6 +321,11 @@ namespace Tests.Firebird
             Assert.True(model.Open(path));
             Assert.Equal(latest, model.Version);
             Assert.True(model.Services.HashManager.ValidateDatabase());
+            model.Close();
+            Execute(path, "UPDATE VERSION SET FILE_VERSION = '9.9.9.9'");
+            Assert.Throws<Model.Utils.ModelException>(() => updater.Run(path));
+            Assert.Empty(model.GetPath());
+            Assert.Throws<FbException>(() => Execute(path, "UPDATE VERSION SET FILE_VERSION = FILE_VERSION", false));
         }
 
         [Fact]

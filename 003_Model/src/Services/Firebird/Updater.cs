@@ -207,6 +207,7 @@ namespace Model.Services.Firebird
 			{
 				Trace.WriteLine(ex.Message, "Message");
 				Trace.WriteLine(ex.StackTrace, "StackTrace");
+				model_.Close();
 				throw;
 			}
 			finally
@@ -217,7 +218,11 @@ namespace Model.Services.Firebird
 					connection.Dispose();
 					connection = null;
 				}
-				ModelUtils.SetAccessMode(connectionString_ + path, true);
+				// The file made writable is reached through its link again, as opening the model
+				// deletes the link.
+				FileLinker.FileLinker.GetFileLink(path, out filePath);
+				ModelUtils.SetAccessMode(connectionString_ + filePath, true);
+				FileLinker.FileLinker.DeleteFileLink();
 			}
 		}
 
@@ -330,6 +335,7 @@ namespace Model.Services.Firebird
 			do
 			{
 				id = FirebirdCaseWrapper.GetRawData(connection, condition, out bytes, out cryptType, out dataType);
+				if (id <= 0) break;
 				StringBuilder sb = new StringBuilder(Encoding.ASCII.GetString(bytes));
 				sb.Append('\0');
 				byte[] unicodeBytes = Encoding.Unicode.GetBytes(sb.ToString());
