@@ -235,12 +235,12 @@ namespace Tests.Firebird
             model.Components.Attachments.Delete(warrant);
             Assert.Equal("2020-17", model.Components.CaseInfo.GetCaseInfo().CASE_NUMBER);
             sorter = model.Components.Sorter;
+            using (Stream stream = sorter.GetReadStream("photo-thumb"))
+                Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(stream));
             sorter.LoadData();
             sorter.LoadData();
             NodeLink stored = sorter.First(category => category.CategoryType == CategoryType.Pictures).Nodes.Single();
             Assert.Equal("photo.png", stored.Title);
-            using (Stream stream = sorter.GetReadStream("photo-thumb"))
-                Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(stream));
             Assert.Equal(photo.ID, sorter.GetAllBinaries().Single().dsItemId);
             Binary binary = (Binary)((TreeItem)model.Root.Single()).Single();
             using (Stream stream = binary.ToStream())

@@ -65,6 +65,11 @@ namespace Model.Data.Components.Firebird
         public override System.IO.Stream GetReadStream(string thumbnailName)
         {
             int selIndex = -1;
+            // Loads node links on demand, as GetWriteStream does, when LoadData has not run.
+            if (nodeLinks_.Count == 0)
+            {
+                FirebirdCaseWrapper.GetSorterItems(model_, ref nodeLinks_);
+            }
             // The first match is taken, at any depth, as GetWriteStream finds it.
             NodeLink found = FindNode(nodeLinks_, thumbnailName);
             if (found != null)
@@ -117,6 +122,8 @@ namespace Model.Data.Components.Firebird
             if (categories_.Count == 0)
             {
                 categories_ = FirebirdCaseWrapper.GetSorterCategories(model_);
+                // Links loaded on demand by a stream are read again, not added twice.
+                nodeLinks_.Clear();
                 FirebirdCaseWrapper.GetSorterItems(model_, ref nodeLinks_);
                 if (categories_.Count == 0)
                 {
