@@ -83,9 +83,14 @@ namespace Model.Data.Components.Firebird
             // the same model does not subscribe twice.
             if (model_ != model)
             {
+                // The previous model's handlers are detached, so an old model no longer resets
+                // these components.
+                if (model_ != null)
+                {
+                    model_.DatabaseCleared -= new Storage.IStorageModel.DatabaseCleareEventHandler(Model_DatabaseCleared);
+                    model_.DatabaseOpened -= new Storage.IStorageModel.DatabaseOpenEventHandler(Model_DatabaseOpened);
+                }
                 model_ = model;
-                // The previous model's handlers are not detached, so an old model that raises
-                // DatabaseCleared still resets these components.
                 model_.DatabaseCleared += new Storage.IStorageModel.DatabaseCleareEventHandler(Model_DatabaseCleared);
                 model_.DatabaseOpened += new Storage.IStorageModel.DatabaseOpenEventHandler(Model_DatabaseOpened);
                 (Attachments as AttachmentsComponent).SetModel(model);
