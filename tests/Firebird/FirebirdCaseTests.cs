@@ -133,6 +133,8 @@ namespace Tests.Firebird
             Assert.True(model.SaveAs(copy));
             Assert.Equal(copy, model.GetPath());
             Assert.Equal(new[] { "Phone" }, model.Root.Select(Name));
+            Assert.False(model.SaveAs(path));
+            Assert.Equal(copy, model.GetPath());
             model.Close();
 
             new FileInfo(copy).IsReadOnly = true;
@@ -177,6 +179,7 @@ namespace Tests.Firebird
             Assert.Equal(1234UL, table.InternalInfo.BinarySize);
             Assert.Equal(new[] { "Number", "Length", "When" }, table.Header.Select(column => column.Cell.ToString()));
             Assert.Equal(1, table.SubItemsCount);
+            Assert.Null(table.ItemAt(1));
             List<Cell> cells = table.ItemAt(0).ToList();
             Assert.Equal("+123", cells[0].ToString());
             Assert.Equal(42, cells[1].ToInt32());
@@ -232,12 +235,12 @@ namespace Tests.Firebird
             model.Components.Attachments.Delete(warrant);
             Assert.Equal("2020-17", model.Components.CaseInfo.GetCaseInfo().CASE_NUMBER);
             sorter = model.Components.Sorter;
+            using (Stream stream = sorter.GetReadStream("photo-thumb"))
+                Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(stream));
             sorter.LoadData();
             sorter.LoadData();
             NodeLink stored = sorter.First(category => category.CategoryType == CategoryType.Pictures).Nodes.Single();
             Assert.Equal("photo.png", stored.Title);
-            using (Stream stream = sorter.GetReadStream("photo-thumb"))
-                Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(stream));
             Assert.Equal(photo.ID, sorter.GetAllBinaries().Single().dsItemId);
             Binary binary = (Binary)((TreeItem)model.Root.Single()).Single();
             using (Stream stream = binary.ToStream())
@@ -318,6 +321,11 @@ namespace Tests.Firebird
             Assert.True(model.Open(path));
             Assert.Equal(latest, model.Version);
             Assert.True(model.Services.HashManager.ValidateDatabase());
+            model.Close();
+            Execute(path, "UPDATE VERSION SET FILE_VERSION = '9.9.9.9'");
+            Assert.Throws<Model.Utils.ModelException>(() => updater.Run(path));
+            Assert.Empty(model.GetPath());
+            Assert.Throws<FbException>(() => Execute(path, "UPDATE VERSION SET FILE_VERSION = FILE_VERSION", false));
         }
 
         [Fact]
@@ -360,6 +368,12 @@ namespace Tests.Firebird
             using (Stream stream = model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache))
                 stream.Write(Png(), 0, Png().Length);
             Assert.Throws<NotImplementedException>(() => model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache));
+            Model.Data.Firebird.BinaryStream reopened = (Model.Data.Firebird.BinaryStream)model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Read, Binary.NoCache);
+            reopened.Close();
+            reopened.Open(Binary.AccessMode.Write);
+            reopened.Write(new byte[] { 1, 2 }, 0, 2);
+            reopened.Close();
+            Assert.Equal(new byte[] { 1, 2 }, ReadAll(photo.ToStream()));
         }
     }
 }
