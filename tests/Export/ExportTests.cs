@@ -48,10 +48,13 @@ namespace Tests.Export
             return Path.Combine(dir_, name);
         }
 
-        string Report(IReport report, ReportTreeNode source, string html)
+        string Report(IReport report, ReportTreeNode source, string html, string comment = "")
         {
             File.WriteAllText(PathOf("report.xsl"), Xsl);
-            report.SetConfiguration(PathOf("report.xsl"), ExportCase.WriteXml(source, PathOf("report.xml")), PathOf(html), null);
+            string xml = ExportCase.WriteXml(source, PathOf("report.xml"));
+            // The comment, if any, goes before the first item of each Nodes list.
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("<Nodes>", "<Nodes>" + comment));
+            report.SetConfiguration(PathOf("report.xsl"), xml, PathOf(html), null);
             report.Generate();
             return File.ReadAllText(PathOf(html));
         }
@@ -132,6 +135,28 @@ namespace Tests.Export
             Assert.Contains("<a class=\"forwHLink\" href=\"report(2).html\" />", first);
             Assert.Contains("<a class=\"backHLink\" href=\"report.html\" />", second);
             Assert.Contains("<a href=\"report.html#" + RowOf(source, "Bob") + "\">Bob's number</a>", second);
+        }
+
+        [Fact]
+        public void PagedHtmlReportCountsAndFindsTheItemsAfterAComment()
+        {
+            string first = Report(global::Export.CreatorDS.Create(ReportType.HTML), ManyItems(), "report.html", "<!-- items -->");
+
+            string second = File.ReadAllText(Path.Combine(dir_, "Case 42", "report(2).html"));
+            Assert.Contains("<h2>Item 97</h2>", first);
+            Assert.DoesNotContain("<h2>Item 98</h2>", first);
+            Assert.Contains("<h2>Item 150</h2>", second);
+        }
+
+        [Fact]
+        public void HtmlReportOfATableWithAHundredThousandRows()
+        {
+            ReportTreeNode source = ExportCase.Source(model_);
+            source.Nodes.Add(CaseCallback.Table("Log", new[] { "Text" }, Enumerable.Range(0, 100000).Select(i => new[] { "Line " + i }).ToArray()));
+
+            string html = Report(global::Export.CreatorDS.Create(ReportType.HTML), source, "report.html");
+
+            Assert.Contains("<i>Line 99999</i>", html);
         }
 
         [Fact]

@@ -38,23 +38,21 @@ namespace Export
                 return;
             }
 
-            // A non-element node, such as text or a comment, ends the walk along that sibling
-            // chain, so elements after it at the same level are not counted.
-            if (root is XmlElement)
+            // Siblings are walked in a loop, past text, comments and other non-element nodes;
+            // only children are reached by recursion, so the stack grows with the depth alone.
+            for (; null != root; root = root.NextSibling)
             {
-                if (root.Name == nodeName)
+                if (root is XmlElement)
                 {
-                    nodeCount += 1;
-                }
+                    if (root.Name == nodeName)
+                    {
+                        nodeCount += 1;
+                    }
 
-                if (root.HasChildNodes)
-                {
-                    RecurseXMLDocument(root.FirstChild, nodeName, ref nodeCount);
-                }
-
-                if (null != root.NextSibling)
-                {
-                    RecurseXMLDocument(root.NextSibling, nodeName, ref nodeCount);
+                    if (root.HasChildNodes)
+                    {
+                        RecurseXMLDocument(root.FirstChild, nodeName, ref nodeCount);
+                    }
                 }
             }
 
@@ -79,37 +77,36 @@ namespace Export
                 return null;
             }
 
-            if (rootElement is XmlElement)
+            // Siblings are walked in a loop, past non-element nodes, and children by recursion.
+            for (; null != rootElement && null == returnNode; rootElement = rootElement.NextSibling)
             {
-                if (rootElement.Name == nodeName)
+                if (rootElement is XmlElement)
                 {
-                    // nodeNumber is zero-based: 0 returns the first matching element in document
-                    // order.
-                    if (nodeIndex == nodeNumber)
+                    if (rootElement.Name == nodeName)
                     {
-                        returnNode = rootElement;
+                        // nodeNumber is zero-based: 0 returns the first matching element in
+                        // document order.
+                        if (nodeIndex == nodeNumber)
+                        {
+                            returnNode = rootElement;
+                        }
+                        else
+                        {
+                            ++nodeIndex;
+                        }
                     }
-                    else
+
+                    // Once a match is found the search stops descending and stops walking
+                    // siblings, so later matches never advance nodeIndex.
+                    if (rootElement.HasChildNodes && null == returnNode)
                     {
-                        ++nodeIndex;
+                        returnNode = RecurseXMLDocument(rootElement.FirstChild, nodeName, nodeNumber, ref nodeIndex);
                     }
-                }
-
-                // Once a match is found the search stops descending and stops walking siblings, so
-                // later matches never advance nodeIndex.
-                if (rootElement.HasChildNodes && null == returnNode)
-                {
-                    returnNode = RecurseXMLDocument(rootElement.FirstChild, nodeName, nodeNumber, ref nodeIndex);
-                }
-
-                if (null != rootElement.NextSibling && null == returnNode)
-                {
-                    returnNode = RecurseXMLDocument(rootElement.NextSibling, nodeName, nodeNumber, ref nodeIndex);
                 }
             }
 
-            // Returns null when fewer than nodeNumber + 1 matching elements exist or the start
-            // node is not an element.
+            // Returns null when fewer than nodeNumber + 1 matching elements follow the start
+            // node.
             return returnNode;
         }
 
@@ -229,9 +226,9 @@ namespace Export
 
             //lastPage links
             htmlLinks.AppendChild(createNode(tempDoc, "lastPageIndex", maxPage.ToString()));
-            // When maxPage is 1 this still points to "name(1).html" rather than the base file.
-            htmlLinks.AppendChild(createNode(tempDoc, "lastPageHyp", link +
-                "(" + maxPage.ToString() + ").html"));
+            // When maxPage is 1 the last page is page 1, the base file.
+            htmlLinks.AppendChild(createNode(tempDoc, "lastPageHyp", (1 == maxPage) ? firstPageHyp :
+                link + "(" + maxPage.ToString() + ").html"));
 
 
             //forward links
