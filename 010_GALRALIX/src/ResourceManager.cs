@@ -106,11 +106,14 @@ namespace GALRALIX
 		public System.Drawing.Icon GetIcon(String name, ServiceEnum service)
 		{
 			String s = ServiceToString(service);
-			Stream st = assembly.GetManifestResourceStream(root + "Images." + s + name);
 			// The icon is built straight from the stream, so a missing resource fails here instead
-			// of returning null the way GetImageResourceStream does.
-			System.Drawing.Icon icon = new System.Drawing.Icon(st);
-			return icon;
+			// of returning null the way GetImageResourceStream does. The icon keeps a copy of the
+			// data, so the stream is closed after it.
+			using (Stream st = assembly.GetManifestResourceStream(root + "Images." + s + name))
+			{
+				System.Drawing.Icon icon = new System.Drawing.Icon(st);
+				return icon;
+			}
 		}
 
 		/// <summary>
@@ -198,14 +201,17 @@ namespace GALRALIX
 		private String[] GetStringItems(string fileName)
 		{
 			Stream s = GetResourceStream(fileName);
-			StreamReader sr = new StreamReader(s);
 			String str = null;
 			ArrayList list = new ArrayList();
-			while((str = sr.ReadLine()) != null)
+			// The reader closes the resource stream with it, also when reading throws.
+			using (StreamReader sr = new StreamReader(s))
 			{
-				// A line starting with '#' is a comment and is left out, and so is an empty line.
-				if (str.Length > 0 && str[0] != '#') 
-					list.Add(str);
+				while((str = sr.ReadLine()) != null)
+				{
+					// A line starting with '#' is a comment and is left out, and so is an empty line.
+					if (str.Length > 0 && str[0] != '#') 
+						list.Add(str);
+				}
 			}
 			// The items come back sorted, not in the order they appear in the file.
 			list.Sort();
