@@ -117,6 +117,12 @@ namespace BackEnd.Tests.Old
             device = Assert.Single(Common.Data.Root.Nodes);
             Assert.Equal("PDAX", device.Title);
             Assert.Equal("hello", Text(device.Nodes[0].Nodes[0].Nodes[0]));
+
+            Common.Model.Close();
+            File.WriteAllText(PathOf("bad.backup"), "no storage"); // the backup fails to open
+            Assert.ThrowsAny<System.Exception>(() => convertor.ConvertFile(PathOf("bad.pds"), PathOf("bad.backup")));
+            convertor.Rollback();
+            Assert.Equal("no storage", File.ReadAllText(PathOf("bad.pds")));
         }
 
         [Fact]
