@@ -22,7 +22,7 @@ namespace BackEnd.Tests.Core
                     Bookmark bookmark = firebird.Factory.CreateBookmark(firebird.Node, null, titles[i]);
                     bookmark.Description = descriptions[i];
                     BookmarkProperty properties = firebird.Factory.CreateBookmarkProperty(bookmark);
-                    properties.FileName = properties.Path = properties.Text = descriptions[i];
+                    properties.FileName = properties.AddedTimestamp = properties.EditedTimestamp = descriptions[i];
                     bookmark.Properties = properties;
                     bookmarks.Add(bookmark);
                 }
@@ -32,8 +32,8 @@ namespace BackEnd.Tests.Core
                 Assert.Equal("a", bookmarks[0].ToString());
                 bookmarks.Sort(new BookmarkDescriptionComparer());
                 Assert.Equal(new[] { "c", "b", "a" }, bookmarks.ConvertAll(b => b.Title));
-                // The node name comparer reads the first property (the title); the others the second to
-                // fifth (description, file name, path, text), set alike. Sorted twice, a list stays sorted.
+                // The node name comparer reads the first property (the title); the others the description,
+                // file name and the two timestamps, set alike. Sorted twice, a list stays sorted.
                 foreach (IComparer<Bookmark> comparer in new IComparer<Bookmark>[] { new BookmarkDescriptionComparer(), new BookmarkSelectionComparer(), new BookmarkCreationTimeComparer(), new BookmarkLastEditedTimeComparer() })
                 {
                     bookmarks.Sort(new BookmarkNodeNameComparer());

@@ -163,8 +163,8 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// Compares the values of x's and y's fourth property; 0 if either has fewer. Errors
-			// are logged to Trace and rethrown.
+			// Compares the values of x's and y's sixth property, the added timestamp; 0 if either has
+			// fewer. Errors are logged to Trace and rethrown.
 			try
 			{
 				int i = 0;
@@ -173,7 +173,7 @@ namespace Model.Data.Utils
 					int j = 0;
 					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (i == 3 && j == 3)
+						if (i == 5 && j == 5)
 						{
 
 
@@ -204,8 +204,8 @@ namespace Model.Data.Utils
 	{
 		int IComparer<Bookmark>.Compare(Bookmark x, Bookmark y)
 		{
-			// Compares the values of x's and y's fifth property; 0 if either has fewer. Errors
-			// are logged to Trace and rethrown.
+			// Compares the values of x's and y's seventh property, the edited timestamp; 0 if either has
+			// fewer. Errors are logged to Trace and rethrown.
 			try
 			{
 				int i = 0;
@@ -214,7 +214,7 @@ namespace Model.Data.Utils
 					int j = 0;
 					foreach (KeyValuePair<PropertyCell, PropertyCell> pc1 in y.Properties)
 					{
-						if (i == 4 && j == 4)
+						if (i == 6 && j == 6)
 						{
 
 
