@@ -220,6 +220,8 @@ namespace Tests.Firebird
             Assert.True(model.Save());
             using (Stream stream = model.Components.Sorter.GetWriteStream("photo-thumb"))
                 stream.Write(new byte[] { 7, 8, 9 }, 0, 3);
+            sorter.LoadData();
+            Assert.Same(link, pictures.Nodes.Single());
             model.Close();
 
             Assert.True(model.Open(path));
@@ -245,10 +247,14 @@ namespace Tests.Firebird
             Binary binary = (Binary)((TreeItem)model.Root.Single()).Single();
             using (Stream stream = binary.ToStream())
                 Assert.Equal(Png(), ReadAll(stream));
+            sorter.Clear();
+            Assert.True(model.Save());
             model.Close();
 
             Assert.True(model.Open(path));
             Assert.Equal(new[] { "Note 2" }, model.Components.Attachments.Select(attachment => attachment.Description));
+            model.Components.Sorter.LoadData();
+            Assert.Empty(model.Components.Sorter.SelectMany(category => category.Nodes));
         }
 
         [Fact]
@@ -370,6 +376,7 @@ namespace Tests.Firebird
             Assert.Throws<NotImplementedException>(() => model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Append, Binary.NoCache));
             Model.Data.Firebird.BinaryStream reopened = (Model.Data.Firebird.BinaryStream)model.Factory.CreateBinaryStream(photo, Binary.AccessMode.Read, Binary.NoCache);
             reopened.Close();
+            Assert.Throws<NotImplementedException>(() => reopened.Open(Binary.AccessMode.Append));
             reopened.Open(Binary.AccessMode.Write);
             reopened.Write(new byte[] { 1, 2 }, 0, 2);
             reopened.Close();

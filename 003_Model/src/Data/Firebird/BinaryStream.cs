@@ -236,12 +236,15 @@ namespace Model.Data.Firebird
 		public void Open(Binary.AccessMode mode)
 		{
 			// Reopening with the same mode does nothing. Any other mode needs a closed stream: reading
-			// rewinds to the start, writing starts a fresh chunk after the stored ones (Write first
-			// cleans them, as a new write stream does).
+			// rewinds to the start, writing starts a fresh chunk (Write first cleans the stored ones,
+			// as a new write stream does). Append is refused on stored content, as the factory
+			// refuses it.
 			if (mode_ != mode)
 			{
 				if (state_ != State.Closed)
 					throw new Exception("Can't reopen not closed stream!");
+				if (mode == Binary.AccessMode.Append && !IsEmpty)
+					throw new NotImplementedException("Error! Can't append data to existed binary!");
 
 				mode_ = mode;
 				state_ = State.Opened;

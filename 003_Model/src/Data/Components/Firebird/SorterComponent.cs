@@ -56,6 +56,7 @@ namespace Model.Data.Components.Firebird
                 category.Nodes.Clear();
             }
             nodeLinks_.Clear();
+            isDirty_ = true;
         }
         /// <summary>
         /// 
@@ -131,11 +132,12 @@ namespace Model.Data.Components.Firebird
                     LoadDefaultCategories();
                 }
             }
-            // A category gets each link once, however often LoadData runs.
+            // A category gets each stored link once, however often LoadData runs: links are told
+            // apart by their row ID, as a stream may have read them again as new objects.
             foreach (NodeLink nodeLink in nodeLinks_)
             {
                 Category category = GetCategory(nodeLink.CategoryID);
-                if (!category.Nodes.Contains(nodeLink))
+                if (FindNode(category.Nodes, nodeLink.ID) == null)
                     category.Nodes.Add(nodeLink);
             }
         }
@@ -199,6 +201,21 @@ namespace Model.Data.Components.Firebird
                 }
             }
             return link;
+        }
+        /// <summary>
+        /// Depth-first search by row ID; null when no link has it.
+        /// </summary>
+        private NodeLink FindNode(List<NodeLink> nodes, int id)
+        {
+            foreach (NodeLink node in nodes)
+            {
+                NodeLink link = (node.ID == id) ? node : FindNode(node.SubNodes, id);
+                if (link != null)
+                {
+                    return link;
+                }
+            }
+            return null;
         }
     }
 }
