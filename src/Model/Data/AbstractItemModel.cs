@@ -624,7 +624,7 @@ namespace Model.Data
 	public abstract class Header : AbstractItemModel, IEnumerable<Column>, IComparable
 	{
 		#region Abstract methods
-		public abstract void AddColumn(Column cell);
+		public abstract void AddColumn(Column column);
 		public abstract Column ItemAt(int index);
 		protected abstract IEnumerator<Column> GetCustomEnumerator();
 		#endregion

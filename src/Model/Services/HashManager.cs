@@ -75,7 +75,7 @@ namespace Model.Services
 		/// <summary>
 		/// Stores a computed sign against a binary row.
 		/// </summary>
-		public abstract void SetDigitalSignBinary(int gridID, string sign);
+		public abstract void SetDigitalSignBinary(int binaryID, string sign);
 
 		/// <summary>
 		/// function revision
