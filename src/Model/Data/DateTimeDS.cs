@@ -21,8 +21,7 @@ namespace Model.Data
 
 		public DateTimeDS(int year, int month, int day, int hour, int minute, int second, int millisecond, int timezone)
 		{
-			DateTimeContainer temp = new DateTimeContainer(year, month, day, hour, minute, second, millisecond, timezone);
-			CreateDateTime(temp);
+			CreateDateTime(new DateTimeContainer(year, month, day, hour, minute, second, millisecond, timezone));
 		}
 
 		public DateTimeDS(DateTimeContainer time)

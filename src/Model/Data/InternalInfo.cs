@@ -18,11 +18,11 @@ namespace Model.Data
 			// A fresh object starts with a zero pointer and zero size, so nothing is read from
 			// native memory.
 			container_.PluginId = pluginId;
-			container_.ContAcqInfoPtr = (IntPtr)0;
+			container_.ContAcqInfoPtr = IntPtr.Zero;
 			container_.FeatureName = string.Empty; /* fill only for binary, For columns will be empty*/
 			container_.FullAcquired = 1;
 			// Binary size starts at 1, not 0.
-			container_.BinarySize = (ulong)1;
+			container_.BinarySize = 1;
 			container_.Size = 0;
 		}
 		public InternalInfo(InternalInfoContainer cont)
