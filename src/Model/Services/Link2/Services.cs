@@ -1,5 +1,3 @@
-using Model.Data.Db;
-
 namespace Model.Services.Link2 {
     using System;
 

@@ -1,4 +1,3 @@
-using Model.Data.Db;
 using System;
 using FirebirdSql.Data.Services;
 

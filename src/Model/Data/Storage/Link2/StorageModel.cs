@@ -1,7 +1,3 @@
-namespace Model.Data.Db
-{
-}
-
 namespace Model.Data.Storage.Link2
 {
 	/// <summary>
