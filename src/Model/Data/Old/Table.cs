@@ -290,7 +290,7 @@ namespace Model.Data.Old
 
 			if (rows_.Count > 0)
 			{
-				model = rows_[0] as AbstractItemModel;
+				model = rows_[0];
 			}
 			else
 			{
@@ -335,7 +335,7 @@ namespace Model.Data.Old
 			get
 			{
 				// Valid only after MoveNext has returned true; at position -1 the indexer throws.
-				return list_[currentPosition_] as AbstractItemModel;
+				return list_[currentPosition_];
 			}
 		}
 

@@ -89,7 +89,7 @@ namespace Model.Data.Components.Old
 		/// </summary>
 		public void Commit()
 		{
-			((IComponent)(Bookmarks as BookmarksComponent)).Commit();
+			Bookmarks.Commit();
 			(CaseInfo as CaseInfoComponent).Update( caseInfo_.GetCaseInfo() );
 		}
 	}

@@ -25,7 +25,7 @@ namespace Model.Data.Storage.Old
                         Counters count = new Counters();
                         count.Items = child.SubItemsCount;
                         // Value and grid nodes are leaves, so they have no private items.
-                        count.PrivateItems = (int)0;
+                        count.PrivateItems = 0;
                         TreeItem current = Data.Old.Binary.FromData(model, child, parent, child.Title, icon, Data.DataType.Binary, count, state);
 
                         result.Add(current);
@@ -37,7 +37,7 @@ namespace Model.Data.Storage.Old
 
                         Counters count = new Counters();
                         count.Items = child.SubItemsCount;
-                        count.PrivateItems = (int)0;
+                        count.PrivateItems = 0;
                         TreeItem current = Data.Old.Table.FromData(model, child, parent, ch, child.Title, icon, Data.DataType.Table, count, state);
 
                         result.Add(current);
@@ -55,7 +55,7 @@ namespace Model.Data.Storage.Old
                     Counters count = new Counters();
                     count.Items = child.SubItemsCount;
                     // Private items count the node's direct child nodes, apart from its sub-items.
-                    count.PrivateItems = (int)child.Nodes.Count;
+                    count.PrivateItems = child.Nodes.Count;
                     // The parent node's id is passed along, not the child's.
                     TreeItem current = Data.Old.TreeItem.FromData(model, child, parent, node.id, child.Title, meaning, Data.DataType.Common, icon, count, state);
                     result.Add(current);
