@@ -53,18 +53,18 @@ namespace Model.Data.Old
 
         public bool MoveNext()
         {
-            bool end = false;
+            bool result = false;
             currentPosition_++;
             // The true/false result depends on the grid's column count, not on the list length;
             // the fetch below fills the list before Current is read.
             if( currentPosition_ < header_.SubItemsCount )
-                end = true;
+                result = true;
             if( currentPosition_ >= list_.Count && header_.CanFetchMore() )
             {
                 AbstractItemModel model = null;
                 header_.FetchMore( out model );
             }
-            return end;
+            return result;
         }
 
         public void Reset()

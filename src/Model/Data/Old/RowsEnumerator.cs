@@ -68,8 +68,8 @@ namespace Model.Data.Old
 			if( currentPosition_ >= list_.Count
 				&& item_.CanFetchMore() )
 			{
-				AbstractItemModel m_ = null;
-				item_.FetchMore( out m_ );
+				AbstractItemModel model = null;
+				item_.FetchMore( out model );
 			}
 			
 			return retVal;

@@ -364,7 +364,7 @@ namespace Model.Data.Old
 
 		public bool MoveNext()
 		{
-			bool canFetch = false;
+			bool result = false;
 
 			// The result follows the grid's row count, not the list's. Example: with 3 grid rows
 			// and none loaded, the first call reaches position 0 and loads all 3 rows. The fourth
@@ -372,7 +372,7 @@ namespace Model.Data.Old
 			++currentPosition_;
 			if (currentPosition_ < item_.SubItemsCount)
 			{
-				canFetch = true;
+				result = true;
 			}
 
 			if (currentPosition_ >= list_.Count)
@@ -384,7 +384,7 @@ namespace Model.Data.Old
 				}
 			}
 
-			return canFetch;
+			return result;
 		}
 
 		public void Reset()
