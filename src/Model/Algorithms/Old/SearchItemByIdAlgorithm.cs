@@ -75,8 +75,8 @@ namespace Model.Algorithms.Old
                     if ((root as Model.Data.Old.TreeItem).Node == oldNode)
                     {
                         result = root;
-                        // This break leaves only the if block; the loop below still runs, which is
-                        // harmless because a matching root is returned at the end.
+                        // This break leaves the switch, so a matching root is returned without
+                        // visiting its children.
                         break;
                     }
 

@@ -98,7 +98,7 @@ namespace Model.Data.Old
             }
             columns_.Clear();
             ColumnsCollection cc = ( node_.DataEntity as GridValue ).Columns;
-            RowsCollection rowsColl = ( node_.DataEntity as GridValue ).Rows; ;
+            RowsCollection rowsColl = ( node_.DataEntity as GridValue ).Rows;
             for( int i = 0 ; i < cc.Count ; i++ )
             {
                 DataType dt = DataType.String;
