@@ -290,7 +290,7 @@ namespace Model.Data.Old
 
 			if (rows_.Count > 0)
 			{
-				model = rows_[0] as AbstractItemModel;
+				model = rows_[0];
 			}
 			else
 			{
@@ -335,7 +335,7 @@ namespace Model.Data.Old
 			get
 			{
 				// Valid only after MoveNext has returned true; at position -1 the indexer throws.
-				return list_[currentPosition_] as AbstractItemModel;
+				return list_[currentPosition_];
 			}
 		}
 
@@ -364,7 +364,7 @@ namespace Model.Data.Old
 
 		public bool MoveNext()
 		{
-			bool canFetch = false;
+			bool result = false;
 
 			// The result follows the grid's row count, not the list's. Example: with 3 grid rows
 			// and none loaded, the first call reaches position 0 and loads all 3 rows. The fourth
@@ -372,7 +372,7 @@ namespace Model.Data.Old
 			++currentPosition_;
 			if (currentPosition_ < item_.SubItemsCount)
 			{
-				canFetch = true;
+				result = true;
 			}
 
 			if (currentPosition_ >= list_.Count)
@@ -384,7 +384,7 @@ namespace Model.Data.Old
 				}
 			}
 
-			return canFetch;
+			return result;
 		}
 
 		public void Reset()
