@@ -21,9 +21,9 @@ namespace Model.Data.Old
             node_ = node;
         }
 
-        public override void AddColumn( Model.Data.Column cell )
+        public override void AddColumn( Model.Data.Column column )
         {
-            columns_.Add( cell );
+            columns_.Add( column );
         }
 
         public override Model.Data.Column ItemAt( int index )

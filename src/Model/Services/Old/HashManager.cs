@@ -29,7 +29,7 @@ namespace Model.Services.Old
 		{
 		}
 
-		public override void SetDigitalSignBinary(int gridID,
+		public override void SetDigitalSignBinary(int binaryID,
 												  string sign)
 		{
 		}
