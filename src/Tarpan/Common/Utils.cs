@@ -13,9 +13,6 @@ namespace Tarpan.Common
         /// </summary>
         public static string ConverToUAlphabetic(string ustring)
         {
-            string res = string.Empty;
-            IntPtr newString = IntPtr.Zero;
-            
             ustring = ustring.Replace("\0", ".");
             ustring = ustring.Replace(" ", ".");
             ustring = ustring.Replace("_", ".");
