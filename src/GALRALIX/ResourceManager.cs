@@ -47,7 +47,7 @@ namespace GALRALIX
 		{
 			// Instance throws until this has run once. Calling it again replaces the shared
 			// instance, which changes language and edition for every caller.
-			g_resougreManager = new ResourceManager(language, service);
+			g_resourceManager = new ResourceManager(language, service);
 		}
 
 		/// <summary>
@@ -287,15 +287,15 @@ namespace GALRALIX
 			return v;
 		}
 
-		static ResourceManager g_resougreManager;
+		static ResourceManager g_resourceManager;
 
 		public static GALRALIX.ResourceManager Instance
 		{
 			get
 			{
-				if (g_resougreManager == null)
+				if (g_resourceManager == null)
 					throw new Exception("RecourceManager not initialized.");
-				return g_resougreManager;
+				return g_resourceManager;
 			}
 		}
 
