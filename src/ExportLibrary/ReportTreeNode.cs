@@ -21,7 +21,7 @@ namespace ExportLibrary
         protected int itemId_ = -1;
         private List<ReportTableNode> caseInfos_ = new List<ReportTableNode>();
         protected string link_ = String.Empty;
-        protected IconType icon_ = (IconType)(-1);
+        protected IconType icon_ = IconType.Undefined;
         protected string title_ = String.Empty;
         private ReportProductInfo productInfo_;
         //!!! Don't delete the list's initializing
@@ -60,11 +60,11 @@ namespace ExportLibrary
             title_ = title;
             // The link starts out equal to the title until it is set otherwise.
             link_ = title_;
-            if (meaning_ == Meaning.Table && icon == (IconType)(-1))
+            if (meaning_ == Meaning.Table && icon == IconType.Undefined)
             {
                 icon_ = IconType.Binary;
             }
-            else if (meaning_ == Meaning.Folder && icon == (IconType)(-1))
+            else if (meaning_ == Meaning.Folder && icon == IconType.Undefined)
             {
                 icon_ = IconType.NoIcon;
             }
