@@ -156,7 +156,7 @@ namespace ExportLibrary
             // Properties and Features
             ExportResultStatus propertyStatus = ExportResultStatus.OK;
             ReportTreeNode featureInfoTree = null;
-            ReportTreeNode featureInfoTreeBookmarks = null;
+            ReportTreeNode storageCatalogTree = null;
             ReportProperties propertyInfoTree = null;
             ExportResultStatus status;
             string devTitle = string.Empty;
@@ -167,12 +167,12 @@ namespace ExportLibrary
             do
             {
                 // getting StorageCatalog data
-                status = callback.GetStorageCatalog(out featureInfoTreeBookmarks);
+                status = callback.GetStorageCatalog(out storageCatalogTree);
                 // A null storage catalogue with OK status is skipped rather than producing an
                 // empty sheet.
-                if (status == ExportResultStatus.OK && featureInfoTreeBookmarks != null)
+                if (status == ExportResultStatus.OK && storageCatalogTree != null)
                 {
-                    caseStorages.Add(featureInfoTreeBookmarks);
+                    caseStorages.Add(storageCatalogTree);
                 }
 
                 // getting property and features
