@@ -46,11 +46,11 @@ namespace Utils
             }
 
             // Excel Interop Version
-            string file = Environment.GetEnvironmentVariable("SystemRoot") + "\\assembly\\";
-            string interopVersion = "Microsoft.Office.Interop.Excel.dll";
+            string assemblyFolder = Environment.GetEnvironmentVariable("SystemRoot") + "\\assembly\\";
+            string interopFileName = "Microsoft.Office.Interop.Excel.dll";
             // Searches the whole GAC folder tree recursively for the interop assembly, which can
             // be slow.
-            string[] dllFiles = Directory.GetFiles(file, interopVersion, SearchOption.AllDirectories);
+            string[] dllFiles = Directory.GetFiles(assemblyFolder, interopFileName, SearchOption.AllDirectories);
 
             if (dllFiles.Length == 0)
             {
