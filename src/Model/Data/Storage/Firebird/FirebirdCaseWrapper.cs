@@ -1394,16 +1394,13 @@ namespace Model.Data.Storage.Firebird
                 throw new InvalidCastException(); // Проблемы с БД
         }
 
-        /// <summary>
-        /// The attachmentID argument is used as the sorter item id.
-        /// </summary>
-        public static int AddSorterItemData(StorageModel model, int attachmentID, DataType dataType, byte[] data, DataCryptType encryptType)
+        public static int AddSorterItemData(StorageModel model, int sorterItemID, DataType dataType, byte[] data, DataCryptType encryptType)
         {
             if(model.Connection == null)
                 throw new ArgumentNullException();
                 
             Dictionary<string, object> parameters = new Dictionary<string, object>();
-            parameters.Add("@ID_SORTER_ITEM", attachmentID);
+            parameters.Add("@ID_SORTER_ITEM", sorterItemID);
             parameters.Add("@TYPE", (int)dataType);
             parameters.Add("@DATA", EncryptData(data, encryptType));
             parameters.Add("@IS_CRYPTED", (int)encryptType);
@@ -2777,11 +2774,7 @@ namespace Model.Data.Storage.Firebird
             return false;
         }
 
-        /// <summary>
-        /// The name is matched against stored procedure names, even though the parameter is called
-        /// tableName.
-        /// </summary>
-        public static bool IsProcedureExist(StorageModel model, string tableName)
+        public static bool IsProcedureExist(StorageModel model, string procedureName)
         {
             if(model.Connection == null)
                 throw new ArgumentNullException();
@@ -2792,7 +2785,7 @@ namespace Model.Data.Storage.Firebird
             {
                 using(FbCommand command = model.Connection.CreateCommand())
                 {
-                    using(FbDataReader reader = ExecuteQuery(command, model.Connection, commandText, tableName))
+                    using(FbDataReader reader = ExecuteQuery(command, model.Connection, commandText, procedureName))
                     {
                         if(reader.Read())
                             return true;
@@ -2819,12 +2812,12 @@ namespace Model.Data.Storage.Firebird
         /// Binds the value to the single ? placeholder. Provider errors become a ModelException
         /// carrying a ModelError, which is what the callers' ModelException handlers expect.
         /// </summary>
-        public static FbDataReader ExecuteQuery(FbCommand command, FbConnection connection, string commandText, Object a)
+        public static FbDataReader ExecuteQuery(FbCommand command, FbConnection connection, string commandText, Object value)
         {
             try
             {
                 command.CommandText = commandText;
-                command.Parameters.AddWithValue("?", a);
+                command.Parameters.AddWithValue("?", value);
                 FbDataReader reader = command.ExecuteReader();
                 return reader;
             }
