@@ -150,7 +150,7 @@ namespace Model.Data.Storage.Firebird
                     {
                         while(reader.Read())
                         {
-                            Object objId = (Object)reader["NEWID"];
+                            Object objId = reader["NEWID"];
                             // A NULL id in the path is stored as 0, the same value used for the
                             // root elsewhere.
                             int id = objId is System.DBNull ? 0 : (int)objId;
@@ -2272,8 +2272,7 @@ namespace Model.Data.Storage.Firebird
                     "GET_SIGNIFICANT_SUBITEMS", parameters);
                 if(objSignificantSubItemsCount is System.Int32)
                 {
-                    int intSignificantSubItemsCount = (int)objSignificantSubItemsCount;                    
-                    return intSignificantSubItemsCount;
+                    return (int)objSignificantSubItemsCount;
                 }
                 else
                     throw new InvalidCastException(); // Проблемы с БД
@@ -3074,27 +3073,27 @@ namespace Model.Data.Storage.Firebird
         private static byte[] EncryptData(byte[] data, DataCryptType encryptType)
         {
             // Данные
-            byte[] a = new byte[0];
+            byte[] result = new byte[0];
             switch(encryptType)
             {
                 case DataCryptType.Crypt_Full_Final_Old:
                     {
                         // Шифрование
-                        AESEncryptTransform tmp = new AESEncryptTransform();
+                        AESEncryptTransform transform = new AESEncryptTransform();
                         // The output size always rounds up to the next whole block and adds one
                         // more block for padding. With 16-byte blocks, 35 bytes give 32 + 16 = 48,
                         // and 32 bytes also give 48. An exact multiple still gains a full padding
                         // block.
-                        int outputSize = data.GetLength(0) / tmp.OutputBlockSize * tmp.OutputBlockSize + tmp.OutputBlockSize;
+                        int outputSize = data.GetLength(0) / transform.OutputBlockSize * transform.OutputBlockSize + transform.OutputBlockSize;
 
-                        a = new byte[outputSize];
+                        result = new byte[outputSize];
 
                         int actual = -1;
 
                         // Both arrays stay pinned while the native encryptor holds raw pointers to
                         // them. They are released in finally, so a failing call does not leave
                         // them pinned.
-                        GCHandle h1 = GCHandle.Alloc(a, GCHandleType.Pinned);
+                        GCHandle h1 = GCHandle.Alloc(result, GCHandleType.Pinned);
                         GCHandle h2 = GCHandle.Alloc(data, GCHandleType.Pinned);
 
                         try
@@ -3127,16 +3126,16 @@ namespace Model.Data.Storage.Firebird
                 case DataCryptType.Crypt_Full_Final:
                     {
                         // Шифрование
-                        AESEncryptTransform tmp = new AESEncryptTransform();
+                        AESEncryptTransform transform = new AESEncryptTransform();
                         // This uses the same padded size as the old format: whole blocks plus one
                         // padding block. It is encrypted under whichever service is current.
-                        int outputSize = data.GetLength(0) / tmp.OutputBlockSize * tmp.OutputBlockSize + tmp.OutputBlockSize;
+                        int outputSize = data.GetLength(0) / transform.OutputBlockSize * transform.OutputBlockSize + transform.OutputBlockSize;
 
-                        a = new byte[outputSize];
+                        result = new byte[outputSize];
 
                         int actual = -1;
 
-                        GCHandle h1 = GCHandle.Alloc(a, GCHandleType.Pinned);
+                        GCHandle h1 = GCHandle.Alloc(result, GCHandleType.Pinned);
                         GCHandle h2 = GCHandle.Alloc(data, GCHandleType.Pinned);
 
                         try
@@ -3167,7 +3166,7 @@ namespace Model.Data.Storage.Firebird
                 default:
                     throw new NotImplementedException();
             }
-            return a;
+            return result;
         }
 
         /// <summary>
@@ -3187,14 +3186,14 @@ namespace Model.Data.Storage.Firebird
         {
             // The working buffer is as long as the stored data. That is large enough because
             // decryption output is never longer than its input, padding only gets removed.
-            Array arrray = Array.CreateInstance(typeof(byte), data.GetLength(0));
+            Array buffer = Array.CreateInstance(typeof(byte), data.GetLength(0));
             int actual = -1;
 
             switch(encryptType)
             {
                 case DataCryptType.Crypt_Full_Final_Old:
                     {
-                        GCHandle h1 = GCHandle.Alloc(arrray, GCHandleType.Pinned);
+                        GCHandle h1 = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                         GCHandle h2 = GCHandle.Alloc(data, GCHandleType.Pinned);
                         try
                         {
@@ -3223,7 +3222,7 @@ namespace Model.Data.Storage.Firebird
                 
                 case DataCryptType.Crypt_Full_Final:
                     {
-                        GCHandle h1 = GCHandle.Alloc(arrray, GCHandleType.Pinned);
+                        GCHandle h1 = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                         GCHandle h2 = GCHandle.Alloc(data, GCHandleType.Pinned);
                         try
                         {
@@ -3249,7 +3248,7 @@ namespace Model.Data.Storage.Firebird
                     // whole, and the copy of the remaining bytes then moves zero bytes.
                     int blockSize = Math.Min(16384, data.GetLength(0));
                     {
-                        GCHandle h1 = GCHandle.Alloc(arrray, GCHandleType.Pinned);
+                        GCHandle h1 = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                         GCHandle h2 = GCHandle.Alloc(data, GCHandleType.Pinned);
                         try
                         {
@@ -3277,7 +3276,7 @@ namespace Model.Data.Storage.Firebird
                                 // The plain tail goes right after the decrypted bytes. The
                                 // decrypted length may differ from blockSize, so the offset comes
                                 // from actual, not from blockSize.
-                                Buffer.BlockCopy(data, blockSize, arrray, actual, data.GetLength(0)-blockSize);
+                                Buffer.BlockCopy(data, blockSize, buffer, actual, data.GetLength(0)-blockSize);
                                 actual += data.GetLength(0)-blockSize;
                             }
                         }
@@ -3304,7 +3303,7 @@ namespace Model.Data.Storage.Firebird
             // The buffer is trimmed to the reported size, which drops any removed padding. For
             // example, 48 stored bytes that decrypt to 35 give a 35-byte array.
             byte[] result = new byte[actual];
-            Buffer.BlockCopy(arrray, 0, result, 0, actual);
+            Buffer.BlockCopy(buffer, 0, result, 0, actual);
             return result;
         }
 
