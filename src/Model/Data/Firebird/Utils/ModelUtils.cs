@@ -46,12 +46,11 @@ namespace Model.Data.Firebird.Utils
             // changed.
             try
             {
-                FbConfiguration configurationManager_ = new FbConfiguration();
-                configurationManager_.ConnectionString = connectionString;
+                FbConfiguration configuration = new FbConfiguration();
+                configuration.ConnectionString = connectionString;
                 // Switches the database file itself between read-only and read-write through the
                 // Firebird services API, not just this connection.
-                configurationManager_.SetAccessMode(readOnly);
-                configurationManager_ = null;
+                configuration.SetAccessMode(readOnly);
             }
             catch (Exception ex)
             {

@@ -172,7 +172,7 @@ namespace Model.Data.Storage.Firebird {
     /// <returns>True, если операция завершается успешом, иначе - False.</returns>
     public override bool Open(string path) {
 
-      bool bFlag = false;
+      bool failed = false;
 
       try {
 
@@ -219,23 +219,23 @@ namespace Model.Data.Storage.Firebird {
       } catch(ModelException ex) {
         Trace.WriteLine("<Open Exception> Message: " + ex.Message);
         OnError(ex.Param as ModelError);
-        bFlag = true;
+        failed = true;
       } catch(FbException ex) {
         Trace.WriteLine("<Open Exception> Message: " + ex.Message);
         Trace.WriteLine("<Open Exception> StackTrace: " + ex.StackTrace);
         Trace.WriteLine("<Open Exception> SQLSTATE: " + ex.SQLSTATE);
         OnError(FirebirdCaseWrapper.CreateModelError(ex.ErrorCode, ex.SQLSTATE));
-        bFlag = true;
+        failed = true;
       } catch(Exception ex) {
 
         Trace.WriteLine(ex.Message, "Message");
         Trace.WriteLine(ex.StackTrace, "StackTrace");
-        bFlag = true;
+        failed = true;
 
       }
 
       // This one cleanup serves all three catch branches.
-      if(bFlag) {
+      if(failed) {
 
         Clear();
 

@@ -118,8 +118,7 @@ namespace Model.Data.Storage.Firebird.Factory
 			{
 				// Read streams use the cache size the caller passed. A value of 0 turns caching
 				// off.
-				Model.Data.Firebird.BinaryStream stream = new Model.Data.Firebird.BinaryStream(model_, (binary as Model.Data.Firebird.Binary).BinaryID, mode, cashSize);
-				return stream;
+				return new Model.Data.Firebird.BinaryStream(model_, (binary as Model.Data.Firebird.Binary).BinaryID, mode, cashSize);
 			}
 			else
 			{
