@@ -68,7 +68,7 @@ namespace Model.Services.Firebird
 
 			FbConnection connection = new FbConnection(fullPath);
 			bool canUpdate = false;
-			string minovarDBVersionString = "1.0.0.2";
+			string minDBVersionString = "1.0.0.2";
 			try
 			{
 				connection.Open();
@@ -77,7 +77,7 @@ namespace Model.Services.Firebird
 				string currentDBVersionString = String.Empty;
 				FirebirdCaseWrapper.GetVersion(connection, ref serviceInFile, ref currentDBVersionString);
 				Trace.WriteLine(currentDBVersionString, "Current database version = ");
-				if (currentDBVersionString.CompareTo(minovarDBVersionString) <= 0)
+				if (currentDBVersionString.CompareTo(minDBVersionString) <= 0)
 				{
 					canUpdate = false;
 					return canUpdate;
@@ -169,15 +169,15 @@ namespace Model.Services.Firebird
 				bool dataIsValid = true;
 
 				Assembly assembly = Assembly.GetAssembly(typeof(StorageModel));
-				foreach (string someFileName in updateFiles)
+				foreach (string updateFileName in updateFiles)
 				{
-					using (Stream stream = assembly.GetManifestResourceStream(someFileName))
+					using (Stream stream = assembly.GetManifestResourceStream(updateFileName))
 					{
 						FirebirdCaseWrapper.ExecuteScript(connection, stream);
-						if (someFileName.Contains("1.0.0.6"))
+						if (updateFileName.Contains("1.0.0.6"))
 						{
 							dataIsValid = FirebirdCaseWrapper.ValidateTables(model_);
-							UpdateBadSrtingsToUnicode(connection);
+							UpdateBadStringsToUnicode(connection);
 							UpdateDateTimeFields(connection);	
 							if (dataIsValid)
 							{
@@ -262,7 +262,7 @@ namespace Model.Services.Firebird
 
 		private string GetLatestDBVersion()
 		{
-			String finalFileName = String.Format("Model.FirebirdModel.Scripts.DeviceSeizure.sql");
+			String finalFileName = "Model.FirebirdModel.Scripts.DeviceSeizure.sql";
 			string latestVersion = string.Empty;
 			try
 			{
@@ -323,7 +323,7 @@ namespace Model.Services.Firebird
 			return updatesFiles;
 		}
 
-		private void UpdateBadSrtingsToUnicode(FbConnection connection)
+		private void UpdateBadStringsToUnicode(FbConnection connection)
 		{
 			string condition = "CRYPTED = 0";
 			DataCryptType cryptType = DataCryptType.Crypt_None;
