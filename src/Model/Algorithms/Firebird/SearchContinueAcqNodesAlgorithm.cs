@@ -23,16 +23,16 @@ namespace Model.Algorithms.Firebird {
       // Each id is looked up from the model root, and ids with no loaded tree item are skipped.
       List<int> internalInfo = FirebirdCaseWrapper.GetInternalInfoList(model_);
 
-      foreach(int el in internalInfo) {
+      foreach(int id in internalInfo) {
 
-        Model.Data.TreeItem temp = model_.Algorithms.SearchItemByIdAlgorithm.Search(model_.Root, el);
-        if(null != temp) {
+        Model.Data.TreeItem item = model_.Algorithms.SearchItemByIdAlgorithm.Search(model_.Root, id);
+        if(null != item) {
 
-          List<int> path = temp.GetPath().ToArray();
+          List<int> path = item.GetPath().ToArray();
           // An item is kept only when the given root appears in its path, which covers the root
           // itself and any ancestor.
           if(path.Contains(root.ID))
-            list.Add(temp);
+            list.Add(item);
 
         }
       }
