@@ -304,7 +304,7 @@ namespace Model.Services.Firebird
 			return latestVersion;
 		}
 
-		private List<string> GetUpdatesFiles(string[] resourceFiles, string fromDBVersion, string toDBVersion)
+		private List<string> GetUpdatesFiles(string[] resourceFiles, string fromFileName, string toFileName)
 		{
 			List<string> updatesFiles = new List<string>();
 			foreach (string file in resourceFiles)
@@ -312,8 +312,8 @@ namespace Model.Services.Firebird
 				// Compares full resource names, so the bounds hold only while every script shares
 				// the same prefix. Sorting applies the scripts in ascending name order.
 				if (file.Contains("UpdateTo_")
-					&& file.CompareTo(fromDBVersion) > 0
-					&& file.CompareTo(toDBVersion) <= 0)
+					&& file.CompareTo(fromFileName) > 0
+					&& file.CompareTo(toFileName) <= 0)
 				{
 					updatesFiles.Add(file);
 				}
