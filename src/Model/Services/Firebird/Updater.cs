@@ -68,7 +68,7 @@ namespace Model.Services.Firebird
 
 			FbConnection connection = new FbConnection(fullPath);
 			bool canUpdate = false;
-			string minovarDBVersionString = "1.0.0.2";
+			string minDBVersionString = "1.0.0.2";
 			try
 			{
 				connection.Open();
@@ -77,7 +77,7 @@ namespace Model.Services.Firebird
 				string currentDBVersionString = String.Empty;
 				FirebirdCaseWrapper.GetVersion(connection, ref serviceInFile, ref currentDBVersionString);
 				Trace.WriteLine(currentDBVersionString, "Current database version = ");
-				if (currentDBVersionString.CompareTo(minovarDBVersionString) <= 0)
+				if (currentDBVersionString.CompareTo(minDBVersionString) <= 0)
 				{
 					canUpdate = false;
 					return canUpdate;
@@ -169,15 +169,15 @@ namespace Model.Services.Firebird
 				bool dataIsValid = true;
 
 				Assembly assembly = Assembly.GetAssembly(typeof(StorageModel));
-				foreach (string someFileName in updateFiles)
+				foreach (string updateFileName in updateFiles)
 				{
-					using (Stream stream = assembly.GetManifestResourceStream(someFileName))
+					using (Stream stream = assembly.GetManifestResourceStream(updateFileName))
 					{
 						FirebirdCaseWrapper.ExecuteScript(connection, stream);
-						if (someFileName.Contains("1.0.0.6"))
+						if (updateFileName.Contains("1.0.0.6"))
 						{
 							dataIsValid = FirebirdCaseWrapper.ValidateTables(model_);
-							UpdateBadSrtingsToUnicode(connection);
+							UpdateBadStringsToUnicode(connection);
 							UpdateDateTimeFields(connection);	
 							if (dataIsValid)
 							{
@@ -262,7 +262,7 @@ namespace Model.Services.Firebird
 
 		private string GetLatestDBVersion()
 		{
-			String finalFileName = String.Format("Model.FirebirdModel.Scripts.DeviceSeizure.sql");
+			String finalFileName = "Model.FirebirdModel.Scripts.DeviceSeizure.sql";
 			string latestVersion = string.Empty;
 			try
 			{
@@ -304,7 +304,7 @@ namespace Model.Services.Firebird
 			return latestVersion;
 		}
 
-		private List<string> GetUpdatesFiles(string[] resourceFiles, string fromDBVersion, string toDBVersion)
+		private List<string> GetUpdatesFiles(string[] resourceFiles, string fromFileName, string toFileName)
 		{
 			List<string> updatesFiles = new List<string>();
 			foreach (string file in resourceFiles)
@@ -312,8 +312,8 @@ namespace Model.Services.Firebird
 				// Compares full resource names, so the bounds hold only while every script shares
 				// the same prefix. Sorting applies the scripts in ascending name order.
 				if (file.Contains("UpdateTo_")
-					&& file.CompareTo(fromDBVersion) > 0
-					&& file.CompareTo(toDBVersion) <= 0)
+					&& file.CompareTo(fromFileName) > 0
+					&& file.CompareTo(toFileName) <= 0)
 				{
 					updatesFiles.Add(file);
 				}
@@ -323,7 +323,7 @@ namespace Model.Services.Firebird
 			return updatesFiles;
 		}
 
-		private void UpdateBadSrtingsToUnicode(FbConnection connection)
+		private void UpdateBadStringsToUnicode(FbConnection connection)
 		{
 			string condition = "CRYPTED = 0";
 			DataCryptType cryptType = DataCryptType.Crypt_None;
