@@ -76,8 +76,7 @@ namespace GALRALIX.DatabaseModel.Disk
 				Node child = new Node();
 				child.PhisicalName = name;
 				child.ExtStorage = node.ExtStorage;
-				// STGM_READWRITE | STGM_SHARE_EXCLUSIVE
-				child.Wrapper = Factory.Instance.CreateWrapper(node.Wrapper.Storage.OpenStorage(name, 0x00000012));
+				child.Wrapper = Factory.Instance.CreateWrapper(node.Wrapper.Storage.OpenStorage(name, (uint)(Win32.STGM.STGM_READWRITE | Win32.STGM.STGM_SHARE_EXCLUSIVE)));
 
 				Node.Memento memento = ReadTypes(child, name);
 				if (memento != null)

@@ -662,12 +662,11 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
                 if(istorageWrapper.FileObjectsCollection.Item(i).FileName == this.streamName)
                 {
                     // Every load reopens the named stream and closes it again before returning, so
-                    // FileStream is null between calls and must not be kept by callers. The 18u
-                    // value is passed to OpenStream as it is.
+                    // FileStream is null between calls and must not be kept by callers.
                     istorageWrapper.FileObjectsCollection.Item(i).FileStream = 
                         istorageWrapper.Storage.OpenStream(
                             istorageWrapper.FileObjectsCollection.Item(i).FileName, 
-                            18u);
+                            (uint)(Win32.STGM.STGM_READWRITE | Win32.STGM.STGM_SHARE_EXCLUSIVE));
 
                     istorageWrapper.FileObjectsCollection.Item(i).FileStream.Position = (long)position;
 

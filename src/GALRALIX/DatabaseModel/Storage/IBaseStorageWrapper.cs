@@ -50,7 +50,7 @@ namespace GALRALIX.DatabaseModel.Storage
 		public Stream GetReadStream(string name)
 		{
 			// STGM_READ | STGM_SHARE_EXCLUSIVE
-			return storage.OpenStream(name, 0x00000010);
+			return storage.OpenStream(name, (uint)Win32.STGM.STGM_SHARE_EXCLUSIVE);
 		}
 
 		/// <summary>

@@ -20,8 +20,7 @@ namespace GALRALIX.DatabaseModel.Storage.Ole2.Windows
 		{
 			IStorage newStorage;
 
-			// STGM_READWRITE | STGM_SHARE_EXCLUSIVE
-			uint result = Ole32.StgOpenStorage(workPath, null, (0x00000010|0x00000002), IntPtr.Zero, 0, out newStorage);
+			uint result = Ole32.StgOpenStorage(workPath, null, (int)(Win32.STGM.STGM_READWRITE | Win32.STGM.STGM_SHARE_EXCLUSIVE), IntPtr.Zero, 0, out newStorage);
 
 			if (result != 0)
 				throw new GALRALIX.DatabaseModel.Storage.Exception("DatabaseModel.Storage.NoAccess");
