@@ -72,7 +72,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
             // a large positive number instead of going negative. The difference is in seconds and
             // is scaled to 100 ns ticks counted from 1 January 2001, the moment TIME_DIST stands
             // for (its seconds from 1970 at UTC+3).
-            long l = (((long) (iD - TIME_DIST)) * 10000000);
+            long l = (((long) (iD - TIME_DIST)) * timeConversionFactor);
             System.DateTime dt = new System.DateTime(2001, 1, 1).AddTicks(l);
             return dt.ToString();
         }

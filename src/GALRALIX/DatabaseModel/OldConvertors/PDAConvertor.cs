@@ -389,7 +389,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             switch (oldFileHeader.head)
             {
                 // Databases
-                case "PDAB":        // BlackBerry
+                case MyConvert.BLACKBERRY_HEADER:        // BlackBerry
                     // Every BlackBerry entity named "Memory" creates a new "Memory Image" node,
                     // even if one already exists.
                     if (entity.Name == "Memory")
@@ -416,7 +416,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                     Common.Data.SaveProperty(node);
                     Common.Data.SetTypes(node);
                     break;
-                case "PDAW":       // Windows CE
+                case MyConvert.WINCE_HEADER:       // Windows CE
                     if (entity.Location == "Database")
                     {
                         if (databasesNode == null)
@@ -446,8 +446,8 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                     Common.Data.SetTypes(node);
                     break;
 
-                case "PDPD":        // Palm OS Demo
-                case "PDAS":        // Palm OS
+                case MyConvert.PALM_DEMO_HEADER:        // Palm OS Demo
+                case MyConvert.PALM_HEADER:        // Palm OS
                     // This cast requires that every entity passed in for Palm headers is a
                     // LoadedEntity, otherwise it throws InvalidCastException.
                     if (((LoadedEntity)entity).identifier.ToLower() == "memoryimage")
@@ -668,19 +668,19 @@ namespace GALRALIX.DatabaseModel.OldConvertors
             switch (oldFileHeader.head)
             {
                 // Databases
-                case "PDAB":        // BlackBerry
+                case MyConvert.BLACKBERRY_HEADER:        // BlackBerry
                     device = Common.Data.AddNode("RIM Blackberry", true);
                     break;
-                case "PDAW":       // Windows CE
+                case MyConvert.WINCE_HEADER:       // Windows CE
                     device = Common.Data.AddNode("WindowsCE/PocketPC", true);
                     Common.Data.AddProperty ("Vendor", device, "PocketPC Vendor");
                     Common.Data.AddProperty ("Device", device, "PocketPC/WindowsCE Device");
                     break;
-                case "PDAS":        // Palm OS
+                case MyConvert.PALM_HEADER:        // Palm OS
                     device = Common.Data.AddNode("Palm OS - Based Device", true);
                     break;
 
-                case "PDPD":        // Palm OS Demo
+                case MyConvert.PALM_DEMO_HEADER:        // Palm OS Demo
                     device = Common.Data.AddNode("Palm Demo", true);
                     break;
                 default:							// PDA formats
@@ -719,7 +719,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors
                 uint position = entities[i].streamOffset;
 
                 // For PDA - entities at small stream are with different offset
-                if (oldFileHeader.head == "PDAW")
+                if (oldFileHeader.head == MyConvert.WINCE_HEADER)
                 {
                     if (entities[i].streamName.ToLower() == "small")
                         position += 10;
