@@ -12,7 +12,6 @@ namespace GALRALIX.DatabaseModel.Disk
         const int blockSize_ = 16;
         byte[] lastInitVector_ = new byte[16];
         byte[] outTemp_ = new byte[16];
-        IntPtr outTemp_Ptr = IntPtr.Zero;
         byte[] inTemp_ = new byte[16];
 
         bool firstTransform_ = true;

@@ -368,11 +368,11 @@ namespace GALRALIX.DatabaseModel.Disk
 
 				DeleteFiles(name);
 				string documentPathName = filePath + fileName + DOCUMENT;
-				IWrapper oldWrapper = Factory.Instance.CreateWrapper();
-				oldWrapper.CreateStorage(documentPathName);
+				IWrapper documentWrapper = Factory.Instance.CreateWrapper();
+				documentWrapper.CreateStorage(documentPathName);
 				// The document storage must be attached to the root before the external storage is
 				// created on it.
-				Common.Data.Root.Wrapper = oldWrapper;
+				Common.Data.Root.Wrapper = documentWrapper;
 
 				string extFilePathName = filePath + fileName + EXTSTORAGE;
 				Common.Data.Root.ExtStorage.Create(extFilePathName);
@@ -778,7 +778,7 @@ namespace GALRALIX.DatabaseModel.Disk
 			File.Copy(dbPath + dbFile + VERSION, dbPath + dbFile + ".vrs.backup");
 			File.Copy(dbPath + dbFile + EXTSTORAGE, dbPath + dbFile + ".ldo.backup");
 
-			return dbPath + dbFile + ext + OBSOLETE; ;
+			return dbPath + dbFile + ext + OBSOLETE;
 		}
 
 		public override void Cleanup(string name)
@@ -795,7 +795,6 @@ namespace GALRALIX.DatabaseModel.Disk
 		const string VERSION = ".vrs";
 		public const string EXTSTORAGE = ".ldo";
 
-		string currentVersion_ = string.Empty;
 		Serializer serializer = new Serializer(typeof(Node.Memento));
 		#endregion
 	}
