@@ -66,7 +66,7 @@ namespace GALRALIX.DatabaseModel.Database
 		{
 			Column newValue = new Column();
 			//можно только в такой форме!!!
-			GALRALIX.DatabaseModel.Database.DataEntity temp = (DataEntity)newValue;
+			GALRALIX.DatabaseModel.Database.DataEntity temp = newValue;
 			// A ref argument must be a variable of exactly the parameter's type, so base.CopyTo
 			// gets the DataEntity local. Base fields are copied first, then the title.
 			base.CopyTo(ref temp);

@@ -120,16 +120,16 @@ namespace GALRALIX.DatabaseModel.Database
             System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create();
             byte[] hashsha1Outputbytes = sha1.ComputeHash(bytes);
 
-            System.Text.StringBuilder hashmd5String = new System.Text.StringBuilder("");
+            System.Text.StringBuilder hashString = new System.Text.StringBuilder("");
             for (int i = 0; i < hashmd5Outputbytes.Length; i++)
-                hashmd5String.Append(hashmd5Outputbytes[i].ToString("x2"));
-            hash.MD5 = hashmd5String.ToString();
-            hashmd5String = new System.Text.StringBuilder("");
+                hashString.Append(hashmd5Outputbytes[i].ToString("x2"));
+            hash.MD5 = hashString.ToString();
+            hashString = new System.Text.StringBuilder("");
 
             for (int i = 0; i < hashsha1Outputbytes.Length; i++)
-                hashmd5String.Append(hashsha1Outputbytes[i].ToString("x2"));
+                hashString.Append(hashsha1Outputbytes[i].ToString("x2"));
 
-            hash.SHA1 = hashmd5String.ToString();
+            hash.SHA1 = hashString.ToString();
             data = hash.MD5;
 
         }
