@@ -64,8 +64,8 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
 				if (mode_ == Mode.ReadMode) meta_.Load(parent.BaseStream);
 				else meta_.Save(parent.BaseStream);
 
-				// Example: offset 1000 and a 24-byte header put the body start, Position 0, at
-				// 1024.
+				// Example: offset 1000 and the 12-byte header put the body start, Position 0, at
+				// 1012.
 				basePosition_ = offset + meta_.FullLength;
 				thisPosition_ = basePosition_;
 				parent_.BaseStream.Position = basePosition_;
@@ -119,7 +119,7 @@ namespace GALRALIX.DatabaseModel.Disk.LDOStorage
 		/// </summary>
 		public long StreamOffset
 		{
-			// Recovers the offset given to the constructor: 1024 - 24 = 1000 in the example above.
+			// Recovers the offset given to the constructor: 1012 - 12 = 1000 in the example above.
 			get { return basePosition_ - meta_.FullLength; }
 		}
 
