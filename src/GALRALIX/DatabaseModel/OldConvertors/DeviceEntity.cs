@@ -72,7 +72,7 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
             // a large positive number instead of going negative. The difference is in seconds and
             // is scaled to 100 ns ticks counted from 1 January 2001, the moment TIME_DIST stands
             // for (its seconds from 1970 at UTC+3).
-            long l = (((long) (iD - TIME_DIST)) * 10000000);
+            long l = (((long) (iD - TIME_DIST)) * timeConversionFactor);
             System.DateTime dt = new System.DateTime(2001, 1, 1).AddTicks(l);
             return dt.ToString();
         }
@@ -662,12 +662,11 @@ namespace GALRALIX.DatabaseModel.OldConvertors {
                 if(istorageWrapper.FileObjectsCollection.Item(i).FileName == this.streamName)
                 {
                     // Every load reopens the named stream and closes it again before returning, so
-                    // FileStream is null between calls and must not be kept by callers. The 18u
-                    // value is passed to OpenStream as it is.
+                    // FileStream is null between calls and must not be kept by callers.
                     istorageWrapper.FileObjectsCollection.Item(i).FileStream = 
                         istorageWrapper.Storage.OpenStream(
                             istorageWrapper.FileObjectsCollection.Item(i).FileName, 
-                            18u);
+                            (uint)(Win32.STGM.STGM_READWRITE | Win32.STGM.STGM_SHARE_EXCLUSIVE));
 
                     istorageWrapper.FileObjectsCollection.Item(i).FileStream.Position = (long)position;
 
